@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuavoTo
+{
+    public class ShopPointItem : MonoBehaviour
+    {
+        void Start()
+        {
+
+        }
+
+        void Update()
+        {
+
+        }
+    }
+}

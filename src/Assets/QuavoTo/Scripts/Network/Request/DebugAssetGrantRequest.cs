@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using MsgPack;
+
+namespace QuavoTo
+{
+	public class DebugAssetGrantRequest : ApiRequest
+	{
+		public int asset_id { get; set; }
+		public int asset_num { get; set; }
+
+		public override IList<MessagePackObject> packed {
+			get {
+				var request = new List<MessagePackObject> ();
+				var param = new MessagePackObjectDictionary ();				
+				param.Add (new MessagePackObject("id"), new MessagePackObject("012003"));
+				param.Add (new MessagePackObject("asset_id"), new MessagePackObject(this.asset_id.ToString()));
+				param.Add (new MessagePackObject("asset_num"), new MessagePackObject(this.asset_num.ToString()));
+				request.Add (new MessagePackObject(param));
+
+				param = new MessagePackObjectDictionary ();
+				param.Add (new MessagePackObject("id"), new MessagePackObject("050001"));
+				request.Add (new MessagePackObject(param));
+
+				return request;
+			}
+		}
+	}
+}

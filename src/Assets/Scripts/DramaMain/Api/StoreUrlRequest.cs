@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using MsgPack;
+
+namespace QuavoTo
+{
+    /// <summary>
+    /// 作品ストアURL取得リクエスト
+    /// </summary>
+    public class StoreUrlRequest : ApiRequest
+    {
+        public override IList<MessagePackObject> packed
+        {
+            get
+            {
+                IList<MessagePackObject> requestList = new List<MessagePackObject>();
+                MessagePackObjectDictionary DebugUserDeleteCommad = new MessagePackObjectDictionary();
+                DebugUserDeleteCommad.Add(new MessagePackObject("id"), new MessagePackObject("010003"));
+                DebugUserDeleteCommad.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
+                requestList.Add(new MessagePackObject(DebugUserDeleteCommad));
+                return requestList;
+            }
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+
+using MsgPack;
+
+namespace QuavoTo
+{
+    /// <summary>
+    /// アンケート回答投稿
+    /// </summary>
+    public class SurveyRequest : ApiRequest
+    {
+        // 作品ID
+        public int drama_id;
+
+        // エピソードID
+        public int episode_id;
+
+        // チャプターID
+        public int chapter_id;
+
+        // アンケート回答
+        public Dictionary<string, int> data;
+
+        // その他の意見
+        public string desc;
+
+        public override IList<MessagePackObject> packed
+        {
+            get
+            {
+                IList<MessagePackObject> requestList = new List<MessagePackObject>();
+                MessagePackObjectDictionary enemySettingCommandDic = new MessagePackObjectDictionary();
+                enemySettingCommandDic.Add(new MessagePackObject("id"), new MessagePackObject("011003"));
+                enemySettingCommandDic.Add(new MessagePackObject("drama_id"), new MessagePackObject(drama_id.ToString()));
+                enemySettingCommandDic.Add(new MessagePackObject("episode_id"), new MessagePackObject(episode_id.ToString()));
+                enemySettingCommandDic.Add(new MessagePackObject("chapter_id"), new MessagePackObject(chapter_id.ToString()));
+
+                foreach (var keyValue in data)
+                {
+                    enemySettingCommandDic.Add(new MessagePackObject(keyValue.Key), new MessagePackObject(keyValue.Value.ToString()));
+                }
+
+                enemySettingCommandDic.Add(new MessagePackObject("desc"), new MessagePackObject(desc));
+                requestList.Add(new MessagePackObject(enemySettingCommandDic));
+                return requestList;
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using GNUI;
+
+namespace QuavoTo
+{
+    public class ScrollViewManager : MonoBehaviour
+    {
+        // Use this for initialization
+        void Start()
+        {
+
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+
+        }
+    }
+}

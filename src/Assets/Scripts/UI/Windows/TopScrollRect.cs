@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace QuavoTo
+{
+    public class TopScrollRect : ScrollRect
+    {
+    }
+}

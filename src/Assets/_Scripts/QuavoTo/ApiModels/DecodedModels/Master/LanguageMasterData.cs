@@ -1,0 +1,33 @@
+using System;
+using MsgPack;
+
+#pragma warning disable 1591
+namespace QuavoTo {
+    public class LanguageMasterData {
+        public string Title { get; set; }
+        public int LanguageId { get; set; }
+        public string Version { get; set; }
+        public string isoName { get; set; }
+
+        public static LanguageMasterData Unpack(MessagePackObject obj) {
+            var model = new LanguageMasterData();
+            foreach (var dict in obj.AsDictionary()) {
+                var key = dict.Key.AsString();
+                if (string.Equals(key, "id")) {
+                    model.LanguageId = dict.Value.AsInt32();
+                }
+                else if (string.Equals(key, "title")) {
+                    model.Title = dict.Value.AsString();
+                }
+                else if (string.Equals(key, "version")) {
+                    model.Version = dict.Value.AsString();
+                }
+                else if (string.Equals(key, "iso")) {
+                    model.isoName = dict.Value.AsString();
+                }
+            }
+            return model;
+        }
+    }
+}
+#pragma warning restore 1591

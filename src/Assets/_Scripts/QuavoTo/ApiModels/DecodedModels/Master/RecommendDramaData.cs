@@ -1,0 +1,28 @@
+using System;
+using MsgPack;
+
+#pragma warning disable 1591
+namespace QuavoTo {
+    public class RecommendDramaData {
+        public string Title { get; set; }
+        public int DramaId { get; set; }
+
+        public static RecommendDramaData Unpack(MessagePackObject obj) {
+            var model = new RecommendDramaData();
+            foreach (var dict in obj.AsDictionary()) {
+                var key = dict.Key.AsString();
+                var value = dict.Value;
+                if (string.Equals("title", key)) {
+                    model.Title = value.AsString();
+                }
+                else if (string.Equals("dmd", key)) {
+                    var dramaMasterData = DramaMasterData.Unpack(value);
+                    SingletonMonoBehaviour<MasterDataManager>.Instance.SetDramaMasterData(dramaMasterData);
+                    model.DramaId = dramaMasterData.DramaId;
+                }
+            }
+            return model;
+        }
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace QuavoTo
+{
+    public class GlobalDebugUI : SingletonMonoBehaviour<GlobalDebugUI>
+    {
+        void Awake()
+        {
+            DestroyImmediate(this.gameObject);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuavoTo
+{
+    public class LoginLanguagePageHeader : GNUIHeader
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuavoTo
+{
+    public class ApiResponse
+    {
+        public ApiResponse()
+        {
+        }
+    }
+}

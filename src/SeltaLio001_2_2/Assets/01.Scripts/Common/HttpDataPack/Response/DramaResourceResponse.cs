@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+
+using MsgPack;
+
+namespace QuavoTo
+{
+
+    public class DramaResourceResponse : ApiResponse
+    {
+
+        public Dictionary<string, DramaResourceMasterData> resources
+        {
+            get;
+            set;
+        }
+
+        public static DramaResourceResponse Unpack(MessagePackObject obj)
+        {
+
+            DramaResourceResponse ret = new DramaResourceResponse();
+
+            foreach (KeyValuePair<MessagePackObject, MessagePackObject> pair in obj.AsDictionary())
+            {
+                string key = pair.Key.AsString();
+                MessagePackObject value = pair.Value;
+
+                if (string.Equals("020002", key))
+                {
+                    ret.resources = new Dictionary<string, DramaResourceMasterData>();
+
+                    foreach (MessagePackObject ii in value.AsList())
+                    {
+                        DramaResourceMasterData messageData = DramaResourceMasterData.Unpack(ii);
+                        ret.resources.Add(messageData.Hash, messageData);
+                    }
+                }
+            }
+            return ret;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+
+using MsgPack;
+
+namespace QuavoTo
+{
+    public class UserStoryEndResponse : ApiResponse
+    {
+
+        public static void Unpack(MessagePackObject obj)
+        {
+
+            foreach (var pair in obj.AsDictionary())
+            {
+
+                string key = pair.Key.AsString();
+                MessagePackObject value = pair.Value;
+
+                if ("050017".Equals(key))
+                {
+                    UserDataManager.Instance.ResponseEpisodeBonus(value);
+                }
+            }
+        }
+    }
+
+}

@@ -1,0 +1,405 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System;
+using Ionic.Zlib;
+using UnityEngine;
+
+namespace QuavoTo
+{
+	public class AssetPack
+	{
+		public string error {get; private set;}
+		public int version {get; private set;}
+		public TargetPlatform targetPlatform {get; private set;}
+		public FileType fileType {get; private set;}
+
+		public bool Open(byte[] data)
+		{
+			return Open(new BinaryReader(new MemoryStream(data)));
+		}
+
+		private BinaryReader m_reader;
+		
+		public bool Open(BinaryReader r)
+		{
+			Close();
+			m_reader = r;
+			if(m_reader == null)
+			{
+				Close();
+				error = "invalid reader"; 
+				return false;
+			}
+			try
+			{
+				uint magic = r.ReadUInt32();
+				if(magic != m_magic)
+				{
+					Close();
+					error = "not a gadp pack";
+					return false;
+				}
+				version = r.ReadUInt16();
+				if(version > 1)
+				{
+					Close();
+					error = "incompatible version";
+					return false;
+				}
+				targetPlatform = (TargetPlatform)r.ReadByte();
+				fileType = (FileType)r.ReadByte();
+			}
+			catch(IOException e)
+			{
+				Close();
+				error = e.Message;
+				return false;
+			}
+			return true;
+		}
+
+		private Header m_header;
+		
+		public Header ReadHeader()
+		{
+			if(m_header != null)
+				return m_header;
+			if(m_reader == null)
+			{
+				error = "invalid reader";
+				return null;
+			}
+			m_header = new Header();
+			try
+			{
+				long streamLength = m_reader.BaseStream.Length;
+				m_reader.BaseStream.Seek(8, SeekOrigin.Begin);
+				int s = m_reader.ReadInt32();
+				EncryptionType hEncryptionType = (EncryptionType)m_reader.ReadByte();
+				byte seed = m_reader.ReadByte();
+				if(s < 0 || s > streamLength - 16)
+				{
+					Close();
+					error = "invalid header size";
+					return null;
+				}
+				m_reader.BaseStream.Seek(16, SeekOrigin.Begin);
+				byte[] data = m_reader.ReadBytes(s);
+				if(hEncryptionType != EncryptionType.UNENCRYPTED)
+				{
+					if(hEncryptionType == EncryptionType.SIMPLE_XOR)
+						XOREncryption(seed, data);
+					else
+					{
+						Close();
+						error = "unsupported header encryption";
+						return null;
+					}
+				}
+				BinaryReader b = new BinaryReader(new MemoryStream(data));
+				m_header.name = ReadString(b);
+				m_header.dataSize = b.ReadUInt32();
+				m_header.dataCRC32= b.ReadUInt32();
+				m_header.dataCompression = (CompressionType)b.ReadByte();
+				m_header.dataEncryption = (EncryptionType)b.ReadByte();
+				ushort dateCount =  b.ReadUInt16();
+				m_header.m_dataEntries = new Header.DataEntry[dateCount];
+				uint dataOffset = 16 + (uint)s;
+				uint unpackedOffset =0;
+				for(uint i=0; i<dateCount; i++)
+				{
+					uint packedOffset = b.ReadUInt32();
+					m_header.m_dataEntries[i].packedOffset = packedOffset + dataOffset;
+					m_header.m_dataEntries[i].unpackedOffset = unpackedOffset;
+					m_header.m_dataEntries[i].packedSize = b.ReadUInt32();
+					m_header.m_dataEntries[i].unpackedSize = b.ReadUInt32();
+					m_header.m_dataEntries[i].crc32 = b.ReadUInt32();
+					ulong packedEnd = (ulong)packedOffset + dataOffset + m_header.m_dataEntries[i].packedSize;
+					ulong unpackedEnd = (ulong)unpackedOffset + m_header.m_dataEntries[i].unpackedSize;
+					if(packedEnd > (ulong)streamLength || unpackedEnd > m_header.dataSize)
+					{
+						Close();
+						error = "invalid data entry";
+						return null;
+					}
+					unpackedOffset += m_header.m_dataEntries[i].unpackedSize;
+				}
+				m_header.m_metaData = b.ReadBytes((int)(s - b.BaseStream.Position));
+			}
+			catch(IOException e)
+			{
+				error = e.Message;
+				Close();
+				return null;
+			}
+			return m_header;
+		}
+		
+		public byte[] ReadData()
+		{
+			Header h = ReadHeader();
+			if(h == null)
+				return null;
+		 	bool u = h.m_dataEntries.Length > 1;
+			byte[] ud = u ? new byte[h.dataSize] : null;
+			try
+			{
+				foreach(Header.DataEntry e in h.m_dataEntries)
+				{
+					m_reader.BaseStream.Seek(e.packedOffset, SeekOrigin.Begin);
+					byte[] d = m_reader.ReadBytes((int)e.packedSize);
+					CompressionType c = h.dataCompression;
+					if(c != CompressionType.RAW && c == CompressionType.DEFLATE)
+						d = ZlibStream.UncompressBuffer(d);
+					if(u && d.Length < e.unpackedSize)
+					{
+						Close();
+						error = "invalid data entry";
+						return null;
+					}
+					if(u)
+						Buffer.BlockCopy(d, 0, ud, (int)e.unpackedOffset, (int)e.unpackedSize);
+					else
+						return d;
+				}
+				return ud;
+			}
+			catch(IOException e)
+			{
+				error = e.Message;
+				Close();
+				return null;
+			}
+		}
+
+		public void Close()
+		{
+			if(m_reader != null)
+				m_reader.Close();
+			m_reader = null;
+			m_header = null;
+			version = 0;
+			error = null;
+		}
+
+		public enum CompressionType
+		{
+			RAW,
+			DEFLATE
+		}
+		
+		public enum EncryptionType
+		{
+			UNENCRYPTED,
+			SIMPLE_XOR
+		}
+		
+		public enum TargetPlatform
+		{
+			NOT_SET,
+			UNIVERSAL
+		}
+		
+		public enum FileType
+		{
+			UNKNOWN
+		}
+		
+		public class Header
+		{
+			public string name{get; internal set;}
+			public uint dataSize {get; internal set;}
+			public uint dataCRC32 {get; internal set;}
+			public CompressionType dataCompression {get; internal set;}
+			public EncryptionType dataEncryption {get; internal set;}
+
+			private Dictionary<string,string> m_meta;
+			public Dictionary<string,string> meta
+			{
+				get
+				{
+					ParseMeta();
+					return m_meta;
+				}
+			}
+
+			internal byte[] m_metaData;
+			internal struct DataEntry
+			{
+				public uint packedOffset;
+				public uint unpackedOffset;
+				public uint packedSize;
+				public uint unpackedSize;
+				public uint crc32;
+			}
+			internal DataEntry[] m_dataEntries;
+
+			public bool CheckCRC32(byte[] data)
+			{
+				if(dataCRC32 == 0)
+					return true;
+				return GetCRC32(data, 0, (uint)data.Length) == dataCRC32;
+			}
+
+			private void ParseMeta()
+			{
+				if(m_meta != null || m_metaData == null)
+					return;
+				m_meta = new Dictionary<string, string>();
+				BinaryReader b = new BinaryReader(new MemoryStream(m_metaData));
+				uint mc = b.ReadUInt16();
+				for(uint i=0; i<mc; i++)
+				{
+					string k = ReadString(b);
+					string v = ReadString(b);
+					m_meta.Add(k,v);
+				}				
+			}
+		}
+	
+		public static bool Write(BinaryWriter writer, string name, byte[] data, Dictionary<string,string> meta=null, CompressionType compressionType = CompressionType.DEFLATE, EncryptionType headerEncryptionType = EncryptionType.SIMPLE_XOR, EncryptionType dataEncryptionType = EncryptionType.UNENCRYPTED, uint dataSplitSize = 0, bool calculateCRC32= false, TargetPlatform targetPlatform = TargetPlatform.NOT_SET, FileType  fileType = FileType.UNKNOWN)
+		{
+			try
+			{
+				uint s = (uint)data.Length;
+				uint c = calculateCRC32 ? GetCRC32(data, 0, (uint)data.Length) : 0;
+				MemoryStream n = new MemoryStream();
+				BinaryWriter b = new BinaryWriter(n);
+				WriteString(b, name);
+				b.Write(s);
+				b.Write(c);
+				b.Write((byte)compressionType);
+				b.Write((byte)dataEncryptionType);
+				uint data_count = dataSplitSize == 0 ? 1 : (s-1)/dataSplitSize+1;
+				b.Write((ushort)data_count);
+				uint po = 0;
+				for(uint i=0; i<data_count; i++)
+				{
+					b.Write(po);
+					uint us = s;
+					if(dataSplitSize > 0)
+						us = (i+1) < data_count ? dataSplitSize : s - i * dataSplitSize;
+					uint uc = calculateCRC32 ? GetCRC32(data, po, us) : 0;
+					switch(compressionType)
+					{
+						case CompressionType.RAW:
+							b.Write(us);
+						break;
+						case CompressionType.DEFLATE:
+							if(data_count > 1)
+								return false;
+							data = ZlibStream.CompressBuffer(data);
+							b.Write(data.Length);
+						break;
+						default:
+						return false;
+					}
+					b.Write(us);
+					b.Write(uc);
+					po += us;
+				}
+				if(meta != null)
+				{
+					b.Write((ushort)meta.Count);
+					foreach(KeyValuePair<string,string> i in meta)
+					{
+						WriteString(b, i.Key);
+						WriteString(b, i.Value);
+					}
+				}
+				else
+					b.Write((ushort)0);
+				byte hSeed = (byte)(m_random.Next()%255);
+				byte[] headerData = n.ToArray();
+				if(headerEncryptionType != EncryptionType.UNENCRYPTED)
+				{
+					if(headerEncryptionType == EncryptionType.SIMPLE_XOR)
+						XOREncryption(hSeed, headerData);
+				}
+				writer.Write("GADP".ToCharArray()); // 4
+				writer.Write((ushort)1); // 2 version
+				writer.Write((byte)targetPlatform); //1
+				writer.Write((byte)fileType); //1
+				writer.Write((uint)n.Length); //4
+				writer.Write((byte)headerEncryptionType); //1
+				writer.Write(hSeed);// 1
+				writer.Write(new byte[2]); // 2
+				writer.Write(headerData);
+				writer.Write(data);
+				writer.Close();
+			}
+			catch(IOException)
+			{
+				writer.Close();
+				return false;
+			}
+			return true;
+		}
+
+		static void WriteString(BinaryWriter bw, string s)
+		{
+			bw.Write((ushort)s.Length);
+			bw.Write(Encoding.UTF8.GetBytes(s));
+		}
+
+		static string ReadString(BinaryReader br)
+		{
+			ushort s = br.ReadUInt16();
+			byte[] d = br.ReadBytes(s);
+			return Encoding.UTF8.GetString(d);
+		}
+
+		static uint[] CRC32Table;
+
+		public static uint GetCRC32(byte[] data, uint offset, uint size)
+		{
+			if(CRC32Table == null)
+			{
+				CRC32Table = new uint[256];
+				for(uint i=0;i<256;i++)
+				{
+					uint v = i;
+					for(int j=0;j<8;j++)
+						v = (v & 1) != 0 ? (v >> 1) ^ 0xEDB88320 : (v >> 1);
+					CRC32Table[i] = v;
+				}
+			}
+			uint crc = 0xffffffff;
+			for (uint i=offset; i<offset+size;i++)
+				crc = (crc >> 8) ^ CRC32Table[(data[i] ^ crc) & 0xff];
+			return crc ^ 0xffffffff;
+		}
+
+		static ulong MSWS(ulong x, ulong w)
+		{
+			x *= x;
+			x += w+=0xB5AD4ECEDA1CE2A9;
+			return (x >> 32) | (x <<32);
+		}
+		
+		static void XOREncryption(byte seed, byte[] data)
+		{
+			byte[] k = new byte[4*17];
+            ulong s = seed;
+			ulong w = 0x27;
+			s = MSWS(s,w);
+			for(int i=0;i<17;i++)
+			{
+				s = MSWS(s,w);
+				byte[] bytes = System.BitConverter.GetBytes((uint)s);
+				for(int j=0;j<4;j++)
+				{
+					k[i*4+j] = bytes[j];
+				}
+			}
+			for(uint i = 0;i<data.Length;i++)
+			{
+				data[i] = (byte)(data[i] ^ k[i%k.Length]);
+			}
+		}
+
+		static readonly uint m_magic = BitConverter.ToUInt32(Encoding.ASCII.GetBytes("GADP"), 0);
+		static System.Random m_random = new System.Random();
+	}
+}

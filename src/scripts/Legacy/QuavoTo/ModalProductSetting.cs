@@ -1,0 +1,166 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+using System.Collections.Generic;
+using System;
+
+namespace QuavoTo
+{
+  // 設定項目をプロローグごとに追加する
+  public class ModalProductSetting : GNUIModal
+  {
+    [SerializeField]
+    private Transform m_Content;
+    private bool downloadAssetFirstFlg = false;
+    List<GameObject> m_SettingObjList = new List<GameObject>();
+
+    public override void Init()
+    {
+      base.Init();
+      ClearObjects();
+      var dat = (DramaMasterData)Data["DramaMasterData"];
+    }
+
+    public override void ExecuteAfterOneFrame()
+    {
+      base.ExecuteAfterOneFrame();
+      LoadItems();
+    }
+
+    void ClearObjects()
+    {
+      foreach (GameObject tmp in m_SettingObjList)
+      {
+        GameObject.Destroy(tmp);
+      }
+      m_SettingObjList.Clear();
+    }
+
+    public override void Resume()
+    {
+      ClearObjects();
+      LoadItems();
+    }
+
+    void ResetPrologueProgress()
+    {
+      SingletonMonoBehaviour<UIManager>.Instance.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EPISODE_DATA_RESET"), "", () =>
+      {
+        // サーバに記録されたユーザの読了通知を取り消し
+        var prologueMetaData = (DramaMasterData)Data["DramaMasterData"];
+        if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, 1))
+        {
+          var data = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, 1);
+          if (data != null)
+          {
+            var gnui = GlobalSceneManager.ShowLoading(true);
+            SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryReset(data, () =>
+            {
+              if (gnui != null)
+              {
+                gnui.Hide();
+              }
+            }, () =>
+            {
+              if (gnui != null)
+              {
+                gnui.Hide();
+              }
+            });
+          }
+        }
+      }, () =>
+      {
+        return;
+      });
+    }
+
+    void DeleteDramaFile(){
+      SingletonMonoBehaviour<UIManager>.Instance.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("DRAMA_DATA_DELETE"), "", () =>
+      {
+        StartCoroutine(DeleteAssets());
+      }, () =>
+      {
+        return;
+      });
+    }
+
+    IEnumerator DeleteAssets(){
+      var gnui = GlobalSceneManager.ShowLoading(true);
+      GameManager.DeleteAssets(((DramaMasterData)Data["DramaMasterData"]).PackageName);
+      yield return new WaitForSeconds(0.5f);
+      if (gnui != null)
+      {
+        gnui.Hide();
+      }
+      Resume();
+    }
+
+    void LoadItems()
+    {
+      // ドラマ（プロローグか第何話か）
+      DramaMasterData dramaMasterData = (DramaMasterData)Data["DramaMasterData"];
+      if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dramaMasterData.DramaId, dramaMasterData.PrologueEpisodeId, 1))
+      {
+        var title = dramaMasterData.EpisodeList.Count > 1 ? SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PROLOGUE_RESET") : SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EPISODE_RESET");
+        AddSettingItem(title, "Items/SettingItems/ResetItem", () =>
+        {
+          ResetPrologueProgress();
+        });
+      }
+
+      AddLine();
+
+      if (GameManager.ExistAssets(dramaMasterData.PackageName))
+      {
+        AddSettingItem(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("DATA_DELETE"), "Items/SettingItems/DeleteItem", () =>
+        {
+          DeleteDramaFile();
+        });
+
+        AddLine();
+      }
+    }
+
+    void AddLine()
+    {
+      var __value = PrefabManager.LoadPrefab("Items/LineItem", m_Content);
+      m_SettingObjList.Add(__value);
+    }
+
+    void AddSettingItem(String title, String item = "Items/SettingItem", Action cb = null)
+    {
+      var data = new Dictionary<string, object>();
+      data["title"] = title;
+      data["OnClick"] = cb;
+      var __value = GNUIManager.LoadUIBase(item, m_Content, data);
+      m_SettingObjList.Add(__value.gameObject);
+    }
+
+    // toggleVar: the initial value of the toggle button.
+    // cb: callback funtion triggered when the toggle button's value changed.
+    void AddSettingItemToggle(String title, String item, bool toggleVar, Action<bool> cb = null)
+    {
+      var data = new Dictionary<string, object>();
+      var __value = GNUIManager.LoadUIBase(item, m_Content, data);
+      var tgl = __value.GetComponentInChildren<Toggle>();
+      tgl.isOn = toggleVar; // set initial value.
+      data["title"] = title;
+      data["OnClick"] = new Action(() =>
+      {
+        if (cb != null)
+        {
+          cb(tgl.isOn);
+        }
+      });
+      tgl.onValueChanged.AddListener(delegate(bool newVal)
+      {
+        if (cb != null)
+        {
+          cb(newVal);
+        }
+      });
+      m_SettingObjList.Add(__value.gameObject);
+    }
+  }
+}

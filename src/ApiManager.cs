@@ -76,7 +76,8 @@ namespace QuavoTo
 				request.Add(new MessagePackObject(analyticsTable));
 			}
             var body = new MessagePackObject(request);
-            var api = "https://game-api.example/api";
+            var server = System.Environment.GetEnvironmentVariable("QUAVOTO_SERVER");
+            var api = string.IsNullOrEmpty(server) ? "https://game-api.example/api" : server + "/api";
             network.RequestMsgPack(
                 api,
                 body,
@@ -152,7 +153,7 @@ namespace QuavoTo
             SendRequest(request.packed, 
                 res =>
                 {
-                    var responseData = ArchivedManifestResponse.Unpack(res);
+                    ArchivedManifestResponse.Unpack(res);
                     
                     if (cbSuccess != null) cbSuccess();
                 },

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
-using Tapjoy;
 
 namespace QuavoTo
 {
@@ -98,7 +97,7 @@ namespace QuavoTo
                     }
                 }
             }, delegate () {
-            }, showCancelButton: true);
+            });
         }
         /// <summary>
         /// ドラマデータ削除
@@ -108,7 +107,7 @@ namespace QuavoTo
             UIManager.Instance.ShowMessageModal(MasterDataManager.Instance.I18N("DRAMA_DATA_DELETE"), "", delegate () {
                 StartCoroutine(DeleteAssets());
             }, delegate () {
-            }, showCancelButton: true);
+            });
         }
 
         /// <summary>
@@ -131,7 +130,7 @@ namespace QuavoTo
         {
             UIManager.Instance.ShowMessageModal(MasterDataManager.Instance.I18N("DOWNLOAD_ALL_ASSET"), "", delegate () {
             }, delegate () {
-            }, showCancelButton: true);
+            });
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace QuavoTo
                     });
                 }, delegate () {
 
-                }, showCancelButton: true);
+                });
             }
             else
             {
@@ -139,7 +139,7 @@ namespace QuavoTo
                 }
             }, delegate ()
             {
-            }, showCancelButton: true);
+            });
         }
 
         /// <summary>

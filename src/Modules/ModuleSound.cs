@@ -130,17 +130,17 @@ namespace QuavoTo {
 			if (s2.voices.Count > 0 || s2.voiceStop){
 				AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);
 			}
-			foreach (var s in s2.voices) {
+			foreach (var v in s2.voices) {
 				if (!useExternalPlayer)
-					AudioManager.Play(m_sharedVoices.Load(s), voiceChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.VOICE, 0);
+					AudioManager.Play(m_sharedVoices.Load(v), voiceChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.VOICE, 0);
 			}
 			if (s2.soundEffectsStop){
 				if (!useExternalPlayer)
 					AudioManager.Stop(AudioGroup.GroupType.SFX, seChannel, 0);
 			}
-			foreach (var s in s2.soundEffects) {
+			foreach (var e in s2.soundEffects) {
 				if (!useExternalPlayer)
-					AudioManager.Play(m_sharedSfx.Load(s), seChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.SFX, 0);
+					AudioManager.Play(m_sharedSfx.Load(e), seChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.SFX, 0);
 			}
 		}
 		#endregion

@@ -89,7 +89,7 @@ namespace QuavoTo{
 					var a = new ImmediateState.QuakeEvent();
 					if (args.Count > 2) {
 						a.duration = Convert.ToSingle(args[0]);
-						a.type = (args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.VERTICAL : CameraManager.QUAKE_TYPE.HORIZONTAL);
+						a.type = (args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
 						a.strength = Convert.ToSingle(args[2]);
 					}
 					state.Immediate<ImmediateState>().quake = a;

@@ -421,7 +421,7 @@ namespace QuavoTo
                     for (int i = 0; i < ik.links.Length; ++i)
                     {
                         var link = ik.links[i];
-                        var limitMode = link.hasLimit ? MMDModel.ikLink.LimitMode.Hinge : MMDModel.ikLink.LimitMode.None;
+                        var limitMode = link.hasLimit ? MMDModel.ikLink.LimitMode.XYZ : MMDModel.ikLink.LimitMode.No;
                         if (link.hasLimit && Mathf.Abs(link.limitFrom.y) < 0.001f && Mathf.Abs(link.limitTo.y) < 0.001f
                             && Mathf.Abs(link.limitFrom.z) < 0.001f && Mathf.Abs(link.limitTo.z) < 0.001f)
                             limitMode = MMDModel.ikLink.LimitMode.X;

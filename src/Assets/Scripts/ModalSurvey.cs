@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using QuavoTo;
+using System.Collections.ObjectModel;
 
 namespace QuavoTo
 {

@@ -207,7 +207,7 @@ namespace QuavoTo
             // create screen if not exists
             if (!Instance.m_screens.ContainsKey(name))
             {
-                Instance.m_screens.Add(name, GNUIManager.LoadUIBase(name, Instance.m_ScreenObj));
+                Instance.m_screens.Add(name, GNUIManager.LoadUIBase(name, Instance.m_ScreenObj, null, false));
             }
 
             // change screen
@@ -236,7 +236,7 @@ namespace QuavoTo
             // create window if not exists
             if (!Instance.m_windows.ContainsKey(name))
             {
-                Instance.m_windows.Add(name, GNUIManager.LoadUIBase(name, Instance.m_windowObj));
+                Instance.m_windows.Add(name, GNUIManager.LoadUIBase(name, Instance.m_windowObj, null, false));
             }
 
             // change window
@@ -267,7 +267,7 @@ namespace QuavoTo
         public static GNUIBase ShowModal(string name, IDictionary<string, object> param = null,
             System.Action<IDictionary<string, object>> callback = null, bool hideOtherModals = true)
         {
-            var modal = (GNUIModal)GNUIManager.LoadUIBase(name, Instance.m_ModalObj);
+            var modal = (GNUIModal)GNUIManager.LoadUIBase(name, Instance.m_ModalObj, null, false);
             modal.HideOtherModals = hideOtherModals;
             return ShowModal(modal, param, callback);
         }
@@ -275,7 +275,7 @@ namespace QuavoTo
         public static GNUIBase ShowModal<T>(string name, IDictionary<string, object> param = null,
             System.Action<IDictionary<string, object>> callback = null, bool hideOtherModals = true) where T : GNUIBase
         {
-            var modal = (GNUIModal)GNUIManager.LoadUIBase<T>(name, Instance.m_ModalObj);
+            var modal = (GNUIModal)GNUIManager.LoadUIBase<T>(name, Instance.m_ModalObj, null, false);
             modal.HideOtherModals = hideOtherModals;
             return ShowModal(modal, param, callback);
         }
@@ -410,7 +410,7 @@ namespace QuavoTo
 
             if (!Instance.m_headers.ContainsKey(name))
             {
-                Instance.m_headers.Add(name, GNUIManager.LoadUIBase(pref, Instance.m_HeaderObj));
+                Instance.m_headers.Add(name, GNUIManager.LoadUIBase(pref, Instance.m_HeaderObj, null, false));
             }
 
             foreach (var header in Instance.m_headers)
@@ -446,7 +446,7 @@ namespace QuavoTo
 
             if (!Instance.m_footers.ContainsKey(name))
             {
-                Instance.m_footers.Add(name, GNUIManager.LoadUIBase(pref, Instance.m_FooterObj));
+                Instance.m_footers.Add(name, GNUIManager.LoadUIBase(pref, Instance.m_FooterObj, null, false));
             }
 
             foreach (var footer in Instance.m_footers)

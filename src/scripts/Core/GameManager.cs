@@ -143,7 +143,7 @@ namespace QuavoTo
             if (ResourcesProvider.provider == null)
             {
                 ResourcesProvider.provider = new GameResProvider();
-                ResourceMeta.SetProvider(ResourcesProvider.provider);
+                ResourceMeta.SetProvider(ResourcesProvider.provider as ResourceMeta.Provider);
             }
         }
 

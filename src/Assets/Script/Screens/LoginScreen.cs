@@ -144,7 +144,7 @@ namespace QuavoTo
                     {
                         // 言語セット成功時に
                         //ゲームログインへ
-                        GeniusLogin(OnLoginChainComplete);
+                        OnLoginChainComplete();
                     });
                 }
             });
@@ -324,7 +324,7 @@ namespace QuavoTo
                 { "allowHide", false }
             };
 
-            ModalList modal = GNUIManager.LoadUIBase<ModalList>(ModalName.MODAL_LIST, m_modalObj, param, true);
+            ModalList modal = (ModalList)GNUIManager.LoadUIBase<ModalList>(ModalName.MODAL_LIST, m_modalObj, param, true);
         }
 
         /// <summary>
@@ -351,7 +351,7 @@ namespace QuavoTo
 
             var param = new Dictionary<string, object>() { {"cbOk", cbOk }, { "message", message } };
 
-            ModalMessage modal = GNUIManager.LoadUIBase<ModalMessage>(ModalName.MODAL_MESSAGE, m_modalObj, param, true);
+            ModalMessage modal = (ModalMessage)GNUIManager.LoadUIBase<ModalMessage>(ModalName.MODAL_MESSAGE, m_modalObj, param, true);
         }
 
         /// <summary>

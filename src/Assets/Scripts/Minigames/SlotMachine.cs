@@ -24,7 +24,7 @@ namespace QuavoTo.Minigames
         TXT_GAINED_POINTS = "txtGainedPoints",
         LBL_TAP_TO_PLAY = "lblTapToPlay";
 
-        public Animation vfxWin,
+        public UnityEngine.Animation vfxWin,
         vfxFail;
 
         public Button btnPlay;
@@ -66,8 +66,8 @@ namespace QuavoTo.Minigames
                 }
             });
 
-            vfxWin = transform.Child<Animation>(VFX_WIN, true);
-            vfxFail = transform.Child<Animation>(VFX_FAIL, true);
+            vfxWin = transform.Child<UnityEngine.Animation>(VFX_WIN, true);
+            vfxFail = transform.Child<UnityEngine.Animation>(VFX_FAIL, true);
 
             vfxWin.gameObject.SetActive(false);
             vfxFail.gameObject.SetActive(false);
@@ -305,7 +305,7 @@ namespace QuavoTo.Minigames
 
                 if (SFX_OnPlay)
                 {
-                    AudioManager.Play(SFX_OnPlay);
+                    AudioManager.Play(SFX_OnPlay, "sfx", AudioManager.PlayMode.ONCE, AudioGroup.GroupType.SFX);
                 }
 
                 var calldata = await RequestResult(rType);

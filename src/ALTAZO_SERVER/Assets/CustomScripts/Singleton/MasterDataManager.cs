@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using MiniJSON;
 using MsgPack;
-using Personal.Core.IO;
 using QuavoTo;
 
 namespace QuavoTo
@@ -417,7 +416,7 @@ namespace QuavoTo
 
         void SaveI18nMaster(I18nMaster master)
         {
-            Personal.Core.IO.FileIOManager.Instance.WriteBinary(MasterDataManager.ToI18nMasterPath(master.LanguageId), master.Write);
+            FileIOManager.Instance.WriteBinary(MasterDataManager.ToI18nMasterPath(master.LanguageId), master.Write);
         }
 
         public bool ExistI18NKey(string key)

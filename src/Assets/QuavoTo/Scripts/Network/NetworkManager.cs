@@ -92,7 +92,8 @@ namespace QuavoTo
 				
 				var data = param.data;
 				var headers = new System.Collections.Generic.Dictionary<string, string> ();
-				var www = new WWW2("https://drama-api.example/oauth/token", data, headers);
+				var server = System.Environment.GetEnvironmentVariable("QUAVOTO_SERVER");
+				var www = new WWW2(string.IsNullOrEmpty(server) ? "https://drama-api.example/oauth/token" : server + "/oauth/token", data, headers);
 				yield return www.W3;
 				
 				while (!www.isDone) {

@@ -106,7 +106,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out int num))
                 {
                     var loading = GlobalSceneManager.ShowLoading(true);
-                    ApiManager.Instance.RequestDebugAssetGrant((int)MasterDataManager.AssetType.RUBY, num,
+                    ApiManager.Instance.RequestDebugAssetGrant((int)ASSET.RUBY, num,
                         () =>
                         {
                             if (loading != null) loading.Hide();
@@ -140,7 +140,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out int num))
                 {
                     var loading = GlobalSceneManager.ShowLoading(true);
-                    ApiManager.Instance.RequestDebugAssetGrant((int)MasterDataManager.AssetType.TICKET, num,
+                    ApiManager.Instance.RequestDebugAssetGrant((int)ASSET.TICKET, num,
                         () =>
                         {
                             if (loading != null) loading.Hide();

@@ -48,7 +48,7 @@ namespace QuavoTo
                 
                 var loading = GlobalSceneManager.ShowLoading();
                 SingletonMonoBehaviour<ApiManager>.Instance.RequestExchangeAsset(epmd
-                    , onSuccess: () =>
+                    , cbSuccess: () =>
                     {
                         if (loading != null) loading.Hide();
                         if (Data.ContainsKey("onActivity"))
@@ -57,7 +57,7 @@ namespace QuavoTo
                         }
                         GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EXCHANGE_COMPLETE"));
                     }
-                    , onFailed: () =>
+                    , cbFailed: () =>
                     {
                         if (loading != null) loading.Hide();
                         GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EXCHANGE_FAILED"));

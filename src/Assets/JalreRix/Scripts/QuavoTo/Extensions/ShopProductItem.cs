@@ -91,11 +91,11 @@ namespace QuavoTo
 
             var loading = GlobalSceneManager.ShowLoading();
             SingletonMonoBehaviour<PurchaseManager>.Instance.BuyConsumable(spmd.Sku
-                , onSuccess: () =>
+                , cbSuccess: () =>
                 {
                     if (loading != null) loading.Hide();
                     GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PURCHASE_COMPLETE")
-                        , onSubmit:() =>
+                        , cbOk:() =>
                         {
                             if (this.Data.ContainsKey("onActivity"))
                             {
@@ -104,7 +104,7 @@ namespace QuavoTo
                         });
                     
                 }
-                , onFailed: ()=>
+                , cbFailed: ()=>
                 {
                     if (loading != null) loading.Hide();
                     GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PURCHASE_FAILED"));
@@ -117,11 +117,11 @@ namespace QuavoTo
 
             var loading = GlobalSceneManager.ShowLoading();
             SingletonMonoBehaviour<ApiManager>.Instance.RequestDummyPurchase(spmd,
-                onSuccess: () =>
+                cbSuccess: () =>
                 {
                     if(loading != null) loading.Hide();
                     GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PURCHASE_COMPLETE")
-                        , onSubmit: () =>
+                        , cbOk: () =>
                         {
                             if (this.Data.ContainsKey("onActivity"))
                             {
@@ -129,7 +129,7 @@ namespace QuavoTo
                             }
                         });
                 },
-                onFailed: () =>
+                cbFailed: () =>
                 {
                     if (loading != null) loading.Hide();
                     GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PURCHASE_FAILED"));

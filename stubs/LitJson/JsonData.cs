@@ -39,13 +39,11 @@ namespace LitJson
 
         public static implicit operator JsonData(bool value) { return new JsonData(value); }
         public static implicit operator JsonData(int value) { return new JsonData(value); }
-        public static implicit operator JsonData(long value) { return new JsonData(value); }
         public static implicit operator JsonData(double value) { return new JsonData(value); }
         public static implicit operator JsonData(string value) { return new JsonData(value); }
 
         public static explicit operator bool(JsonData data) { return (bool)data.Get(JsonType.Boolean); }
         public static explicit operator int(JsonData data) { return (int)data.Get(JsonType.Int); }
-        public static explicit operator long(JsonData data) { return data.m_type == JsonType.Int ? (int)data.m_value : (long)data.Get(JsonType.Long); }
         public static explicit operator double(JsonData data) { return (double)data.Get(JsonType.Double); }
         public static explicit operator string(JsonData data) { return (string)data.Get(JsonType.String); }
 
@@ -58,12 +56,8 @@ namespace LitJson
             return m_value;
         }
 
-        public JsonType GetJsonType() { return m_type; }
-        public bool IsObject { get { return m_type == JsonType.Object; } }
-        public bool IsArray { get { return m_type == JsonType.Array; } }
         public bool IsString { get { return m_type == JsonType.String; } }
         public bool IsInt { get { return m_type == JsonType.Int; } }
-        public bool IsLong { get { return m_type == JsonType.Long; } }
         public bool IsDouble { get { return m_type == JsonType.Double; } }
         public bool IsBoolean { get { return m_type == JsonType.Boolean; } }
 
@@ -97,17 +91,10 @@ namespace LitJson
 
         public ICollection<string> Keys { get { return EnsureObject().Keys; } }
 
-        public int Count { get { return m_type == JsonType.Array ? m_array.Count : EnsureObject().Count; } }
-
         public JsonData this[string name]
         {
             get { return EnsureObject()[name]; }
             set { EnsureObject()[name] = value; }
-        }
-
-        public JsonData this[int index]
-        {
-            get { return EnsureArray()[index]; }
         }
 
         public string ToJson()

@@ -55,7 +55,7 @@ namespace QuavoTo
                     camera.gameObject.AddComponent<RuleFader>();
                 }
                 cameras.SetActive(true);
-                root.AddComponent<CanvasManager>();
+                Node("Canvas", root.transform).AddComponent<CanvasManager>();
                 root.AddComponent<GameUIManager>();
                 root.AddComponent<CharacterModule>();
                 root.AddComponent<SoundModule>();

@@ -39,6 +39,7 @@ namespace QuavoTo
 
 		public static int Width { get { return m_width; } }
 		public static int Height { get { return m_height; } }
+		public static CanvasData Data { get { return m_canvas; } }
 
 		public static Vector2 CameraPos
 		{

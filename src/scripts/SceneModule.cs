@@ -170,10 +170,12 @@ namespace QuavoTo
 							{
 								c.animation = kv.Value;
 								c.animationLoop = true;
+								continue;
 							}
 							else if (kv.Key == "flip")
 							{
 								c.flip = ParseBool(kv.Value, true);
+								continue;
 							}
 							else if (c.location.ParseKey(kv.Key, kv.Value))
 							{

@@ -442,6 +442,16 @@ namespace QuavoTo.GameServer
                     {
                         Save(u, p, Math.Max(1, Int(p, "chapter_id")), 1);
                     }
+                    else if (Int(p, "chapter_id") > (int)opened["chapter_id"])
+                    {
+                        // the next chapter opens for a ticket
+                        if (u.Ticket < 1)
+                        {
+                            throw new ApiError("not enough tickets");
+                        }
+                        u.Ticket--;
+                        Save(u, p, Int(p, "chapter_id"), 1);
+                    }
                     return true;
                 case "050009":
                     Save(u, p, Math.Max(1, Int(p, "chapter_id")), 0);

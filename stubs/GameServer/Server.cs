@@ -19,6 +19,8 @@ namespace QuavoTo.GameServer
         Thread thread;
 
         public string BaseAddress { get; private set; }
+        // The operator's analytics switch: when off, a call carrying analytics is answered X-analytics: 0.
+        public bool Analytics { get; set; } = true;
         internal Api Api { get; private set; }
 
         // port 0 picks a free loopback port; dataFolder defaults to the data folder beside the program.
@@ -183,7 +185,7 @@ namespace QuavoTo.GameServer
             var headers = new Dictionary<string, string>();
             if (req.Headers["X-analytics"] != null)
             {
-                headers["X-analytics"] = "1";
+                headers["X-analytics"] = Analytics ? "1" : "0";
             }
             if (user == null || items == null)
             {

@@ -33,6 +33,12 @@ public static class Game
     {
         Server.ToString();
         StandIn.Reset();
+        // The game's statics outlive the player's objects (a real process would start anew): the scenes being loaded,
+        // the scene responders (destroyed without OnDestroy) and the modal-hiding override an open shop sets.
+        var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        ((System.Collections.IDictionary)typeof(GlobalSceneManager).GetField("m_loadingScenes", statics).GetValue(null)).Clear();
+        typeof(GlobalSceneManager).GetField("m_responders", statics).SetValue(null, null);
+        GlobalSceneManager.overrideBackHidingModals = GlobalSceneManager.HidingModalsOverride.DISABLED;
         StandIn.RealTime = false;
         StandIn.IsDebugBuild = debugBuild;
         StandIn.DataFolder = Path.Combine(Path.GetTempPath(), "quavoto-tests", Guid.NewGuid().ToString("N"));

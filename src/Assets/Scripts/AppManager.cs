@@ -71,7 +71,7 @@ namespace QuavoTo
 
             pause = pauseStatus;
 
-            if(SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.IsPlayed)
+            if(pauseStatus && SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.IsPlayed)
             {
                 SingletonMonoBehaviour<AdManager>.Instance.ShowAdData("back");
             }

@@ -26,7 +26,7 @@ namespace QuavoTo
         static bool m_keyCtrl;
 
         /// <summary>キャンバスデータ</summary>
-        CanvasData m_canvas;
+        CanvasData m_canvas { get { return CanvasManager.Data; } }
 
         // event
 
@@ -426,7 +426,7 @@ namespace QuavoTo
                             var canvasURL = msg.GetArg<string>("canvasURL", "");
                             if (string.IsNullOrEmpty(canvasURL))
                             {
-                                CanvasManager.Load(m_canvas);
+                                if (m_canvas != null && CanvasManager.Instance != null) CanvasManager.Load(m_canvas);
                                 canvasURL = null;
                             }
                             GameManager.Instance.StartWithScript(str, canvasURL, msg.GetArg<int>("command", 0), 1);
@@ -508,13 +508,16 @@ namespace QuavoTo
 
                 //疎通確認
                 case "Ping":
-                    return RequestResult(requestID, result: "Pong");
+                    return RequestResult(requestID, result: "\"Pong\"");
 
                 //テスト
                 case "Test":
                     break;
+
+                default:
+                    return RequestResult(requestID, error: "unknown command: " + msg.cmd);
             }
-            return null;
+            return RequestResult(requestID);
         }
 
         public static bool ShiftButton {

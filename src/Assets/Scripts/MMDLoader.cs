@@ -295,7 +295,7 @@ namespace QuavoTo
                     material.SetVector("_SpecularColor", new Vector4(specularColor.x, specularColor.y, specularColor.z, specularCoeff));
                     if (texIndex >= 0 && textures[texIndex]!=null)
                     {                       
-                        textures[texIndex].wrapModeU = textures[texIndex].wrapModeW = TextureWrapMode.Repeat;
+                        textures[texIndex].wrapModeU = textures[texIndex].wrapModeV = TextureWrapMode.Repeat;
                         material.SetTexture("_MainTex", textures[texIndex]);
                     }
                     Texture2D toonTex = null;

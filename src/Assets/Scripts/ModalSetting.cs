@@ -53,7 +53,7 @@ namespace QuavoTo {
             AddLine();
             AddSettingItem(MasterDataManager.Instance.I18N("PRIVACY_POLICY_TITLE"), "Items/SettingItems/PrivacyPolicyItem", () => { Application.OpenURL("https://www.studio.example/en/privacy-poilicy"); });
             AddLine();
-            AddSettingItem(MasterDataManager.Instance.I18N("CONTACT_TITLE"), "items/SettingItems/ContactItem", () => { Application.OpenURL("https://support.studio.example/?user_id=" + UserDataManager.Instance.UserStatus.identifier); });
+            AddSettingItem(MasterDataManager.Instance.I18N("CONTACT_TITLE"), "Items/SettingItems/ContactItem", () => { Application.OpenURL("https://support.studio.example/?user_id=" + UserDataManager.Instance.UserStatus.identifier); });
             AddLine();
 
 

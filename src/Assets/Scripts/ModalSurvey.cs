@@ -92,7 +92,7 @@ namespace QuavoTo
             }
             Transform transform = Instantiate(m_baseItem, default(Vector3), default(Quaternion), m_content);
             transform.Child<Text>(ITEM_LABEL).text = label;
-            transform.GetComponentsInChildren<Toggle>().ForEach((Toggle t) =>
+            transform.GetComponentsInChildren<Toggle>(true).ForEach((Toggle t) =>
             {
                 t.name = name;
                 var quitEntry = new EventTrigger.Entry();

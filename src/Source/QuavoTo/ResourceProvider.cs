@@ -174,7 +174,7 @@ class GameResProvider : ResourcesProvider, ResourceMeta.Provider
 
         string path;
 
-        if (GameManager.Instance.Engine != null)
+        if (GameManager.Instance.Engine != null && GameManager.Instance.Engine.Manifest != null)
         {
             var asset = GameManager.Instance.Engine.Manifest.GetAsset(name);
             if (asset != null)

@@ -276,7 +276,7 @@ namespace QuavoTo
                             if(curve.keys.Length != 0 && (curve.keys[curve.keys.Length - 1].value < 0.5f) != enabled)
                             {
                                 // do to one curve one value so that no smooth blending occurs
-                                curve.AddKey(frameNumber - 1.0f/30.0f/10.0f, enabled ? 0 : 1);
+                                curve.AddKey(frameNumber - 1.0f/30.0f/10.0f, enabled ? 1 : 0);
                             }
                             curve.AddKey(frameNumber, enabled ? 0 : 1);
                         }
@@ -395,7 +395,7 @@ namespace QuavoTo
 				result.Add(new KeyValuePair<float, float>(
 					vmdFrame.time,
 					vmdFrame.posRot[idx]));
-                if (!vmdFrame.IsLinear(idx) && i + 1 < vmdFrames.Count)
+                if (i + 1 < vmdFrames.Count && !vmdFrames[i + 1].IsLinear(idx))
                 {
                     // need extra keyframes for bezier curves
                     var nextFrame = vmdFrames[i + 1];
@@ -422,7 +422,7 @@ namespace QuavoTo
                 result.Add(new KeyValuePair<float, Quaternion>(
                     vmdFrame.time,
                     vmdFrame.rot));
-                if (!vmdFrame.IsLinear(3) && i + 1 < vmdFrames.Count)
+                if (i + 1 < vmdFrames.Count && !vmdFrames[i + 1].IsLinear(3))
                 {
                     // need extra keyframes for bezier curves
                     var nextFrame = vmdFrames[i + 1];
@@ -502,7 +502,7 @@ namespace QuavoTo
             for (int i = 0; i < numChars; ++i)
                 characters[i] = bytes[i];
 
-            characters = Encoding.Convert(Encoding.GetEncoding(932), Encoding.UTF8, characters);
+            characters = Encoding.Convert(CodePagesEncodingProvider.Instance.GetEncoding(932), Encoding.UTF8, characters);
             return Encoding.UTF8.GetString(characters).Replace("\n", "");
         }
 

@@ -255,7 +255,7 @@ namespace QuavoTo
             foreach (var asset in assets)
             {
                 string url = ipaddress + "/" + asset.Path;
-                string path = ToDramaAssetPath(asset.Path, packageName);
+                string path = ToDramaAssetPath(asset.Hash, packageName);
                 var cond = new Dictionary<string, object>
                 {
                     {"retry", 3},
@@ -364,6 +364,7 @@ namespace QuavoTo
                     s.Serial = data.Serial;
                     s.Version = data.Version;
                     s.Point = data.ChapterId - 1;
+                    s.HistoryTextIDs?.Clear();
                     WriteData(s);
                     if (s.CommandId == 1)
                     {
@@ -557,12 +558,7 @@ namespace QuavoTo
                 return null;
             }
 
-            int epIdx = LoadedSaveData.StoryId - 1;
-            if (epIdx < 0 || epIdx >= this.engine.Manifest.Episodes.Count)
-            {
-                return null;
-            }
-            return this.engine.Manifest.Episodes[epIdx];
+            return this.engine.Manifest.Episodes.FirstOrDefault(e => e.EpisodeId == LoadedSaveData.StoryId);
         }
 
         private List<AssetManifest> GetAllOtherAssets()
@@ -600,20 +596,8 @@ namespace QuavoTo
                 return null;
             }
 
-            int epIdx = LoadedSaveData.StoryId - 1;
-            if (epIdx < 0 || epIdx >= this.engine.Manifest.Episodes.Count)
-            {
-                return null;
-            }
-
-            EpisodeManifest episodeManifest = this.engine.Manifest.Episodes[epIdx];
-
-            int chapIdx = LoadedSaveData.ChapterId - 1;
-            if (chapIdx < 0 || chapIdx >= episodeManifest.Chapters.Count)
-            {
-                return null;
-            }
-            return episodeManifest.Chapters[chapIdx];
+            EpisodeManifest episodeManifest = this.GetEpisodeManifest();
+            return episodeManifest?.Chapters.FirstOrDefault(c => c.ChapterId == LoadedSaveData.ChapterId);
         }
 
         IEnumerator _DownloadAssetAndStart()
@@ -978,7 +962,7 @@ namespace QuavoTo
 
             foreach (var resource in resources)
             {
-                var path = ToDramaAssetPath(resource.Hash, LoadedDramaData.PackageName);
+                var path = ToDramaAssetPath(resource.Hash);
                 var cond = new Dictionary<string, object>
                 {
                     {"s3_encryption_key", resource.EncryptionKey},

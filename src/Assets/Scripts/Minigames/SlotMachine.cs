@@ -173,6 +173,7 @@ namespace QuavoTo.Minigames
         private async Task<PlayResult> RequestResult(ResultType rType = ResultType.REMOTE)
         {
             PlayResult result = default(PlayResult);
+            result.canPlay = true;
 
             switch (rType)
             {

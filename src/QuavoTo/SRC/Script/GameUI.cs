@@ -79,8 +79,7 @@ namespace QuavoTo
             }
 			else
 			{
-                if (automode) 
-                    automode.isOn = false;
+                this.GetElements<Toggle>().ForEach( T => T.isOn = false);
 				this.GetElements<Button>().ForEach( B => 
 					B.gameObject.SetActive(true));
 			}

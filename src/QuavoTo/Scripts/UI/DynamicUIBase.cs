@@ -72,7 +72,7 @@ namespace QuavoTo
             string name = btn.transform.name.Substring(ButtonPrefix.Length);
 
             if (name.Left(UrlPrefix.Length) == UrlPrefix) { Application.OpenURL(name.Substring(UrlPrefix.Length)); }
-            if (name.Left(TransitionSufix.Length) == TransitionSufix) { ScreenChange(name.Substring(TransitionSufix.Length)); }
+            else if (name.Left(TransitionSufix.Length) == TransitionSufix) { ScreenChange(name.Substring(TransitionSufix.Length)); }
             else { Invoke(name, 0); }
         }
         public void ClearMapping()

@@ -295,7 +295,7 @@ namespace QuavoTo.V1
                         var screenState = SceneStateManager.GetState();
                         screenState.ClearImmediate();
                     }
-                    if (GameManager.Instance.LoadedSaveData != null && GameManager.Instance.LoadedSaveData.HistoryTextIDs != null)
+                    if (CommandId >= startCommand && GameManager.Instance.LoadedSaveData != null && GameManager.Instance.LoadedSaveData.HistoryTextIDs != null)
                         GameManager.Instance.LoadedSaveData.HistoryTextIDs.Add(CommandId);
                     ++CommandId;
                 }

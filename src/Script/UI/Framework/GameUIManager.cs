@@ -328,29 +328,55 @@ namespace QuavoTo
             ModalScrolledText.Show(log ?? "");
         }
 
-        /// <summary>Asks for the player's nickname and waits until the input closes.</summary>
+        /// <summary>
+        /// Asks for the player's nickname until a valid one is saved or the input is cancelled: a bad one
+        /// (StringUtil.NickNameValidae) gets the game's message and the question again.
+        /// </summary>
         public static IEnumerator OpenInputNickName(bool cancellable = true)
         {
-            bool done = false;
             int maxSize = SingletonMonoBehaviour<MasterDataManager>.Instance.GetIntConstant("max_name_size", 10);
-            string current = GameManager.Instance.PlayerName;
-            if (string.IsNullOrEmpty(current))
+            while (true)
             {
-                current = SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.DefaultName ?? "";
-            }
-            var param = new Dictionary<string, object>
-            {
-                { "title", "" },
-                { "message", SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("SETTING_NAME") },
-                { "defaultValue", current },
-                { "validateFunc", (Func<string, bool>)(name => StringUtil.NickNameValidae(name, maxSize)) },
-                { "cbOk", (Action<string>)(name => SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(name)) },
-                { "allowHide", cancellable },
-            };
-            ShowModal<ModalInput>(ModalName.MODAL_INPUT, param, _ => done = true, true);
-            while (!done)
-            {
-                yield return null;
+                bool done = false;
+                string entered = null;
+                string current = GameManager.Instance.PlayerName;
+                if (string.IsNullOrEmpty(current))
+                {
+                    current = SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.DefaultName ?? "";
+                }
+                var param = new Dictionary<string, object>
+                {
+                    { "title", "" },
+                    { "message", SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("SETTING_NAME") },
+                    { "defaultValue", current },
+                    { "cbOk", (Action<string>)(name => entered = name) },
+                    { "allowHide", cancellable },
+                };
+                ShowModal<ModalInput>(ModalName.MODAL_INPUT, param, _ => done = true, true);
+                while (!done)
+                {
+                    yield return null;
+                }
+                if (entered == null)
+                {
+                    yield break;
+                }
+                if (StringUtil.NickNameValidae(entered, maxSize))
+                {
+                    SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(entered);
+                    yield break;
+                }
+                string message = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("INVALID_NICKNAME");
+                if (message.Contains("{0}"))
+                {
+                    message = string.Format(message, maxSize);
+                }
+                bool closed = false;
+                Instance.ShowMessageModal(message, "", () => closed = true);
+                while (!closed)
+                {
+                    yield return null;
+                }
             }
         }
 

@@ -22,7 +22,7 @@ public class FadeScreenUI : GNUIGameWindow {
 	}
 
 	void OnDestroy(){
-		iTween.StopByName ("screenFade");
+		iTween.StopByName (gameObject, "screenFade");
 	}
 
 	void SetAlpha(float alpha) {

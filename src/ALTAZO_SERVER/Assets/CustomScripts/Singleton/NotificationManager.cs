@@ -18,7 +18,7 @@ namespace QuavoTo
         {
         }
 
-        public void Notify(string _body, string _title, long delay, int notificationID)
+        public void Notify(string _title, string _body, long delay, int notificationID)
         {
             AndroidLocalNotification.SendNotification(notificationID, delay * 1000, _title, _body);
         }

@@ -74,7 +74,7 @@ namespace QuavoTo
 
         public void OnEpisode()
         {
-            UIManager.ChangeWindow(WindowName.EPISODE_PAGE);
+            UIManager.OpenEpisodePage(MasterDataManager.Instance.GetDramaMasterData((int)Data["drama_id"]).EpisodeList[0].EpisodeId);
         }
 
         public void OnSetting()

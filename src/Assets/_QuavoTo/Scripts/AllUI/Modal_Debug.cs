@@ -211,11 +211,11 @@ namespace QuavoTo
         {
             if (GameManager.Instance.IsInGame)
             {
-                GameUIManager.ShowModal<ModalDebug>(ENGINE_V1_COMPONENT.IN_GAME_SETTINGS_DEBUG_UI);
+                GameUIManager.ShowModal<ModalDebug>(ModalName.MODAL_DEBUG);
                 return;
             }
 
-            UIManager.ShowModal<ModalDebug>(ENGINE_V1_COMPONENT.IN_GAME_SETTINGS_DEBUG_UI);
+            UIManager.ShowModal<ModalDebug>(ModalName.MODAL_DEBUG);
         }
 
     }

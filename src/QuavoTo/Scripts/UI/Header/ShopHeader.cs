@@ -9,7 +9,7 @@ namespace QuavoTo {
         private Transform ShopHeaderContent;
 
         public static ShopHeader instance;
-        public static ShopHeader Instance;
+        public static ShopHeader Instance { get { return instance; } }
         public static List<Transform> ParentTree = new List<Transform>();
 
         void Awake() {
@@ -28,7 +28,7 @@ namespace QuavoTo {
         }
 
         public static void Show(Transform container) {
-            if (Instance == null) {
+            if (Instance == null || !Instance.gameObject.activeSelf) {
                 GNUIManager.LoadUIBase<ShopHeader>(ENGINE_V1_COMPONENT.SHOP_HEADER, container);
                 return;
             }

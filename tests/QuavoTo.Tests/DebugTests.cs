@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using QuavoTo;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class DebugTests : IDisposable
+{
+    readonly TextWriter m_console = Console.Out;
+    readonly StringWriter m_out = new StringWriter();
+
+    public DebugTests()
+    {
+        // The game-server stand-in prints what it receives: keep it to read back.
+        Console.SetOut(TextWriter.Synchronized(m_out));
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_console);
+    }
+
+    // A first start (debug build or not) through the first episode's start, then the main menu and its settings
+    // (what the footer's settings tab opens).
+    static void StartInSettings(bool debugBuild)
+    {
+        Game.Begin(debugBuild: debugBuild);
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        Game.Click("BtnSelect");
+        Game.Until(() => GameManager.Instance.IsInGame && UserDataManager.Instance.UserLocal.IsPlayed, "the first episode");
+        AppManager.Instance.GoToMainScene();
+        Game.Until(() => GlobalSceneManager.Instance.IsMainScene() && Game.Shows("BtnPlay"), "the main menu");
+        StandIn.RunFor(0.5f);
+        UIManager.ShowModal(ModalName.MODAL_SETTING);
+        Game.Until(() => Game.Shows("Instagram"), "the settings");
+    }
+
+    // Taps the setting item with that title.
+    static bool ClickItem(string title)
+    {
+        var label = UnityEngine.Object.FindObjectsOfType<Text>().LastOrDefault(t => t.text == title && t.gameObject.activeInHierarchy);
+        if (label == null)
+        {
+            return false;
+        }
+        label.GetComponentInParent<Button>().onClick.Invoke();
+        StandIn.RunFor(0.5f);
+        return true;
+    }
+
+    [Fact]
+    public void GrantThroughTheDebugModalUpdatesTheBalance()
+    {
+        StartInSettings(true);
+        Assert.True(ClickItem("Debug Options"));
+        Game.Until(() => Game.Shows("Ruby付与"), "the debug modal");
+        int rubies = UserDataManager.Instance.UserStatus.Ruby;
+
+        // an empty amount cannot be sent
+        Assert.True(ClickItem("Ruby付与"));
+        Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", ""));
+        Assert.False(UnityEngine.UI.StandInConsole.Click("BtnOnOk"));
+        Game.Click("BtnOnCancel");
+
+        Assert.True(ClickItem("Ruby付与"));
+        Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", "100"));
+        Game.Click("BtnOnOk");
+        Game.Until(() => UserDataManager.Instance.UserStatus.Ruby == rubies + 100, "the new balance");
+        Assert.Contains("[012003 050001", m_out.ToString());
+        Assert.Single(m_out.ToString().Split('\n'), l => l.Contains("[012003"));
+        Game.Until(() => Game.Shows("NumText [Text] \"" + (rubies + 100) + "\""), "the header's balance");
+    }
+
+    [Fact]
+    public void DebugOptionsStayHiddenWhenNotADebugBuild()
+    {
+        StartInSettings(false);
+        Assert.False(Game.Shows("Debug Options"));
+        Assert.False(DebugManager.Instance.ShowDebugInfo);
+    }
+
+    [Fact]
+    public void DeletingTheCacheMakesTheNextEpisodeDownloadAgain()
+    {
+        StartInSettings(true);
+        string cache = Application.temporaryCachePath;
+        Assert.True(Directory.Exists(Path.Combine(cache, "assets")));
+        Assert.True(ClickItem("Debug Options"));
+        Game.Until(() => Game.Shows("Delete Cache Files"), "the debug modal");
+        Assert.True(ClickItem("Delete Cache Files"));
+        StandIn.RunFor(1);
+        Assert.False(Directory.Exists(cache) && Directory.EnumerateFileSystemEntries(cache).Any());
+
+        int before = m_out.ToString().Length;
+        AppManager.Instance.StartLastEpisode();
+        Game.Until(() => m_out.ToString().Substring(before).Contains("GET /files/jp.quavoto.drama/ep1/ch1.txt"), "the episode downloaded again");
+        Game.Until(() => Directory.Exists(Path.Combine(cache, "assets")), "the cache filled again");
+    }
+}

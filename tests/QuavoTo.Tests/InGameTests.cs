@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using QuavoTo;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The player's controls around a running episode (chapter 1 of the game-server stand-in's drama): auto, fast-forward,
+/// backlog, pause, nickname, the in-game menu and settings, reset, chapter list and command list.
+/// </summary>
+public class InGameTests
+{
+    const string Line1 = "A quiet morning. Sunlight comes in through the curtains.";
+    const string Line2 = "Good morning, Mika! You are up early today.";
+    const string Line3 = "I was thinking we could go to the sea. What do you say?";
+
+    // A new player, past the language choice and the nickname input, at chapter 1's first line.
+    static void Play()
+    {
+        Game.Begin();
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        Game.Click("BtnSelect");
+        Game.Until(() => Game.Shows("m_inputField"), "the nickname input");
+        Assert.True(StandInConsole.Type("m_inputField", "Mika"));
+        Game.Click("BtnOnOk");
+        Game.Until(() => Text().Contains(Line1), "the first line");
+    }
+
+    // The line the text box shows ("" while it is hidden).
+    static string Text()
+    {
+        GameTextUI box = GameUIManager.Instance.GameText;
+        return box != null && box.gameObject.activeInHierarchy ? box.context.text : "";
+    }
+
+    // A tap on the middle of the screen (the console's `tap`).
+    static void Tap()
+    {
+        typeof(Input).GetMethod("Tap", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { new Vector2(Screen.width / 2f, Screen.height / 2f) });
+        StandIn.RunFor(0.5f);
+    }
+
+    // Clicks the active button whose label starts with label (menu and list entries share one object name).
+    static void ClickLabel(string label)
+    {
+        StandIn.RunFor(0.5f);
+        foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>())
+        {
+            Text t = b.GetComponentInChildren<Text>();
+            if (b.gameObject.activeInHierarchy && b.interactable && t != null && t.text.StartsWith(label, StringComparison.Ordinal))
+            {
+                b.onClick.Invoke();
+                StandIn.RunFor(0.5f);
+                return;
+            }
+        }
+        Assert.Fail("no button " + label + " on\n" + StandInConsole.Screen());
+    }
+
+    // Runs action, then frames until the game or the server stand-in (it answers on its own thread) prints expected.
+    static void Prints(string expected, Action action)
+    {
+        TextWriter console = Console.Out;
+        var printed = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(printed));
+        try
+        {
+            action();
+            Game.Until(() => printed.ToString().Contains(expected), expected);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+    }
+
+    [Fact]
+    public void AutoGoesOnWithoutTapsAndStopsOnATapAndAtAChoice()
+    {
+        Play();
+        int accelerate = 0, stops = 0;
+        GameUIManager.Instance.OnDramaAccelerate.AddListener(() => accelerate++);
+        GameUIManager.Instance.OnDramaAccelerateStops.AddListener(() => stops++);
+        Game.Click("TogOnAutoMode");
+        Assert.Equal(1, accelerate);
+        Assert.False(Game.Shows("BtnOnMenu"));
+        Game.Until(() => Text().Contains(Line2), "auto to go on to the next line");
+
+        Tap();
+        Assert.True(stops > 0);
+        Assert.Contains("TogOnAutoMode [Toggle] off", StandInConsole.Screen());
+        StandIn.RunFor(8f);
+        Assert.Contains(Line3, Text());
+
+        Game.Click("TogOnAutoMode");
+        Game.Until(() => Game.Shows("Choice1"), "the choice");
+        StandIn.RunFor(8f);
+        Assert.True(Game.Shows("Choice1") && Game.Shows("BtnOnMenu"));
+        Assert.Contains("TogOnAutoMode [Toggle] off", StandInConsole.Screen());
+    }
+
+    [Fact]
+    public void FastForwardSkipsToTheChoiceAndOneClickSkipsOnAfterIt()
+    {
+        Play();
+        Game.Click("TogOnFastFoward");
+        Game.Until(() => Game.Shows("Choice1"), "the choice");
+        Assert.Contains("TogOnFastFoward [Toggle] off", StandInConsole.Screen());
+
+        Game.Click("Choice1");
+        Game.Until(() => Text().Contains("Really? Then let's hurry!"), "the chosen branch");
+        Game.Click("TogOnFastFoward");
+        Game.Until(() => Text().Contains("Count me in!"), "the lines after the choice", 5);
+    }
+
+    [Fact]
+    public void BacklogListsTheLinesReadWithSpeakersAndTheNickname()
+    {
+        Play();
+        Tap();
+        Game.Until(() => Text().Contains(Line2), "the second line");
+        Tap();
+        Game.Until(() => Text().Contains(Line3), "the third line");
+
+        Game.Click("BtnOnStory");
+        var lines = UnityEngine.Object.FindObjectOfType<ModalScrolledText>().GetComponentsInChildren<Text>()
+            .Where(t => t.transform.parent.name.StartsWith("Line")).Select(t => t.text.Replace("  ", " ").Trim()).ToList();
+        Assert.Equal(new[] { Line1, "Aoi: " + Line2 }, lines);
+
+        Game.Click("BtnClose");
+        Tap();
+        Game.Until(() => Game.Shows("Choice1"), "the choice after the third line");
+    }
+
+    [Fact]
+    public void PauseHidesTheTextBoxUntilATapThatDoesNotAdvance()
+    {
+        Play();
+        Game.Click("BtnOnPause");
+        Assert.True(GameUIManager.Instance.Paused);
+        Assert.False(Game.Shows(Line1));
+
+        Tap();
+        Assert.False(GameUIManager.Instance.Paused);
+        Assert.Contains(Line1, Text());
+        Tap();
+        Game.Until(() => Text().Contains(Line2), "the next line");
+    }
+
+    [Fact]
+    public void NicknameInputRefusesABadNameWithTheGameMessageAndSavesAGoodOne()
+    {
+        Game.Begin();
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        Game.Click("BtnSelect");
+        Game.Until(() => Game.Shows("m_inputField"), "the nickname input before the first line");
+        Assert.True(StandInConsole.Type("m_inputField", ""));
+        Game.Click("BtnOnOk");
+        Game.Until(() => Game.Shows("Please enter a valid name."), "the game's message");
+        Assert.Equal("", Text());
+        Game.Click("ok");
+
+        Game.Until(() => Game.Shows("m_inputField"), "the nickname input again");
+        Assert.True(StandInConsole.Type("m_inputField", "Mika"));
+        Prints("050015", () => Game.Click("BtnOnOk"));
+        Game.Until(() => Text().Contains(Line1), "the first line");
+        Tap();
+        Game.Until(() => Text().Contains(Line2), "the line with the nickname");
+
+        Game.Click("BtnOnMenu");
+        ClickLabel("User settings");
+        ClickLabel("Name");
+        Assert.True(StandInConsole.Type("m_inputField", "Ren"));
+        Game.Click("BtnOnOk");
+        Game.Click("BtnHide");
+        Assert.Contains("Good morning, Ren!", GameManager.Instance.GetHistoryLog() + Text());
+    }
+
+    [Theory]
+    [InlineData("Mika", true)]
+    [InlineData("  Ren ", true)]
+    [InlineData("", false)]
+    [InlineData("   ", false)]
+    [InlineData("ABCDEFGHIJ", true)]
+    [InlineData("ABCDEFGHIJK", false)]
+    [InlineData("👩‍👩‍👧‍👦 Aoi", true)]
+    [InlineData("Ao\ni", false)]
+    public void NicknameRules(string name, bool valid)
+    {
+        Assert.Equal(valid, StringUtil.NickNameValidae(name, 10));
+    }
+
+    [Fact]
+    public void SettingsChangeAndKeepVolumesOpacityAndAutoSpeedAndHomeLeavesTheEpisode()
+    {
+        Play();
+        Game.Click("BtnOnMenu");
+        ClickLabel("Settings");
+        Slider Find(string name) => UnityEngine.Object.FindObjectOfType<InGameSettingsModal>().GetComponentsInChildren<Slider>().First(s => s.name == name);
+        Find("BGMVolume").value = 0.3f;
+        Find("VoiceVolume").value = 0.8f;
+        Find("TextBackgroundAlpha").value = 0.2f;
+        Find("AutoModeSpeed").value = 1f;
+        Assert.Equal(0.3f, AudioManager.GetVolume(AudioGroup.GroupType.BGM), 3);
+        Assert.Equal(2f, AudioManager.GetVolume(AudioGroup.GroupType.VOICE), 3);
+        Assert.Equal(0.2f, GameUIManager.Instance.GameText.textbg.color.a, 3);
+        Assert.Equal(1f, GameManager.Instance.AutoModeWaitMin, 3);
+        Game.Click("BtnClose");
+
+        UserDataManager.Instance.LoadUserLocalData();
+        UserLocalData kept = UserDataManager.Instance.UserLocal;
+        Assert.Equal(new[] { 0.3f, 2f, 0.2f, 1f }, new[] { kept.BGMVolume, kept.VoiceVolume, kept.DialogBoxAlpha, kept.AutoDialogSpeed });
+
+        Game.Click("BtnOnMenu");
+        ClickLabel("Settings");
+        Game.Click("BtnHome");
+        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("MainScene") && !GameManager.Instance.IsInGame, "the main menu");
+    }
+
+    [Fact]
+    public void ResetEpisodeAsksThenRestartsAtTheFirstLine()
+    {
+        Play();
+        Tap();
+        Tap();
+        Tap();
+        Game.Until(() => Game.Shows("Choice1"), "the choice");
+        Game.Click("Choice1");
+        Game.Until(() => Text().Contains("Really?"), "the chosen branch");
+
+        Game.Click("BtnOnMenu");
+        ClickLabel("Reset episode");
+        Assert.True(Game.Shows("Reset this episode's progress?"));
+        Prints("050006", () => Game.Click("ok"));
+        Game.Until(() => Text().Contains(Line1), "the first line again");
+        Assert.Equal(4, GameManager.Instance.ActiveThread.CommandId);
+        Assert.Equal("", GameManager.Instance.GetHistoryLog());
+        Assert.False(Game.Shows("m_inputField"));
+    }
+
+    [Fact]
+    public void ChapterListJumpsToTheChosenChapter()
+    {
+        Play();
+        GameUIManager.ShowModal(ModalName.MODAL_CHAPTER_LIST, null, null, true);
+        ClickLabel("Chapter 2");
+        Game.Until(() => Text().Contains("Maybe next time we can go to the sea together."), "chapter 2's first line");
+        Assert.Equal(2, GameManager.Instance.LoadedSaveData.ChapterId);
+    }
+
+    [Fact]
+    public void CommandListResumesAtTheChosenCommand()
+    {
+        Play();
+        var list = new GameObject("ModalCommandList");
+        list.transform.SetParent(GameUIManager.Instance.ModalWrap, false);
+        GameUIManager.ShowModal(list.AddComponent<ModalCommandList>());
+        ClickLabel("ID : 9 ");
+        Game.Until(() => Text().Contains(Line3), "the chosen command's line");
+        Assert.Equal(9, GameManager.Instance.ActiveThread.CommandId);
+        Assert.DoesNotContain("Good morning", GameManager.Instance.GetHistoryLog());
+    }
+}

@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using System.Linq;
+using QuavoTo;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MainMenuTests : System.IDisposable
+{
+    // Statics StandIn.Reset cannot clear, left for the next test: GlobalSceneManager's table of scenes being loaded (a
+    // test that ended during a load would make the next wait for ever) and the modal-hiding override an open shop sets.
+    public void Dispose()
+    {
+        GlobalSceneManager.overrideBackHidingModals = GlobalSceneManager.HidingModalsOverride.DISABLED;
+        ((System.Collections.IDictionary)typeof(GlobalSceneManager).GetField("m_loadingScenes",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+    }
+
+    // A new player logs in, the first episode starts, and Home leads to the main menu.
+    static void ToMenu()
+    {
+        Game.Begin();
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        Game.Click("BtnSelect");
+        Game.Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
+        GameManager.Instance.BackToHome();
+        Game.Until(() => Game.Shows("BtnPlay [Button] \"Play\""), "the main menu");
+    }
+
+    static bool InGame()
+    {
+        return GlobalSceneManager.Instance.IsCurrentScene("GameScene") && GameManager.Instance.LoadedSaveData != null
+            && GameManager.Instance.LoadedSaveData.EpisodeId == 1;
+    }
+
+    static bool HasSave()
+    {
+        return GameManager.Instance.ExistsSaveData(1, 1, 1);
+    }
+
+    static void ClickText(string text)
+    {
+        StandIn.RunFor(0.5f);
+        var button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == text));
+        Assert.True(button != null, "no button " + text + " on\n" + StandInConsole.Screen());
+        button.onClick.Invoke();
+    }
+
+    [Fact]
+    public void MenuPlayStartsTheFirstEpisode()
+    {
+        ToMenu();
+        Assert.True(Game.Shows("BtnNewGame [Button] \"New Game\"") && Game.Shows("Label [Text] \"Ruby\""));
+        Game.Click("BtnPlay");
+        Game.Until(InGame, "the first episode from the menu");
+    }
+
+    [Fact]
+    public void NewGameResetsOnlyWhenConfirmedThenPlays()
+    {
+        ToMenu();
+        Game.Click("BtnNewGame");
+        Assert.True(Game.Shows("Reset this episode's progress?"));
+        Game.Click("cancel");
+        Assert.False(Game.Shows("Reset this episode's progress?"));
+        Assert.True(HasSave() && GlobalSceneManager.Instance.IsMainScene());
+
+        Game.Click("BtnNewGame");
+        Assert.True(StandInConsole.Click("ok"));
+        Game.Until(() => !HasSave(), "the reset of the save");
+        Game.Until(InGame, "the first episode after the reset");
+    }
+
+    [Fact]
+    public void SettingsSubScreenSavesNameAndTextSizeAndMenuButtonsAct()
+    {
+        ToMenu();
+        Game.Click("BtnGoSettings");
+        Assert.False(Game.Shows("Label [Text] \"Ruby\""));
+        Assert.True(StandInConsole.Type("InpNickName", "Mika"));
+        Game.Click("BtnTextBig");
+        Assert.True(GameTextUI.useBigFont);
+        Assert.Equal(GameTextUI.bigFontSize, Object.FindObjectsOfType<Text>().First(t => t.name == "context").fontSize);
+        Game.Click("BtnSaveSettings");
+        Assert.Equal("Mika", UserDataManager.Instance.UserLocal.DefaultName);
+        Assert.True(Game.Shows("BtnPlay") && Game.Shows("Label [Text] \"Ruby\""));
+
+        Game.Click("TglBgm");
+        Game.Click("TglBgm");
+        Assert.Equal(0f, AudioManager.GetVolume("MainMenuBGM", AudioGroup.GroupType.BGM));
+
+        Game.Click("BtnAddTicket");
+        Game.Until(() => Game.Shows("ticketsToggle [Toggle] on"), "the shop on its ticket tab");
+        Game.Click("BtnClose");
+        Assert.True(Game.Shows("BtnPlay [Button] \"Play\"") && !Game.Shows("ticketsToggle"));
+    }
+
+    [Fact]
+    public void UrlButtonOpensOnlyItsAddress()
+    {
+        ToMenu();
+        var logs = new List<string>();
+        Application.logMessageReceivedThreaded += (text, stack, type) => logs.Add(text);
+        var menu = (IndividualScreen)UIManager.GetActiveScreen();
+        var link = new GameObject("BtnUrl:https://quavoto.example/news");
+        link.AddComponent<Button>();
+        link.transform.SetParent(menu.Prefab.Find("Landscape/MainMenu"), false);
+        menu.Remap();
+        link.GetComponent<Button>().onClick.Invoke();
+        StandIn.RunFor(0.5f);
+        Assert.Contains("OpenURL https://quavoto.example/news", logs);
+        Assert.DoesNotContain(logs, text => text.Contains("Url:"));
+        Assert.True(Game.Shows("BtnPlay"));
+    }
+
+    [Fact]
+    public void SearchShowsMatchesOrNoResults()
+    {
+        ToMenu();
+        UIManager.ChangeScreen("Prefabs/Screens/SearchScreen");
+        Game.Until(() => Game.Shows("No results"), "the empty search");
+        Assert.True(StandInConsole.Type("InpKeyword", "morning"));
+        Game.Until(() => GameObject.Find("SearchProductItem(Clone)") != null, "the drama found");
+        Assert.False(Game.Shows("No results"));
+        Assert.Equal("jp.quavoto.drama", MasterDataManager.Instance.DramaSearchResponseData.DramaList.Single().PackageName);
+
+        Assert.True(StandInConsole.Type("InpKeyword", "winter"));
+        Game.Until(() => Game.Shows("No results") && GameObject.Find("SearchProductItem(Clone)") == null, "no results");
+    }
+
+    [Fact]
+    public void EpisodePageResetClearsTheSave()
+    {
+        ToMenu();
+        UIManager.OpenDramaPage(1);
+        Game.Click("BtnOnEpisode");
+        Game.Until(() => GameObject.Find("EpisodeDetailItem(Clone)") != null, "the episode page");
+        Game.Click("BtnOnSetting");
+        Game.Until(() => Game.Shows("\"Reset episode\""), "the episode settings");
+
+        ClickText("Reset episode");
+        Game.Click("cancel");
+        Assert.True(HasSave());
+        ClickText("Reset episode");
+        Game.Click("ok");
+        Game.Until(() => !HasSave(), "the reset");
+        Game.Until(() => Game.Shows("BtnHide") && !Game.Shows("\"Reset episode\""), "the episode settings without a reset");
+    }
+
+    [Fact]
+    public void SettingModalChangesTheLanguageAndReloadsLogin()
+    {
+        ToMenu();
+        UIManager.ShowModal(ModalName.MODAL_SETTING);
+        Game.Until(() => Game.Shows("\"Contact\""), "the setting modal");
+        Assert.False(Game.Shows("Debug Options"));
+        ClickText("User settings");
+        Game.Until(() => Game.Shows("\"ID : "), "the user id");
+        Game.Click("BtnHide");
+        Game.Until(() => Game.Shows("\"Language\""), "the setting modal again");
+        ClickText("Language");
+        Game.Until(() => Game.Shows("日本語"), "the language list");
+        ClickText("日本語");
+        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("LoginScene"), "the login scene");
+        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the login done");
+        Assert.Equal(2, UserDataManager.Instance.UserStatus.LanguageId);
+        Assert.Equal("ja", MasterDataManager.Instance.CurrentLanguage.isoName);
+        Assert.Equal("言語", MasterDataManager.Instance.I18N("SETTING_LANGUAGE"));
+    }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using QuavoTo;
+using UnityEngine;
+using Xunit;
+
+public class ServicesTests : IDisposable
+{
+    readonly TextWriter m_console = Console.Out;
+    readonly StringWriter m_out = new StringWriter();
+    readonly List<string> m_log = new List<string>();
+
+    public ServicesTests()
+    {
+        // The game-server stand-in prints what it receives: keep it to read back.
+        Console.SetOut(TextWriter.Synchronized(m_out));
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_console);
+        Game.Server.Analytics = true;
+    }
+
+    string Received
+    {
+        get { return m_out.ToString(); }
+    }
+
+    // A first start up to the first episode, with the game's log kept.
+    void StartInGame()
+    {
+        Game.Begin();
+        Application.logMessageReceived += (text, trace, type) => m_log.Add(text);
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        Game.Click("BtnSelect");
+        Game.Until(() => GameManager.Instance.LoadedSaveData != null && GameManager.Instance.IsInGame, "the first episode");
+        StandIn.RunFor(2);
+    }
+
+    // Then out of the episode, to the main menu (nothing of the story shows over the modals).
+    void StartInMain()
+    {
+        StartInGame();
+        Game.Until(() => UserDataManager.Instance.UserLocal.IsPlayed, "the episode under way");
+        AppManager.Instance.GoToMainScene();
+        Game.Until(() => GlobalSceneManager.Instance.IsMainScene() && Game.Shows("BtnPlay"), "the main menu");
+        StandIn.RunFor(0.5f);
+    }
+
+    static List<string> Events(string type)
+    {
+        return UserDataManager.Instance.Analytics.Events.Where(e => e.Contains("\"type\":\"" + type + "\"")).ToList();
+    }
+
+    static void Pause(bool pause)
+    {
+        AppManager.Instance.SendMessage("OnApplicationPause", pause);
+        StandIn.RunFor(0.5f);
+    }
+
+    [Fact]
+    public void HouseAdIsPickedByWeightForItsPlacementAndOpensItsAddress()
+    {
+        StartInMain();
+        // once played, pausing shows the login's "back" ad (once: resuming over it shows no other); its button opens the ad's address
+        UserDataManager.Instance.UserLocal.IsPlayed = true;
+        Pause(true);
+        Pause(false);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<ModalAd>());
+        Game.Click("BtnLink");
+        Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=jp.quavoto.other", m_log);
+        Assert.EndsWith("\"value\":\"jp.quavoto.other;jump;back\"}}", UserDataManager.Instance.Analytics.Events.Last());
+        Game.Click("BtnClose");
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<ModalAd>());
+
+        var ads = UserDataManager.Instance.AdDataList;
+        string image = ads[0].Image;
+        ads.Clear();
+        ads.Add(new AdData { PackageName = "a", Url = "https://a", Image = image, Weight = 50, AtList = { "start" } });
+        ads.Add(new AdData { PackageName = "b", Url = "https://b", Image = image, Weight = 1, AtList = { "back" } });
+        ads.Add(new AdData { PackageName = "c", Url = "https://c", Image = image, Weight = 3, AtList = { "start", "back" } });
+        ads.Add(new AdData { PackageName = "d", Url = "https://d", Image = image, Weight = 0, AtList = { "back" } });
+        var shown = new List<char>();
+        for (int i = 0; i < 100; i++)
+        {
+            bool closed = false;
+            AdManager.Instance.ShowAdData("back", () => closed = true);
+            string shownEvent = UserDataManager.Instance.Analytics.Events.Last();
+            Assert.Contains(";disp;back", shownEvent);
+            shown.Add(shownEvent.Split("\"value\":\"")[1][0]);
+            UnityEngine.Object.FindObjectsOfType<ModalAd>().Single().Hide();
+            Assert.True(closed);
+            StandIn.Frame();
+        }
+        int b = shown.Count(p => p == 'b'), c = shown.Count(p => p == 'c');
+        Assert.Equal(100, b + c);
+        Assert.InRange(c, 60, 92);
+
+        // a placement no ad has calls back at once
+        bool none = false;
+        AdManager.Instance.ShowAdData("launch", () => none = true);
+        Assert.True(none);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<ModalAd>());
+    }
+
+    [Fact]
+    public void ReviewWithFiveStarsOpensTheStoreAndFewerThanks()
+    {
+        StartInMain();
+        var review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        Assert.False(ModalReview.IsOpenPopup());
+        review.OnReview(5);
+        Game.Click("BtnOnSubmit");
+        Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=jp.quavoto.drama", m_log);
+        Assert.True(UserDataManager.Instance.UserLocal.IsReviewed);
+
+        review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        review.OnReview(3);
+        Game.Click("BtnOnSubmit");
+        Assert.True(Game.Shows("Thank you for your review!"));
+        var stars = Events("review");
+        Assert.Equal(2, stars.Count);
+        Assert.Contains("\"star\":5", stars[0]);
+        Assert.Contains("\"star\":3", stars[1]);
+
+    }
+
+    [Fact]
+    public void ScriptSurveyIsAnsweredAndSent()
+    {
+        StartInGame();
+        // the story asks the player's name first
+        Game.Until(() => Game.Shows("m_inputField"), "the name input");
+        Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", "Kai"));
+        Game.Click("BtnOnOk");
+        SingletonMonoBehaviour<CommonModule>.Instance.ApplyCommandToState("survey", new List<string> { "How was it?", "Tell us", "story,music" }, null, null);
+        Game.Until(() => Game.Shows("How was it?"), "the survey");
+        Assert.True(Game.Shows("Story") && Game.Shows("Music"));
+        Game.Click("music");
+        Game.Click("BtnOk");
+        Game.Until(() => Received.Contains("\"id\":\"011003\""), "the survey sent");
+        Assert.Contains("\"drama_id\":\"1\",\"episode_id\":\"1\",\"chapter_id\":\"1\",\"story\":\"0\",\"music\":\"1\",\"desc\":\"Tell us\"", Received);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<ModalSurvey>());
+    }
+
+    [Fact]
+    public void AnalyticsGoWithTheNextCallUntilTheServerSwitchesThemOff()
+    {
+        StartInGame();
+        var common = SingletonMonoBehaviour<CommonModule>.Instance;
+        UserDataManager.Instance.Analytics.Events.Clear();
+        common.ApplyCommandToState("metrics", new List<string> { "chapter", "seen" }, null, null);
+        Assert.Single(Events("metrics"));
+        ApiManager.Instance.RequestUserStatus();
+        Game.Until(() => Events("metrics").Count == 0, "the metrics sent");
+        Assert.Contains("{\"id\":\"011002\",\"json\":\"[{\\\"type\\\":\\\"metrics\\\"", Received);
+        Assert.Contains("\\\"name\\\":\\\"chapter\\\",\\\"value\\\":\\\"seen\\\"", Received);
+
+        Game.Server.Analytics = false;
+        common.ApplyCommandToState("metrics", new List<string> { "chapter", "again" }, null, null);
+        ApiManager.Instance.RequestUserStatus();
+        Game.Until(() => !UserDataManager.Instance.Analytics.Active, "analytics switched off");
+        common.ApplyCommandToState("metrics", new List<string> { "chapter", "later" }, null, null);
+        Assert.Empty(UserDataManager.Instance.Analytics.Events);
+    }
+
+    [Fact]
+    public void LoggedErrorsAndServerErrorsAreReported()
+    {
+        StartInMain();
+        Debug.LogError("something broke");
+        Game.Until(() => Received.Contains("{\"id\":\"011005\",\"condition\":\"something broke\",\"type\":\"error\""), "the error report");
+
+        // an error answer (an episode the server does not have) sends the request and the answer
+        ApiManager.Instance.RequestEpisodeStart(1, 99, 1, 1, null, null);
+        Func<string> report = () =>
+        {
+            int error = Received.IndexOf("X-Status 2: no episode 99");
+            int sent = error < 0 ? -1 : Received.IndexOf("\"id\":\"011004\"", error);
+            return sent < 0 ? null : Received.Substring(sent);
+        };
+        Game.Until(() => report() != null, "the server error report");
+        Assert.Contains("\\\"050008\\\"", report());
+    }
+
+    [Fact]
+    public void ResumeAfterAnHourLogsInAgain()
+    {
+        StartInGame();
+        var local = UserDataManager.Instance.UserLocal;
+        Pause(true);
+        Game.Until(() => Received.Contains("[050004"), "the game saved on pause");
+        Pause(false);
+        StandIn.RunFor(1);
+        Assert.DoesNotContain("[010001", Received.Substring(Received.LastIndexOf("[050004")));
+
+        Pause(true);
+        local.LastLoginAt -= 3601;
+        Pause(false);
+        Game.Until(() => TimeUtil.SecondsSinceEpoch - local.LastLoginAt < 60, "the login again");
+        Assert.Contains("[010001", Received.Substring(Received.LastIndexOf("[050004")));
+        Assert.True(GameManager.Instance.IsInGame);
+    }
+}

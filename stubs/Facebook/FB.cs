@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -57,7 +56,7 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            Later(() =>
+            StandIn.Later(() =>
             {
                 IsInitialized = true;
                 if (onInitComplete != null)
@@ -73,7 +72,7 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            Later(() =>
+            StandIn.Later(() =>
             {
                 AccessToken.CurrentAccessToken = new AccessToken(StandIn.UserId, permissions ?? new string[0]);
                 if (callback != null)
@@ -92,26 +91,13 @@ namespace Facebook.Unity
         {
             string postId = StandIn.UserId + "_" + (++s_posts);
             Debug.Log("FB: shared " + contentURL + " as post " + postId);
-            Later(() =>
+            StandIn.Later(() =>
             {
                 if (callback != null)
                 {
                     callback(new Result { PostId = postId, RawResult = "{\"postId\":\"" + postId + "\"}" });
                 }
             });
-        }
-
-        private static void Later(Action action)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            if (context != null)
-            {
-                context.Post(_ => action(), null);
-            }
-            else
-            {
-                action();
-            }
         }
 
         private class Result : IShareResult, ILoginResult

@@ -1,6 +1,5 @@
 // Stand-in for Unity Ads (UnityEngine.Monetization): once initialised every placement is ready; showing an ad shows
 // nothing and reports on the next frame that it finished.
-using System.Threading;
 
 namespace UnityEngine.Monetization
 {
@@ -38,19 +37,10 @@ namespace UnityEngine.Monetization
         public void Show(ShowAdCallbacks callbacks = null)
         {
             Debug.Log("Monetization: ad " + placementId + " shown (nothing to see)");
-            SynchronizationContext context = SynchronizationContext.Current;
             ShowAdFinishCallback finish = callbacks == null ? null : callbacks.finishCallback;
-            if (finish == null)
+            if (finish != null)
             {
-                return;
-            }
-            if (context != null)
-            {
-                context.Post(_ => finish(ShowResult.Finished), null);
-            }
-            else
-            {
-                finish(ShowResult.Finished);
+                StandIn.Later(() => finish(ShowResult.Finished));
             }
         }
     }

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 
 namespace UnityEngine.Purchasing
 {
@@ -13,19 +12,6 @@ namespace UnityEngine.Purchasing
     {
         // True: the next purchase is answered as paid (then it falls back to false).
         public static bool NextPurchasePaid { get; set; }
-
-        internal static void Later(Action action)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            if (context != null)
-            {
-                context.Post(_ => action(), null);
-            }
-            else
-            {
-                action();
-            }
-        }
     }
 
     public enum ProductType
@@ -185,7 +171,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             StandInController controller = new StandInController(listener, builder.products.Select(d => new Product(d)).ToArray());
-            StandInStore.Later(() =>
+            StandIn.Later(() =>
             {
                 if (controller.products.all.Length == 0)
                 {
@@ -214,7 +200,7 @@ namespace UnityEngine.Purchasing
             {
                 bool paid = StandInStore.NextPurchasePaid;
                 StandInStore.NextPurchasePaid = false;
-                StandInStore.Later(() =>
+                StandIn.Later(() =>
                 {
                     if (!paid)
                     {
@@ -240,7 +226,7 @@ namespace UnityEngine.Purchasing
 
             public void RestoreTransactions(Action<bool> callback)
             {
-                StandInStore.Later(() => callback(true));
+                StandIn.Later(() => callback(true));
             }
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Social and UnityEngine.SocialPlatforms (the parts the game calls): the active
 // platform's local user signs in as the one local user whose id is UnityEngine.StandIn.UserId.
 using System;
-using System.Threading;
 
 namespace UnityEngine.SocialPlatforms
 {
@@ -31,7 +30,6 @@ namespace UnityEngine.SocialPlatforms
 
         public void Authenticate(Action<bool> callback)
         {
-            SynchronizationContext context = SynchronizationContext.Current;
             Action done = () =>
             {
                 authenticated = true;
@@ -40,14 +38,7 @@ namespace UnityEngine.SocialPlatforms
                     callback(true);
                 }
             };
-            if (context != null)
-            {
-                context.Post(_ => done(), null);
-            }
-            else
-            {
-                done();
-            }
+            StandIn.Later(done);
         }
     }
 

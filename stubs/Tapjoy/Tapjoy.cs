@@ -1,7 +1,6 @@
 // Stand-in for the Tapjoy SDK (TapjoyUnity): connected from the start; every placement has content ready; showing it
 // shows nothing, plays it to its end and dismisses it, each event on a later frame. No currency is ever earned.
 using System;
-using System.Threading;
 using UnityEngine;
 
 namespace TapjoyUnity
@@ -25,7 +24,7 @@ namespace TapjoyUnity
             add
             {
                 s_onConnectSuccess += value;
-                Later(value);
+                StandIn.Later(value);
             }
             remove
             {
@@ -49,19 +48,6 @@ namespace TapjoyUnity
 
         public static void ShowDefaultEarnedCurrencyAlert()
         {
-        }
-
-        internal static void Later(Action action)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            if (context != null)
-            {
-                context.Post(_ => action(), null);
-            }
-            else
-            {
-                action();
-            }
         }
     }
 
@@ -112,7 +98,7 @@ namespace TapjoyUnity
 
         public void RequestContent()
         {
-            Tapjoy.Later(() =>
+            StandIn.Later(() =>
             {
                 m_contentAvailable = true;
                 Raise(OnRequestSuccess);
@@ -128,7 +114,7 @@ namespace TapjoyUnity
             }
             m_contentAvailable = false;
             Debug.Log("Tapjoy: placement " + m_name + " shown (nothing to see)");
-            Tapjoy.Later(() =>
+            StandIn.Later(() =>
             {
                 Raise(OnContentShow);
                 Raise(OnVideoComplete);

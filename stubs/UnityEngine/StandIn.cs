@@ -133,6 +133,20 @@ namespace UnityEngine
         }
 
         // Tests: every object destroyed, scene table and queues cleared, Time, Input, Screen, PlayerPrefs cache reset.
+        // Runs action on the player loop in the next frame, as a service's answer arrives; at once off the main thread.
+        internal static void Later(Action action)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                context.Post(_ => action(), null);
+            }
+            else
+            {
+                action();
+            }
+        }
+
         public static void Reset()
         {
             Player.Reset();

@@ -1,6 +1,5 @@
 // Stand-in for the unity-webview plug-in's WebViewObject: no browser here; a page "loads" showing nothing and the
 // load callback is called on the next frame, so callers waiting for it go on.
-using System.Threading;
 using UnityEngine;
 
 public class WebViewObject : MonoBehaviour
@@ -19,14 +18,9 @@ public class WebViewObject : MonoBehaviour
     public void LoadURL(string url)
     {
         Debug.Log("WebViewObject: load " + url + " (nothing shown)");
-        SynchronizationContext context = SynchronizationContext.Current;
-        if (m_onLoad != null && context != null)
+        if (m_onLoad != null)
         {
-            context.Post(_ => { if (this && m_onLoad != null) m_onLoad(url); }, null);
-        }
-        else if (m_onLoad != null)
-        {
-            m_onLoad(url);
+            StandIn.Later(() => { if (this && m_onLoad != null) m_onLoad(url); });
         }
     }
 

@@ -5,17 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MainMenuTests : System.IDisposable
+public class MainMenuTests
 {
-    // Statics StandIn.Reset cannot clear, left for the next test: GlobalSceneManager's table of scenes being loaded (a
-    // test that ended during a load would make the next wait for ever) and the modal-hiding override an open shop sets.
-    public void Dispose()
-    {
-        GlobalSceneManager.overrideBackHidingModals = GlobalSceneManager.HidingModalsOverride.DISABLED;
-        ((System.Collections.IDictionary)typeof(GlobalSceneManager).GetField("m_loadingScenes",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-    }
-
     // A new player logs in, the first episode starts, and Home leads to the main menu.
     static void ToMenu()
     {

@@ -20,6 +20,12 @@ namespace QuavoTo
             {
                 return found;
             }
+            return Descendant(parent, name, c => true);
+        }
+
+        // The first descendant named name, breadth first, that accept takes; null when none.
+        static Transform Descendant(Transform parent, string name, Func<Transform, bool> accept)
+        {
             var queue = new Queue<Transform>();
             queue.Enqueue(parent);
             while (queue.Count > 0)
@@ -28,7 +34,7 @@ namespace QuavoTo
                 for (int i = 0; i < t.childCount; i++)
                 {
                     Transform c = t.GetChild(i);
-                    if (c.name == name)
+                    if (c.name == name && accept(c))
                     {
                         return c;
                     }
@@ -43,29 +49,10 @@ namespace QuavoTo
         {
             if (!recursive)
             {
-                Transform direct = parent.Find(name);
-                return direct != null ? direct.GetComponent<T>() : null;
+                return parent.Find<T>(name);
             }
-            var queue = new Queue<Transform>();
-            queue.Enqueue(parent);
-            while (queue.Count > 0)
-            {
-                Transform t = queue.Dequeue();
-                for (int i = 0; i < t.childCount; i++)
-                {
-                    Transform c = t.GetChild(i);
-                    if (c.name == name)
-                    {
-                        T comp = c.GetComponent<T>();
-                        if (comp != null)
-                        {
-                            return comp;
-                        }
-                    }
-                    queue.Enqueue(c);
-                }
-            }
-            return null;
+            Transform found = Descendant(parent, name, c => c.GetComponent<T>() != null);
+            return found != null ? found.GetComponent<T>() : null;
         }
 
         /// <summary>The T on the child at name (Transform.Find), null when none.</summary>

@@ -235,6 +235,13 @@ namespace UnityEngine
                         Console.Out.WriteLine("no active button or toggle '" + args + "'");
                     }
                     break;
+                case "swipe":
+                    float dx;
+                    if (!float.TryParse(a2, NumberStyles.Float, CultureInfo.InvariantCulture, out dx) || !UI.StandInConsole.Swipe(a1, dx))
+                    {
+                        Console.Out.WriteLine("no active object '" + a1 + "' to swipe by " + a2);
+                    }
+                    break;
                 case "type":
                     if (!UI.StandInConsole.Type(a1, a2))
                     {
@@ -275,7 +282,7 @@ namespace UnityEngine
                     Quit();
                     return false;
                 default:
-                    Console.Out.WriteLine("commands: screen, click NAME, type NAME TEXT, select NAME INDEX, tap, wait SECONDS, send OBJECT METHOD [ARG], pause, resume, quit");
+                    Console.Out.WriteLine("commands: screen, click NAME [N], swipe NAME DX, type NAME TEXT, select NAME INDEX, tap, wait SECONDS, send OBJECT METHOD [ARG], pause, resume, quit");
                     return false;
             }
             return true;

@@ -25,10 +25,17 @@ namespace UnityEngine.UI
             return sb.ToString();
         }
 
-        // Presses and releases the first active, interactable Button or Toggle named (or at the path ending in) nameOrPath.
+        // Presses and releases the first active, interactable Button or Toggle named (or at the path ending in) the name,
+        // else the first whose label reads it; a last number N takes the Nth such match in screen order.
         public static bool Click(string nameOrPath)
         {
-            Selectable target = Find<Selectable>(nameOrPath, s => (s is Button || s is Toggle) && Reachable(s));
+            Selectable target = Clickable(nameOrPath, 1);
+            int sp = nameOrPath.LastIndexOf(' ');
+            int n;
+            if (target == null && sp > 0 && int.TryParse(nameOrPath.Substring(sp + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out n))
+            {
+                target = Clickable(nameOrPath.Substring(0, sp).Trim(), n);
+            }
             if (target == null)
             {
                 return false;
@@ -57,6 +64,23 @@ namespace UnityEngine.UI
                 Send<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
             }
             return true;
+        }
+
+        // A finger drag over the named object: begin-drag, drag by dx pixels, end-drag, each to the object or its nearest handling parent.
+        public static bool Swipe(string name, float dx)
+        {
+            foreach (GameObject go in ActiveObjects())
+            {
+                if (Named(go, name))
+                {
+                    var data = new PointerEventData { position = go.transform.position, pressPosition = go.transform.position, delta = new Vector2(dx, 0) };
+                    SendUp<IBeginDragHandler>(go, h => h.OnBeginDrag(data));
+                    SendUp<IDragHandler>(go, h => h.OnDrag(data));
+                    SendUp<IEndDragHandler>(go, h => h.OnEndDrag(data));
+                    return true;
+                }
+            }
+            return false;
         }
 
         // Types text into the first active, interactable InputField so named: its change, then its end-edit event.
@@ -134,6 +158,33 @@ namespace UnityEngine.UI
             return path;
         }
 
+        private static bool Named(GameObject go, string nameOrPath)
+        {
+            return go.name == nameOrPath || ("/" + PathOf(go.transform)).EndsWith("/" + nameOrPath, StringComparison.Ordinal);
+        }
+
+        // The nth reachable Button or Toggle so named, or when none is, so labelled.
+        private static Selectable Clickable(string name, int n)
+        {
+            var named = new List<Selectable>();
+            var labelled = new List<Selectable>();
+            foreach (GameObject go in ActiveObjects())
+            {
+                Selectable s = Find<Selectable>(go, c => (c is Button || c is Toggle) && Reachable(c));
+                Text label = s != null ? FirstText(s, new HashSet<Text>()) : null;
+                if (s != null && Named(go, name))
+                {
+                    named.Add(s);
+                }
+                else if (label != null && label.text == name)
+                {
+                    labelled.Add(s);
+                }
+            }
+            List<Selectable> found = named.Count > 0 ? named : labelled;
+            return n >= 1 && n <= found.Count ? found[n - 1] : null;
+        }
+
         private static T Find<T>(string nameOrPath, Func<T, bool> usable) where T : Component
         {
             if (string.IsNullOrEmpty(nameOrPath))
@@ -142,17 +193,23 @@ namespace UnityEngine.UI
             }
             foreach (GameObject go in ActiveObjects())
             {
-                if (go.name != nameOrPath && !("/" + PathOf(go.transform)).EndsWith("/" + nameOrPath, StringComparison.Ordinal))
+                T c = Named(go, nameOrPath) ? Find(go, usable) : null;
+                if (c != null)
                 {
-                    continue;
+                    return c;
                 }
-                foreach (T c in go.GetComponents<T>())
+            }
+            return null;
+        }
+
+        private static T Find<T>(GameObject go, Func<T, bool> usable) where T : Component
+        {
+            foreach (T c in go.GetComponents<T>())
+            {
+                Behaviour b = c as Behaviour;
+                if ((b == null || b.enabled) && usable(c))
                 {
-                    Behaviour b = c as Behaviour;
-                    if ((b == null || b.enabled) && usable(c))
-                    {
-                        return c;
-                    }
+                    return c;
                 }
             }
             return null;

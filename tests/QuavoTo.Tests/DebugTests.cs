@@ -8,31 +8,19 @@ using Xunit;
 
 public class DebugTests : IDisposable
 {
-    readonly TextWriter m_console = Console.Out;
-    readonly StringWriter m_out = new StringWriter();
-
-    public DebugTests()
-    {
-        // The game-server stand-in prints what it receives: keep it to read back.
-        Console.SetOut(TextWriter.Synchronized(m_out));
-    }
+    // The game-server stand-in prints what it receives: keep it to read back.
+    readonly Printed m_out = new Printed();
 
     public void Dispose()
     {
-        Console.SetOut(m_console);
+        m_out.Dispose();
     }
 
     // A first start (debug build or not) through the first episode's start, then the main menu and its settings
     // (what the footer's settings tab opens).
     static void StartInSettings(bool debugBuild)
     {
-        Game.Begin(debugBuild: debugBuild);
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GameManager.Instance.IsInGame && UserDataManager.Instance.UserLocal.IsPlayed, "the first episode");
-        AppManager.Instance.GoToMainScene();
-        Game.Until(() => GlobalSceneManager.Instance.IsMainScene() && Game.Shows("BtnPlay"), "the main menu");
-        StandIn.RunFor(0.5f);
+        Game.ToMenu(debugBuild);
         UIManager.ShowModal(ModalName.MODAL_SETTING);
         Game.Until(() => Game.Shows("Instagram"), "the settings");
     }

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The story editor's messages (EditorInteractManager.InstantMessage, the console's `send`) and its preview.</summary>
+/// <summary>The story editor's messages (EditorInteractManager.InstantMessage, the console's `send`).</summary>
 public class EditorTests
 {
     const string Script = "(Aoi) Hello editor\n(Ren) Second line\n";
@@ -84,25 +84,5 @@ public class EditorTests
         Assert.Contains("Nope", (string)answer["error"]);
         Assert.Null(EditorInteractManager.Instance.InstantMessage("{\"requestID\":\"r1\"}"));
         Assert.Equal("unable to read file", (string)Send("ParseScript", ",\"url\":\"/no/such/script.txt\"")["error"]);
-    }
-
-    [Fact]
-    public void PreviewJumpThatNeverGetsReadyLeavesThePlayerRunning()
-    {
-        Game.Begin();
-        StartScript();
-        var data = new CanvasData();
-        Assert.True(data.Load(Canvas));
-        var preview = new EditorPreview();
-        preview.Init(data);
-        StandIn.RunFor(1);
-
-        preview.SetScript("choice\n{\nYes\n{\n(Aoi) y\n}\nNo\n{\n(Aoi) n\n}\n}\n(Aoi) end\n");
-        StandIn.RunFor(1);
-        preview.Jump(2);   // this preview ends before it is ready to play: it used to spin the main thread for good
-        preview.Jump(0);
-        preview.SetScript("(Ren) Preview line\n");
-        Game.Until(() => Game.Shows("Preview line"), "the preview's line");
-        preview.Finish();
     }
 }

@@ -7,19 +7,12 @@ using Xunit;
 /// <summary>Playing the stand-in drama's episode: lines, a choice, branches, chapter and episode end, resume.</summary>
 public class EpisodeTests
 {
-    static void Tap()
-    {
-        typeof(Input).GetMethod("Tap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-            .Invoke(null, new object[] { new Vector2(Screen.width / 2f, Screen.height / 2f) });
-    }
-
     // Taps (a tap may only finish the typewriter) until the text shows.
     static void TapUntil(string text)
     {
         for (int i = 0; i < 20 && !Game.Shows(text); i++)
         {
-            Tap();
-            StandIn.RunFor(0.5f);
+            Game.Tap();
         }
         Game.Until(() => Game.Shows(text), text);
     }

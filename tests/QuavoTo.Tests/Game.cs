@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using QuavoTo;
 using UnityEngine;
 using Xunit;
@@ -28,10 +30,29 @@ public static class Game
         }
     }
 
-    /// <summary>A fresh player and data folder, the server started; with start, Program.Start as the game begins.</summary>
-    public static void Begin(bool start = true, bool debugBuild = false)
+    /// <summary>A game-server stand-in of its own on a copy of the data whose rules (game.json "rules") edit changes.</summary>
+    public static QuavoTo.GameServer.Server ServerWith(Action<JObject> edit)
     {
-        Server.ToString();
+        string from = Path.Combine(AppContext.BaseDirectory, "data");
+        string data = Path.Combine(Path.GetTempPath(), "quavoto-tests", "server-" + Guid.NewGuid().ToString("N"));
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(data, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to);
+        }
+        JObject game = JObject.Parse(File.ReadAllText(Path.Combine(data, "game.json")));
+        edit((JObject)game["rules"]);
+        File.WriteAllText(Path.Combine(data, "game.json"), game.ToString());
+        var server = new QuavoTo.GameServer.Server(0, data);
+        server.Start();
+        return server;
+    }
+
+    /// <summary>A fresh player and data folder, the server (the shared one unless given) started; with start, Program.Start as the game begins.</summary>
+    public static void Begin(bool start = true, bool debugBuild = false, QuavoTo.GameServer.Server server = null)
+    {
+        Environment.SetEnvironmentVariable("QUAVOTO_SERVER", (server ?? Server).BaseAddress.TrimEnd('/'));
         StandIn.Reset();
         // The game's statics outlive the player's objects (a real process would start anew): the scenes being loaded,
         // the scene responders (destroyed without OnDestroy) and the modal-hiding override an open shop sets.
@@ -39,6 +60,12 @@ public static class Game
         ((System.Collections.IDictionary)typeof(GlobalSceneManager).GetField("m_loadingScenes", statics).GetValue(null)).Clear();
         typeof(GlobalSceneManager).GetField("m_responders", statics).SetValue(null, null);
         GlobalSceneManager.overrideBackHidingModals = GlobalSceneManager.HidingModalsOverride.DISABLED;
+        foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+        {
+            typeof(PurchaseManager).GetField(name, statics).SetValue(null, null);
+        }
+        ShopHeader.instance = null;
+        ShopHeader.ParentTree.Clear();
         StandIn.RealTime = false;
         StandIn.IsDebugBuild = debugBuild;
         StandIn.DataFolder = Path.Combine(Path.GetTempPath(), "quavoto-tests", Guid.NewGuid().ToString("N"));
@@ -46,6 +73,31 @@ public static class Game
         {
             Program.Start();
         }
+    }
+
+    /// <summary>A new player's first start: the language chosen, logged in, the first episode started.</summary>
+    public static void Login(bool debugBuild = false, QuavoTo.GameServer.Server server = null)
+    {
+        Begin(debugBuild: debugBuild, server: server);
+        Until(() => Shows("BtnSelect"), "the language choice");
+        Click("BtnSelect");
+        Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
+    }
+
+    /// <summary>Then Home, to the main menu.</summary>
+    public static void ToMenu(bool debugBuild = false, QuavoTo.GameServer.Server server = null)
+    {
+        Login(debugBuild, server);
+        Click("BtnOnHome");
+        Until(() => GlobalSceneManager.Instance.IsMainScene() && Shows("BtnPlay"), "the main menu");
+    }
+
+    /// <summary>A touch of the screen's centre (the console's `tap`), then half a second of frames.</summary>
+    public static void Tap()
+    {
+        typeof(Input).GetMethod("Tap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { new Vector2(Screen.width / 2f, Screen.height / 2f) });
+        StandIn.RunFor(0.5f);
     }
 
     /// <summary>Runs frames until cond holds; fails the test when it does not within the time.</summary>
@@ -64,5 +116,50 @@ public static class Game
         StandIn.RunFor(0.5f);
         Assert.True(UnityEngine.UI.StandInConsole.Click(name), "no button " + name + " on\n" + UnityEngine.UI.StandInConsole.Screen());
         StandIn.RunFor(0.5f);
+    }
+}
+
+/// <summary>
+/// What the game and the in-process server (on its own threads) print while it is alive, written and read under one lock.
+/// </summary>
+public sealed class Printed : TextWriter
+{
+    readonly StringBuilder m_text = new StringBuilder();
+    readonly TextWriter m_was = Console.Out;
+
+    public Printed()
+    {
+        Console.SetOut(this);
+    }
+
+    public override Encoding Encoding
+    {
+        get { return Encoding.UTF8; }
+    }
+
+    public override void Write(char value)
+    {
+        lock (m_text) m_text.Append(value);
+    }
+
+    public override void Write(string value)
+    {
+        lock (m_text) m_text.Append(value);
+    }
+
+    public override void Write(char[] buffer, int index, int count)
+    {
+        lock (m_text) m_text.Append(buffer, index, count);
+    }
+
+    public override string ToString()
+    {
+        lock (m_text) return m_text.ToString();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        Console.SetOut(m_was);
+        base.Dispose(disposing);
     }
 }

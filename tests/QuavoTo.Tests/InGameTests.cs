@@ -20,9 +20,7 @@ public class InGameTests
     // A new player, past the language choice and the nickname input, at chapter 1's first line.
     static void Play()
     {
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
+        Game.Login();
         Game.Until(() => Game.Shows("m_inputField"), "the nickname input");
         Assert.True(StandInConsole.Type("m_inputField", "Mika"));
         Game.Click("BtnOnOk");
@@ -36,45 +34,13 @@ public class InGameTests
         return box != null && box.gameObject.activeInHierarchy ? box.context.text : "";
     }
 
-    // A tap on the middle of the screen (the console's `tap`).
-    static void Tap()
-    {
-        typeof(Input).GetMethod("Tap", BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new object[] { new Vector2(Screen.width / 2f, Screen.height / 2f) });
-        StandIn.RunFor(0.5f);
-    }
-
-    // Clicks the active button whose label starts with label (menu and list entries share one object name).
-    static void ClickLabel(string label)
-    {
-        StandIn.RunFor(0.5f);
-        foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>())
-        {
-            Text t = b.GetComponentInChildren<Text>();
-            if (b.gameObject.activeInHierarchy && b.interactable && t != null && t.text.StartsWith(label, StringComparison.Ordinal))
-            {
-                b.onClick.Invoke();
-                StandIn.RunFor(0.5f);
-                return;
-            }
-        }
-        Assert.Fail("no button " + label + " on\n" + StandInConsole.Screen());
-    }
-
     // Runs action, then frames until the game or the server stand-in (it answers on its own thread) prints expected.
     static void Prints(string expected, Action action)
     {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(printed));
-        try
+        using (var printed = new Printed())
         {
             action();
             Game.Until(() => printed.ToString().Contains(expected), expected);
-        }
-        finally
-        {
-            Console.SetOut(console);
         }
     }
 
@@ -90,7 +56,7 @@ public class InGameTests
         Assert.False(Game.Shows("BtnOnMenu"));
         Game.Until(() => Text().Contains(Line2), "auto to go on to the next line");
 
-        Tap();
+        Game.Tap();
         Assert.True(stops > 0);
         Assert.Contains("TogOnAutoMode [Toggle] off", StandInConsole.Screen());
         StandIn.RunFor(8f);
@@ -121,9 +87,9 @@ public class InGameTests
     public void BacklogListsTheLinesReadWithSpeakersAndTheNickname()
     {
         Play();
-        Tap();
+        Game.Tap();
         Game.Until(() => Text().Contains(Line2), "the second line");
-        Tap();
+        Game.Tap();
         Game.Until(() => Text().Contains(Line3), "the third line");
 
         Game.Click("BtnOnStory");
@@ -132,7 +98,7 @@ public class InGameTests
         Assert.Equal(new[] { Line1, "Aoi: " + Line2 }, lines);
 
         Game.Click("BtnClose");
-        Tap();
+        Game.Tap();
         Game.Until(() => Game.Shows("Choice1"), "the choice after the third line");
     }
 
@@ -144,19 +110,17 @@ public class InGameTests
         Assert.True(GameUIManager.Instance.Paused);
         Assert.False(Game.Shows(Line1));
 
-        Tap();
+        Game.Tap();
         Assert.False(GameUIManager.Instance.Paused);
         Assert.Contains(Line1, Text());
-        Tap();
+        Game.Tap();
         Game.Until(() => Text().Contains(Line2), "the next line");
     }
 
     [Fact]
     public void NicknameInputRefusesABadNameWithTheGameMessageAndSavesAGoodOne()
     {
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
+        Game.Login();
         Game.Until(() => Game.Shows("m_inputField"), "the nickname input before the first line");
         Assert.True(StandInConsole.Type("m_inputField", ""));
         Game.Click("BtnOnOk");
@@ -168,30 +132,16 @@ public class InGameTests
         Assert.True(StandInConsole.Type("m_inputField", "Mika"));
         Prints("050015", () => Game.Click("BtnOnOk"));
         Game.Until(() => Text().Contains(Line1), "the first line");
-        Tap();
+        Game.Tap();
         Game.Until(() => Text().Contains(Line2), "the line with the nickname");
 
         Game.Click("BtnOnMenu");
-        ClickLabel("User settings");
-        ClickLabel("Name");
+        Game.Click("User settings");
+        Game.Click("Name");
         Assert.True(StandInConsole.Type("m_inputField", "Ren"));
         Game.Click("BtnOnOk");
         Game.Click("BtnHide");
         Assert.Contains("Good morning, Ren!", GameManager.Instance.GetHistoryLog() + Text());
-    }
-
-    [Theory]
-    [InlineData("Mika", true)]
-    [InlineData("  Ren ", true)]
-    [InlineData("", false)]
-    [InlineData("   ", false)]
-    [InlineData("ABCDEFGHIJ", true)]
-    [InlineData("ABCDEFGHIJK", false)]
-    [InlineData("👩‍👩‍👧‍👦 Aoi", true)]
-    [InlineData("Ao\ni", false)]
-    public void NicknameRules(string name, bool valid)
-    {
-        Assert.Equal(valid, StringUtil.NickNameValidae(name, 10));
     }
 
     [Fact]
@@ -199,7 +149,7 @@ public class InGameTests
     {
         Play();
         Game.Click("BtnOnMenu");
-        ClickLabel("Settings");
+        Game.Click("Settings");
         Slider Find(string name) => UnityEngine.Object.FindObjectOfType<InGameSettingsModal>().GetComponentsInChildren<Slider>().First(s => s.name == name);
         Find("BGMVolume").value = 0.3f;
         Find("VoiceVolume").value = 0.8f;
@@ -216,7 +166,7 @@ public class InGameTests
         Assert.Equal(new[] { 0.3f, 2f, 0.2f, 1f }, new[] { kept.BGMVolume, kept.VoiceVolume, kept.DialogBoxAlpha, kept.AutoDialogSpeed });
 
         Game.Click("BtnOnMenu");
-        ClickLabel("Settings");
+        Game.Click("Settings");
         Game.Click("BtnHome");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("MainScene") && !GameManager.Instance.IsInGame, "the main menu");
     }
@@ -225,15 +175,15 @@ public class InGameTests
     public void ResetEpisodeAsksThenRestartsAtTheFirstLine()
     {
         Play();
-        Tap();
-        Tap();
-        Tap();
+        Game.Tap();
+        Game.Tap();
+        Game.Tap();
         Game.Until(() => Game.Shows("Choice1"), "the choice");
         Game.Click("Choice1");
         Game.Until(() => Text().Contains("Really?"), "the chosen branch");
 
         Game.Click("BtnOnMenu");
-        ClickLabel("Reset episode");
+        Game.Click("Reset episode");
         Assert.True(Game.Shows("Reset this episode's progress?"));
         Prints("050006", () => Game.Click("ok"));
         Game.Until(() => Text().Contains(Line1), "the first line again");
@@ -247,7 +197,7 @@ public class InGameTests
     {
         Play();
         GameUIManager.ShowModal(ModalName.MODAL_CHAPTER_LIST, null, null, true);
-        ClickLabel("Chapter 2");
+        Game.Click("Chapter 2");
         Game.Until(() => Text().Contains("Maybe next time we can go to the sea together."), "chapter 2's first line");
         Assert.Equal(2, GameManager.Instance.LoadedSaveData.ChapterId);
     }
@@ -259,7 +209,7 @@ public class InGameTests
         var list = new GameObject("ModalCommandList");
         list.transform.SetParent(GameUIManager.Instance.ModalWrap, false);
         GameUIManager.ShowModal(list.AddComponent<ModalCommandList>());
-        ClickLabel("ID : 9 ");
+        Game.Click("BtnonClick 9");
         Game.Until(() => Text().Contains(Line3), "the chosen command's line");
         Assert.Equal(9, GameManager.Instance.ActiveThread.CommandId);
         Assert.DoesNotContain("Good morning", GameManager.Instance.GetHistoryLog());

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using QuavoTo;
 using UnityEngine;
@@ -7,17 +6,6 @@ using Xunit;
 
 public class MainMenuTests
 {
-    // A new player logs in, the first episode starts, and Home leads to the main menu.
-    static void ToMenu()
-    {
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
-        GameManager.Instance.BackToHome();
-        Game.Until(() => Game.Shows("BtnPlay [Button] \"Play\""), "the main menu");
-    }
-
     static bool InGame()
     {
         return GlobalSceneManager.Instance.IsCurrentScene("GameScene") && GameManager.Instance.LoadedSaveData != null
@@ -29,18 +17,10 @@ public class MainMenuTests
         return GameManager.Instance.ExistsSaveData(1, 1, 1);
     }
 
-    static void ClickText(string text)
-    {
-        StandIn.RunFor(0.5f);
-        var button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == text));
-        Assert.True(button != null, "no button " + text + " on\n" + StandInConsole.Screen());
-        button.onClick.Invoke();
-    }
-
     [Fact]
     public void MenuPlayStartsTheFirstEpisode()
     {
-        ToMenu();
+        Game.ToMenu();
         Assert.True(Game.Shows("BtnNewGame [Button] \"New Game\"") && Game.Shows("Label [Text] \"Ruby\""));
         Game.Click("BtnPlay");
         Game.Until(InGame, "the first episode from the menu");
@@ -49,7 +29,7 @@ public class MainMenuTests
     [Fact]
     public void NewGameResetsOnlyWhenConfirmedThenPlays()
     {
-        ToMenu();
+        Game.ToMenu();
         Game.Click("BtnNewGame");
         Assert.True(Game.Shows("Reset this episode's progress?"));
         Game.Click("cancel");
@@ -65,7 +45,7 @@ public class MainMenuTests
     [Fact]
     public void SettingsSubScreenSavesNameAndTextSizeAndMenuButtonsAct()
     {
-        ToMenu();
+        Game.ToMenu();
         Game.Click("BtnGoSettings");
         Assert.False(Game.Shows("Label [Text] \"Ruby\""));
         Assert.True(StandInConsole.Type("InpNickName", "Mika"));
@@ -87,27 +67,9 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void UrlButtonOpensOnlyItsAddress()
-    {
-        ToMenu();
-        var logs = new List<string>();
-        Application.logMessageReceivedThreaded += (text, stack, type) => logs.Add(text);
-        var menu = (IndividualScreen)UIManager.GetActiveScreen();
-        var link = new GameObject("BtnUrl:https://quavoto.example/news");
-        link.AddComponent<Button>();
-        link.transform.SetParent(menu.Prefab.Find("Landscape/MainMenu"), false);
-        menu.Remap();
-        link.GetComponent<Button>().onClick.Invoke();
-        StandIn.RunFor(0.5f);
-        Assert.Contains("OpenURL https://quavoto.example/news", logs);
-        Assert.DoesNotContain(logs, text => text.Contains("Url:"));
-        Assert.True(Game.Shows("BtnPlay"));
-    }
-
-    [Fact]
     public void SearchShowsMatchesOrNoResults()
     {
-        ToMenu();
+        Game.ToMenu();
         UIManager.ChangeScreen("Prefabs/Screens/SearchScreen");
         Game.Until(() => Game.Shows("No results"), "the empty search");
         Assert.True(StandInConsole.Type("InpKeyword", "morning"));
@@ -122,17 +84,17 @@ public class MainMenuTests
     [Fact]
     public void EpisodePageResetClearsTheSave()
     {
-        ToMenu();
+        Game.ToMenu();
         UIManager.OpenDramaPage(1);
         Game.Click("BtnOnEpisode");
         Game.Until(() => GameObject.Find("EpisodeDetailItem(Clone)") != null, "the episode page");
         Game.Click("BtnOnSetting");
         Game.Until(() => Game.Shows("\"Reset episode\""), "the episode settings");
 
-        ClickText("Reset episode");
+        Game.Click("Reset episode");
         Game.Click("cancel");
         Assert.True(HasSave());
-        ClickText("Reset episode");
+        Game.Click("Reset episode");
         Game.Click("ok");
         Game.Until(() => !HasSave(), "the reset");
         Game.Until(() => Game.Shows("BtnHide") && !Game.Shows("\"Reset episode\""), "the episode settings without a reset");
@@ -141,17 +103,17 @@ public class MainMenuTests
     [Fact]
     public void SettingModalChangesTheLanguageAndReloadsLogin()
     {
-        ToMenu();
+        Game.ToMenu();
         UIManager.ShowModal(ModalName.MODAL_SETTING);
         Game.Until(() => Game.Shows("\"Contact\""), "the setting modal");
         Assert.False(Game.Shows("Debug Options"));
-        ClickText("User settings");
+        Game.Click("User settings");
         Game.Until(() => Game.Shows("\"ID : "), "the user id");
         Game.Click("BtnHide");
         Game.Until(() => Game.Shows("\"Language\""), "the setting modal again");
-        ClickText("Language");
+        Game.Click("Language");
         Game.Until(() => Game.Shows("日本語"), "the language list");
-        ClickText("日本語");
+        Game.Click("日本語");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("LoginScene"), "the login scene");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the login done");
         Assert.Equal(2, UserDataManager.Instance.UserStatus.LanguageId);

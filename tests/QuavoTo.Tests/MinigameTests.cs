@@ -1,56 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using Newtonsoft.Json.Linq;
 using QuavoTo;
 using QuavoTo.Minigames;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The slot machine of MiniGamesScene against the game-server stand-in, whose rules decide wins and losses.</summary>
-public class MinigameTests : IDisposable
+public class MinigameTests
 {
-    static readonly Dictionary<int, QuavoTo.GameServer.Server> s_servers = new Dictionary<int, QuavoTo.GameServer.Server>();
-
     // Points per prize 1..3 and the ad multiplier bonus, as in the server data's rules (minigame_points, minigame_ad).
     static readonly int[] PrizePoints = { 10, 30, 100 };
 
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("QUAVOTO_SERVER", Game.Server.BaseAddress.TrimEnd('/'));
-    }
-
     // A fresh game on a game-server stand-in whose data lets the slot machine win winPercent % of the plays,
-    // logged in, and then in MiniGamesScene as the in-game menu's minigame entry loads it (ModalGameCommonMenu.LoadMinigames).
+    // logged in, and then in MiniGamesScene through the in-game menu's minigame entry.
     static SlotMachine Begin(int winPercent)
     {
-        Game.Server.ToString();
-        if (!s_servers.ContainsKey(winPercent))
-        {
-            string from = Path.Combine(AppContext.BaseDirectory, "data");
-            string data = Path.Combine(Path.GetTempPath(), "quavoto-tests", "slot-" + winPercent + "-" + Guid.NewGuid().ToString("N"));
-            foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(data, Path.GetRelativePath(from, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            var game = JObject.Parse(File.ReadAllText(Path.Combine(data, "game.json")));
-            game["rules"]["minigame_win_percent"] = winPercent;
-            File.WriteAllText(Path.Combine(data, "game.json"), game.ToString());
-            s_servers[winPercent] = new QuavoTo.GameServer.Server(0, data);
-            s_servers[winPercent].Start();
-        }
-        Environment.SetEnvironmentVariable("QUAVOTO_SERVER", s_servers[winPercent].BaseAddress.TrimEnd('/'));
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene") && Game.Shows("BtnOnMenu"), "the first episode");
+        Game.Login(server: Game.ServerWith(rules => rules["minigame_win_percent"] = winPercent));
+        Game.Until(() => Game.Shows("BtnOnMenu"), "the first episode's controls");
         Assert.True(UserDataManager.Instance.MiniGameStatus.Badge);
         Assert.Equal("slot", UserDataManager.Instance.MiniGameStatus.Game);
-        GameManager.Instance.EndGame(() => GlobalSceneManager.LoadMinigamesScene());
+        Game.Click("BtnOnMenu");
+        Game.Click("Mini games");
         Game.Until(() => Game.Shows("BtnBack") && Game.Shows("btnPlay"), "the slot machine");
         Assert.False(UserDataManager.Instance.MiniGameStatus.Badge);
         return SlotMachine.Instance;
@@ -69,13 +41,6 @@ public class MinigameTests : IDisposable
             [(int)(float)typeof(SlotMachineSlider).GetField("m_pos", own).GetValue(r) + 1].name).ToArray();
     }
 
-    // A touch of the screen (press and release), as the console's tap.
-    static void Tap()
-    {
-        typeof(Input).GetMethod("Tap", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Vector2.zero });
-        StandIn.RunFor(0.5f);
-    }
-
     [Fact]
     public void AWinShowsThePrizeIconsAndTheAdDoublesThePoints()
     {
@@ -83,14 +48,14 @@ public class MinigameTests : IDisposable
         int before = UserDataManager.Instance.UserStatus.Point;
         Game.Click("btnPlay");
         Game.Until(() => Reels(machine).Any(r => r.runing), "the reels to spin");
-        Tap();
+        Game.Tap();
         Assert.Equal(new[] { true, false, false }, Reels(machine).Select(r => r.pushed));
         Game.Until(() => machine.vfxWin.gameObject.activeSelf, "the win effect");
         int won = UserDataManager.Instance.UserStatus.Point - before;
         int prize = Array.IndexOf(PrizePoints, won) + 1;
         Assert.True(prize > 0, "won " + won);
         Assert.All(Shown(machine), name => Assert.Equal("icon_" + prize + "_1", name));
-        Game.Until(() => { Tap(); return Game.Shows("Watch a video to get x2 points?"); }, "the ad bonus offer");
+        Game.Until(() => { Game.Tap(); return Game.Shows("Watch a video to get x2 points?"); }, "the ad bonus offer");
         Game.Click("ok");
         Game.Until(() => Game.Shows("You got " + 2 * won + " points!"), "the points gained");
         Assert.Equal(before + 2 * won, UserDataManager.Instance.UserStatus.Point);

@@ -8,19 +8,13 @@ using Xunit;
 
 public class ServicesTests : IDisposable
 {
-    readonly TextWriter m_console = Console.Out;
-    readonly StringWriter m_out = new StringWriter();
+    // The game-server stand-in prints what it receives: keep it to read back.
+    readonly Printed m_out = new Printed();
     readonly List<string> m_log = new List<string>();
-
-    public ServicesTests()
-    {
-        // The game-server stand-in prints what it receives: keep it to read back.
-        Console.SetOut(TextWriter.Synchronized(m_out));
-    }
 
     public void Dispose()
     {
-        Console.SetOut(m_console);
+        m_out.Dispose();
         Game.Server.Analytics = true;
     }
 
@@ -32,22 +26,17 @@ public class ServicesTests : IDisposable
     // A first start up to the first episode, with the game's log kept.
     void StartInGame()
     {
-        Game.Begin();
+        Game.Login();
         Application.logMessageReceived += (text, trace, type) => m_log.Add(text);
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GameManager.Instance.LoadedSaveData != null && GameManager.Instance.IsInGame, "the first episode");
+        Game.Until(() => GameManager.Instance.IsInGame, "the episode under way");
         StandIn.RunFor(2);
     }
 
     // Then out of the episode, to the main menu (nothing of the story shows over the modals).
     void StartInMain()
     {
-        StartInGame();
-        Game.Until(() => UserDataManager.Instance.UserLocal.IsPlayed, "the episode under way");
-        AppManager.Instance.GoToMainScene();
-        Game.Until(() => GlobalSceneManager.Instance.IsMainScene() && Game.Shows("BtnPlay"), "the main menu");
-        StandIn.RunFor(0.5f);
+        Game.ToMenu();
+        Application.logMessageReceived += (text, trace, type) => m_log.Add(text);
     }
 
     static List<string> Events(string type)
@@ -69,6 +58,8 @@ public class ServicesTests : IDisposable
         UserDataManager.Instance.UserLocal.IsPlayed = true;
         Pause(true);
         Pause(false);
+        Game.Until(() => UnityEngine.Object.FindObjectsOfType<ModalAd>().Length > 0, "the back ad");
+        StandIn.RunFor(0.5f);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<ModalAd>());
         Game.Click("BtnLink");
         Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=jp.quavoto.other", m_log);

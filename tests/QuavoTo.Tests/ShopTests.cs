@@ -1,8 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using Newtonsoft.Json.Linq;
 using QuavoTo;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -11,40 +7,6 @@ using Xunit;
 /// <summary>The shop and the economy around it: products, purchases behind the store, exchanges, tickets, bonuses.</summary>
 public class ShopTests
 {
-    // Logs in as a new player and goes from the first episode back to the main menu (its header shows the balances).
-    static void ToMenu()
-    {
-        // Statics the game keeps for its lifetime (a new Game.Begin in the same process is a new start).
-        foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-        {
-            typeof(PurchaseManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-        ShopHeader.instance = null;
-        ShopHeader.ParentTree.Clear();
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
-        Game.Click("BtnOnHome");
-        Game.Until(() => Game.Shows("BtnAddRuby"), "the main menu");
-    }
-
-    // Runs body with everything written to the console (the game's log and the in-process server's) kept in the writer.
-    static void WithLog(Action<StringWriter> body)
-    {
-        TextWriter was = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(log));
-        try
-        {
-            body(log);
-        }
-        finally
-        {
-            Console.SetOut(was);
-        }
-    }
-
     static UserStatusData Status
     {
         get { return UserDataManager.Instance.UserStatus; }
@@ -53,8 +15,8 @@ public class ShopTests
     [Fact]
     public void TheStoreAnswersUnpaidSoThePlayerSeesTheFailureAndNothingIsGranted()
     {
-        ToMenu();
-        WithLog(log =>
+        Game.ToMenu();
+        using (var log = new Printed())
         {
             Game.Click("BtnAddRuby");
             Game.Until(() => Game.Shows("x55") && Game.Shows("x10"), "the ruby tab");
@@ -66,14 +28,14 @@ public class ShopTests
             Assert.Equal(11, Status.Ruby);
             Assert.Equal(5, Status.TicketNum);
             Assert.DoesNotContain("060006", log.ToString());
-        });
+        }
     }
 
     [Fact]
     public void APaidAnswerSendsTheReceiptAndNothingIsConfirmedWithoutTheServersValidation()
     {
-        ToMenu();
-        WithLog(log =>
+        Game.ToMenu();
+        using (var log = new Printed())
         {
             Game.Click("BtnAddRuby");
             Game.Until(() => Game.Shows("x55"), "the ruby tab");
@@ -85,22 +47,22 @@ public class ShopTests
             Assert.DoesNotContain("Purchasing: confirmed", log.ToString());
             Assert.Equal(11, Status.Ruby);
             Assert.False(StandInStore.NextPurchasePaid);
-        });
+        }
     }
 
     [Fact]
     public void ExchangingPointsNeedsEnoughPointsAndTakesTheServersBalance()
     {
-        ToMenu();
+        Game.ToMenu();
         Game.Click("BtnAddTicket");
         Game.Click("coinsToggle");
         Game.Until(() => Game.Shows("1 ticket for 50 points"), "the point tab");
-        WithLog(log =>
+        using (var log = new Printed())
         {
             Game.Click("ShopExchangeTicketItem(Clone)");
             Game.Until(() => Game.Shows("You do not have enough points."), "the not-enough message");
             Assert.DoesNotContain("060004", log.ToString());
-        });
+        }
         Game.Click("ok");
         Status.Point = 100; // a stale balance (spent elsewhere): the server has the last word
         Game.Click("ShopExchangeTicketItem(Clone)");
@@ -123,53 +85,28 @@ public class ShopTests
     public void ATicketRefillsWhenTheCountdownRunsOutAndTheNotificationCarriesTitleAndBody()
     {
         // A server of its own whose player starts one ticket short and gets it back six seconds later.
-        string data = Path.Combine(Path.GetTempPath(), "quavoto-tests", "refill-" + Guid.NewGuid().ToString("N"));
-        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*", SearchOption.AllDirectories))
+        var server = Game.ServerWith(rules => { rules["start_ticket"] = 4; rules["ticket_refill_seconds"] = 6; });
+        using (var log = new Printed())
         {
-            string to = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "data"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(file, to);
-        }
-        JObject game = JObject.Parse(File.ReadAllText(Path.Combine(data, "game.json")));
-        game["rules"]["start_ticket"] = 4;
-        game["rules"]["ticket_refill_seconds"] = 6;
-        File.WriteAllText(Path.Combine(data, "game.json"), game.ToString());
-        string was = Game.Server.BaseAddress.TrimEnd('/');
-        using (var server = new QuavoTo.GameServer.Server(0, data))
-        {
-            server.Start();
-            Environment.SetEnvironmentVariable("QUAVOTO_SERVER", server.BaseAddress.TrimEnd('/'));
-            try
-            {
-                WithLog(log =>
-                {
-                    ToMenu();
-                    Assert.Contains("schedule #10001 in ", log.ToString());
-                    Assert.Contains(" ms: Tickets / A free ticket is ready.", log.ToString());
-                    GlobalSceneManager.ShowModal<ModalNotEnoughTicket>(ModalName.MODAL_NOT_ENOUGH_TICKET);
-                    Game.Until(() => Game.Shows("CoolDownTime [Text] \"00:00:0"), "the countdown");
-                    Game.Until(() => Status.TicketNum == 5, "the refilled ticket");
-                    Assert.Contains("[050011 050001", log.ToString());
-                    Assert.False(UserDataManager.Instance.IsRefillingTicket());
-                    Game.Until(() => !Game.Shows("CoolDownTime"), "the countdown gone");
-                    Game.Click("BtnGetMore");
-                    Game.Until(() => Game.Shows("ticketsToggle [Toggle] on"), "the ticket tab");
-                });
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("QUAVOTO_SERVER", was);
-            }
+            Game.ToMenu(server: server);
+            Assert.Contains("schedule #10001 in ", log.ToString());
+            Assert.Contains(" ms: Tickets / A free ticket is ready.", log.ToString());
+            GlobalSceneManager.ShowModal<ModalNotEnoughTicket>(ModalName.MODAL_NOT_ENOUGH_TICKET);
+            Game.Until(() => Game.Shows("CoolDownTime [Text] \"00:00:0"), "the countdown");
+            Game.Until(() => Status.TicketNum == 5, "the refilled ticket");
+            Assert.Contains("[050011 050001", log.ToString());
+            Assert.False(UserDataManager.Instance.IsRefillingTicket());
+            Game.Until(() => !Game.Shows("CoolDownTime"), "the countdown gone");
+            Game.Click("BtnGetMore");
+            Game.Until(() => Game.Shows("ticketsToggle [Toggle] on"), "the ticket tab");
         }
     }
 
     [Fact]
     public void TheVideoBonusGivesPointsAfterTheAdAndWaitsForTheServersNextTime()
     {
-        Game.Begin();
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => GameManager.Instance.LoadedSaveData != null && Game.Shows("BtnOnVideoBonus"), "the first episode");
+        Game.Login();
+        Game.Until(() => Game.Shows("BtnOnVideoBonus"), "the first episode");
         Assert.Equal(0, Status.Point);
         Game.Click("BtnOnVideoBonus");
         Game.Until(() => Game.Shows("message [Text]"), "the ad offer");
@@ -183,7 +120,7 @@ public class ShopTests
     [Fact]
     public void TheShopHeaderGoesWithTheMenuAndTheNotEnoughTicketModal()
     {
-        ToMenu();
+        Game.ToMenu();
         Assert.Contains("BtnOpenShop", UnityEngine.UI.StandInConsole.Screen());
         GlobalSceneManager.ShowModal<ModalNotEnoughTicket>(ModalName.MODAL_NOT_ENOUGH_TICKET);
         Game.Until(() => Game.Shows("BtnGetMore"), "the not-enough-ticket modal");

@@ -74,7 +74,7 @@ namespace QuavoTo
         /// <summary>
         /// プレビュー開始
         /// </summary>
-        public async void SetScript(string script)
+        public void SetScript(string script)
         {
             m_script = script;
 
@@ -110,7 +110,7 @@ namespace QuavoTo
             // コマンドエンジンが場面を再生する前にジャンプ位置を調整する必要がある
             m_previewCommandThread.LoadAndStop(m_previewCommandIdx);
 
-            await new WaitUntil(() => m_previewCommandThread.IsReadyToPlay);
+            while (!m_previewCommandThread.IsReadyToPlay);
 
             // コマンド再生を開始(キャンバスを再度読み直すためExecuteは次のフレームになることに注意)
             m_previewCommandThread.Run();

@@ -41,6 +41,8 @@ public class EpisodeTests
         Game.Until(() => Game.Shows("Really? Then let's hurry!"), "the chosen block");
         Assert.Equal(1, GameManager.Instance.LoadedSaveData.Data.Variables["courage"]);
         TapUntil("I heard that. Count me in!");
+        string scene = SceneStateManager.GetState().ToJson();
+        Assert.True(scene.Contains("\"Key\":\"Room\"") && scene.Contains("\"Key\":\"Aoi\"") && scene.Contains("chime.ogg"), scene);
         TapUntil("Chapter complete");
         Game.Click("BtnOnOK");
         Game.Until(() => Game.Shows("BtnContinue"), "the chapter end");

@@ -75,13 +75,20 @@ public static class Game
         }
     }
 
-    /// <summary>A new player's first start: the language chosen, logged in, the first episode started.</summary>
-    public static void Login(bool debugBuild = false, QuavoTo.GameServer.Server server = null)
+    /// <summary>A new player's first start: the language chosen, logged in, the first episode started at its nickname
+    /// prompt, which is answered with name unless it is null.</summary>
+    public static void Login(bool debugBuild = false, QuavoTo.GameServer.Server server = null, string name = "Kai")
     {
         Begin(debugBuild: debugBuild, server: server);
         Until(() => Shows("BtnSelect"), "the language choice");
         Click("BtnSelect");
-        Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
+        Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene") && Shows("m_inputField"), "the first episode's nickname prompt");
+        if (name != null)
+        {
+            Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", name));
+            Click("BtnOnOk");
+            Until(() => !Shows("m_inputField"), "the nickname taken");
+        }
     }
 
     /// <summary>Then Home, to the main menu.</summary>

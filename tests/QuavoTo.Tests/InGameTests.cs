@@ -20,10 +20,7 @@ public class InGameTests
     // A new player, past the language choice and the nickname input, at chapter 1's first line.
     static void Play()
     {
-        Game.Login();
-        Game.Until(() => Game.Shows("m_inputField"), "the nickname input");
-        Assert.True(StandInConsole.Type("m_inputField", "Mika"));
-        Game.Click("BtnOnOk");
+        Game.Login(name: "Mika");
         Game.Until(() => Text().Contains(Line1), "the first line");
     }
 
@@ -80,7 +77,8 @@ public class InGameTests
         Game.Click("Choice1");
         Game.Until(() => Text().Contains("Really? Then let's hurry!"), "the chosen branch");
         Game.Click("TogOnFastFoward");
-        Game.Until(() => Text().Contains("Count me in!"), "the lines after the choice", 5);
+        Game.Until(() => Game.Shows("Chapter complete"), "the lines after the choice to the chapter end", 5);
+        Assert.Equal(1f, UnityEngine.Object.FindObjectOfType<FadeScreenUI>().fimage.color.a);
     }
 
     [Fact]
@@ -120,8 +118,7 @@ public class InGameTests
     [Fact]
     public void NicknameInputRefusesABadNameWithTheGameMessageAndSavesAGoodOne()
     {
-        Game.Login();
-        Game.Until(() => Game.Shows("m_inputField"), "the nickname input before the first line");
+        Game.Login(name: null);
         Assert.True(StandInConsole.Type("m_inputField", ""));
         Game.Click("BtnOnOk");
         Game.Until(() => Game.Shows("Please enter a valid name."), "the game's message");

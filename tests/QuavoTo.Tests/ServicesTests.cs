@@ -123,10 +123,6 @@ public class ServicesTests : IDisposable
     public void ScriptSurveyIsAnsweredAndSent()
     {
         StartInGame();
-        // the story asks the player's name first
-        Game.Until(() => Game.Shows("m_inputField"), "the name input");
-        Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", "Kai"));
-        Game.Click("BtnOnOk");
         SingletonMonoBehaviour<CommonModule>.Instance.ApplyCommandToState("survey", new List<string> { "How was it?", "Tell us", "story,music" }, null, null);
         Game.Until(() => Game.Shows("How was it?"), "the survey");
         Assert.True(Game.Shows("Story") && Game.Shows("Music"));

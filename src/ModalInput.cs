@@ -60,7 +60,6 @@ namespace QuavoTo
             string defaultValue = "";
             if (!m_okButton)
                 Remap();
-            ValidateInputField();
             if (this.Data != null)
             {
                 title = Data.ContainsKey("title") ? (string)this.Data["title"] : "";
@@ -72,6 +71,7 @@ namespace QuavoTo
                 allowHide = Data.ContainsKey("allowHide") ? (bool)this.Data["allowHide"] : true;
             }
             m_text = defaultValue;
+            ValidateInputField();
             m_title.SetText(title);
             m_message.SetText(message);
             m_inputField.placeholder.GetComponent<Text>().text = placeholder;

@@ -25,34 +25,20 @@ public class DebugTests : IDisposable
         Game.Until(() => Game.Shows("Instagram"), "the settings");
     }
 
-    // Taps the setting item with that title.
-    static bool ClickItem(string title)
-    {
-        var label = UnityEngine.Object.FindObjectsOfType<Text>().LastOrDefault(t => t.text == title && t.gameObject.activeInHierarchy);
-        if (label == null)
-        {
-            return false;
-        }
-        label.GetComponentInParent<Button>().onClick.Invoke();
-        StandIn.RunFor(0.5f);
-        return true;
-    }
-
     [Fact]
     public void GrantThroughTheDebugModalUpdatesTheBalance()
     {
         StartInSettings(true);
-        Assert.True(ClickItem("Debug Options"));
+        Game.Click("Debug Options");
         Game.Until(() => Game.Shows("Ruby付与"), "the debug modal");
         int rubies = UserDataManager.Instance.UserStatus.Ruby;
 
         // an empty amount cannot be sent
-        Assert.True(ClickItem("Ruby付与"));
-        Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", ""));
+        Game.Click("Ruby付与");
         Assert.False(UnityEngine.UI.StandInConsole.Click("BtnOnOk"));
         Game.Click("BtnOnCancel");
 
-        Assert.True(ClickItem("Ruby付与"));
+        Game.Click("Ruby付与");
         Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", "100"));
         Game.Click("BtnOnOk");
         Game.Until(() => UserDataManager.Instance.UserStatus.Ruby == rubies + 100, "the new balance");
@@ -67,6 +53,14 @@ public class DebugTests : IDisposable
         StartInSettings(false);
         Assert.False(Game.Shows("Debug Options"));
         Assert.False(DebugManager.Instance.ShowDebugInfo);
+
+        // nor in the episode's menu
+        Game.Click("BtnHide");
+        Game.Click("BtnContinueGame");
+        Game.Until(() => Game.Shows("BtnOnMenu"), "the episode");
+        Game.Click("BtnOnMenu");
+        Assert.True(Game.Shows("OptBtnIco(Clone)"));
+        Assert.False(Game.Shows("\"DEBUG\""));
     }
 
     [Fact]
@@ -74,11 +68,11 @@ public class DebugTests : IDisposable
     {
         StartInSettings(true);
         string cache = Application.temporaryCachePath;
-        Assert.True(Directory.Exists(Path.Combine(cache, "assets")));
-        Assert.True(ClickItem("Debug Options"));
+        Assert.True(Directory.EnumerateFileSystemEntries(cache).Any());
+        Game.Click("Debug Options");
         Game.Until(() => Game.Shows("Delete Cache Files"), "the debug modal");
-        Assert.True(ClickItem("Delete Cache Files"));
-        StandIn.RunFor(1);
+        Game.Click("Delete Cache Files");
+        Game.Until(() => !Game.Shows("Loading..."), "the loading to close");
         Assert.False(Directory.Exists(cache) && Directory.EnumerateFileSystemEntries(cache).Any());
 
         int before = m_out.ToString().Length;

@@ -18,9 +18,9 @@ public class InGameTests
     const string Line3 = "I was thinking we could go to the sea. What do you say?";
 
     // A new player, past the language choice and the nickname input, at chapter 1's first line.
-    static void Play()
+    static void Play(bool debugBuild = false)
     {
-        Game.Login();
+        Game.Login(debugBuild);
         Game.Until(() => Game.Shows("m_inputField"), "the nickname input");
         Assert.True(StandInConsole.Type("m_inputField", "Mika"));
         Game.Click("BtnOnOk");
@@ -195,8 +195,10 @@ public class InGameTests
     [Fact]
     public void ChapterListJumpsToTheChosenChapter()
     {
-        Play();
-        GameUIManager.ShowModal(ModalName.MODAL_CHAPTER_LIST, null, null, true);
+        Play(true);
+        Game.Click("BtnOnMenu");
+        Game.Click("DEBUG");
+        Game.Click("CHAPTER CHANGE");
         Game.Click("Chapter 2");
         Game.Until(() => Text().Contains("Maybe next time we can go to the sea together."), "chapter 2's first line");
         Assert.Equal(2, GameManager.Instance.LoadedSaveData.ChapterId);
@@ -205,10 +207,10 @@ public class InGameTests
     [Fact]
     public void CommandListResumesAtTheChosenCommand()
     {
-        Play();
-        var list = new GameObject("ModalCommandList");
-        list.transform.SetParent(GameUIManager.Instance.ModalWrap, false);
-        GameUIManager.ShowModal(list.AddComponent<ModalCommandList>());
+        Play(true);
+        Game.Click("BtnOnMenu");
+        Game.Click("DEBUG");
+        Game.Click("COMMAND LIST");
         Game.Click("BtnonClick 9");
         Game.Until(() => Text().Contains(Line3), "the chosen command's line");
         Assert.Equal(9, GameManager.Instance.ActiveThread.CommandId);

@@ -14,6 +14,7 @@ namespace QuavoTo
             { "MODAL_CHAPTER_END", "Modals/ModalChapterEnd" },
             { "MODAL_CHAPTER_LIST", "Modals/ModalChapterList" },
             { "MODAL_CHAPTER_START", "Modals/ModalChapterStart" },
+            { "MODAL_COMMAND_LIST", "Modals/ModalCommandList" },
             { "MODAL_DEBUG", "Modals/ModalDebug" },
             { "MODAL_DRAMA_RECOMMEND", "Modals/ModalDramaRecommend" },
             { "MODAL_EPISODE_SELECT", "Modals/ModalEpisodeSelect" },
@@ -43,6 +44,7 @@ namespace QuavoTo
         public static string MODAL_CHAPTER_END => Map["MODAL_CHAPTER_END"];
         public static string MODAL_CHAPTER_LIST => Map["MODAL_CHAPTER_LIST"];
         public static string MODAL_CHAPTER_START => Map["MODAL_CHAPTER_START"];
+        public static string MODAL_COMMAND_LIST => Map["MODAL_COMMAND_LIST"];
         public static string MODAL_DEBUG => Map["MODAL_DEBUG"];
         public static string MODAL_DRAMA_RECOMMEND => Map["MODAL_DRAMA_RECOMMEND"];
         public static string MODAL_EPISODE_SELECT => Map["MODAL_EPISODE_SELECT"];

@@ -95,6 +95,12 @@ namespace QuavoTo
             });
             AddLine();
 
+            AddSettingItem("COMMAND LIST", () =>
+            {
+                GameUIManager.ShowModal(ModalName.MODAL_COMMAND_LIST, null, null);
+            });
+            AddLine();
+
             AddSettingItem("MORE OPTIONS", () =>
             {
                 GameUIManager.ShowModal<ModalDebug>(ModalName.MODAL_DEBUG, null, null);

@@ -258,6 +258,7 @@ namespace QuavoTo {
                 Color.white,
                 GameUIManager.Instance.ShowStoryLog
             );
+            if (SingletonMonoBehaviour<DebugManager>.Instance.IsDebugBuild) AddButton("DEBUG", InGameSettingsDebugUI.Show);
 
             AddLowerIcon("fbIco", () =>
             {

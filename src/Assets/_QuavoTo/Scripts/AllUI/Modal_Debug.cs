@@ -37,20 +37,10 @@ namespace QuavoTo
             m_SettingObjList.Clear();
         }
 
-        IEnumerator DeleteCache()
-        {
-            var loading = GlobalSceneManager.ShowLoading(true);
-            FileUtil.Delete(FileIOManager.TemporaryCachePath);
-
-            yield return new WaitForSeconds(0.5f);
-
-            if (loading != null) loading.Hide();
-        }
-
         void LoadItems()
         {
             AddSettingItem("Delete Cache Files", () => {
-                StartCoroutine(DeleteCache());
+                DebugManager.Instance.StartCoroutine(DebugManager.Instance.DeleteCache());
             });
 
             AddLine();

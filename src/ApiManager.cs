@@ -412,6 +412,7 @@ namespace QuavoTo
 				res =>
 				{
 					UserStatusResponse.Unpack(res);
+					SingletonMonoBehaviour<UserDataManager>.Instance.ActivateTicketRefillTimer();
 					SingletonMonoBehaviour<GameManager>.Instance.ResponseSaveData(res);
 
 					if(cbSuccess != null)

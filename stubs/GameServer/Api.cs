@@ -524,8 +524,7 @@ namespace QuavoTo.GameServer
                     return true;
                 case "060005":
                 case "060006":
-                    Console.WriteLine("  receipt not validated (" + (Str(p, "localized_price") ?? "") + " " + (Str(p, "currency_code") ?? "") + ")");
-                    return new List<object>();
+                    throw new ApiError("receipt not validated (" + (Str(p, "localized_price") ?? "") + " " + (Str(p, "currency_code") ?? "") + ")");
                 case "070001":
                     return Languages();
                 case "070002":

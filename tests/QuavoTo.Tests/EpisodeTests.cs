@@ -88,6 +88,8 @@ public class EpisodeTests
         StartAndName("Kai");
         Game.Until(() => Game.Shows("Maybe next time we can go to the sea together."), "chapter 2 without courage");
         TapUntil("That is the end of our little story. Thank you, Kai!");
+        TapUntil("How was the story?");
+        Game.Click("BtnCancel");
         TapUntil("Chapter complete");
         Game.Click("BtnOnOK");
         if (Game.Shows("BtnOnCancel"))

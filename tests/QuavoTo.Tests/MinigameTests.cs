@@ -54,6 +54,7 @@ public class MinigameTests
         int won = UserDataManager.Instance.UserStatus.Point - before;
         int prize = Array.IndexOf(PrizePoints, won) + 1;
         Assert.True(prize > 0, "won " + won);
+        Assert.True(Game.Shows("txtGainedPoints [Text] \"" + won + " pts\""));
         Assert.All(Shown(machine), name => Assert.Equal("icon_" + prize + "_1", name));
         Game.Until(() => { Game.Tap(); return Game.Shows("Watch a video to get x2 points?"); }, "the ad bonus offer");
         Game.Click("ok");

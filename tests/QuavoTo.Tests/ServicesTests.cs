@@ -101,15 +101,15 @@ public class ServicesTests : IDisposable
     public void ReviewWithFiveStarsOpensTheStoreAndFewerThanks()
     {
         StartInMain();
-        var review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
         Assert.False(ModalReview.IsOpenPopup());
-        review.OnReview(5);
+        Game.Click("Star5");
         Game.Click("BtnOnSubmit");
         Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=jp.quavoto.drama", m_log);
         Assert.True(UserDataManager.Instance.UserLocal.IsReviewed);
 
-        review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
-        review.OnReview(3);
+        UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        Game.Click("Star3");
         Game.Click("BtnOnSubmit");
         Assert.True(Game.Shows("Thank you for your review!"));
         var stars = Events("review");
@@ -120,21 +120,28 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void ScriptSurveyIsAnsweredAndSent()
+    public void ChapterTwosSurveyHoldsTheStoryUntilItIsAnsweredAndSent()
     {
-        StartInGame();
-        // the story asks the player's name first
+        // a saved start of chapter 2, then the name the story asks for
+        Game.Begin();
+        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
+        GameManager.Instance.WriteData(new UserSaveData(GameManager.ToSaveDataPath(1, 1, GameManager.DEFAULT_SAVE_SLOT))
+        {
+            DramaId = 1, EpisodeId = 1, StoryId = 1, ChapterId = 2, CommandId = 1, SaveSlot = GameManager.DEFAULT_SAVE_SLOT,
+        });
+        Game.Click("BtnSelect");
         Game.Until(() => Game.Shows("m_inputField"), "the name input");
         Assert.True(UnityEngine.UI.StandInConsole.Type("m_inputField", "Kai"));
         Game.Click("BtnOnOk");
-        SingletonMonoBehaviour<CommonModule>.Instance.ApplyCommandToState("survey", new List<string> { "How was it?", "Tell us", "story,music" }, null, null);
-        Game.Until(() => Game.Shows("How was it?"), "the survey");
-        Assert.True(Game.Shows("Story") && Game.Shows("Music"));
+        Game.Until(() => { Game.Tap(); return Game.Shows("How was the story?"); }, "the survey");
+        Assert.True(Game.Shows("Story") && Game.Shows("Characters") && Game.Shows("Music"));
+        StandIn.RunFor(3);
+        Assert.False(Game.Shows("Chapter complete"));
         Game.Click("music");
         Game.Click("BtnOk");
         Game.Until(() => Received.Contains("\"id\":\"011003\""), "the survey sent");
-        Assert.Contains("\"drama_id\":\"1\",\"episode_id\":\"1\",\"chapter_id\":\"1\",\"story\":\"0\",\"music\":\"1\",\"desc\":\"Tell us\"", Received);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<ModalSurvey>());
+        Assert.Contains("\"chapter_id\":\"2\",\"story\":\"0\",\"characters\":\"0\",\"music\":\"1\",\"desc\":\"Tell us what you liked most\"", Received);
+        Game.Until(() => Game.Shows("Chapter complete"), "the story going on");
     }
 
     [Fact]

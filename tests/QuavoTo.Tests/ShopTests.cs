@@ -32,7 +32,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void APaidAnswerSendsTheReceiptAndNothingIsConfirmedWithoutTheServersValidation()
+    public void APaidAnswerSendsTheReceiptWhichTheServerRefusesSoNothingIsConfirmed()
     {
         Game.ToMenu();
         using (var log = new Printed())
@@ -41,9 +41,10 @@ public class ShopTests
             Game.Until(() => Game.Shows("x55"), "the ruby tab");
             StandInStore.NextPurchasePaid = true;
             Game.Click("Buy");
-            Game.Until(() => log.ToString().Contains("receipt not validated"), "the receipt at the server");
-            Game.Until(() => !Game.Shows("Loading..."), "the answer");
-            Assert.Contains("[060006 050001", log.ToString());
+            Game.Until(() => Game.Shows("A network error occurred."), "the server's refusal");
+            Assert.Matches("\\[060006 050001\\] user \\d+ -> X-Status 2: receipt not validated", log.ToString());
+            Game.Click("ok");
+            Game.Until(() => Game.Shows("The purchase failed.") && !Game.Shows("Loading..."), "the purchase's failure");
             Assert.DoesNotContain("Purchasing: confirmed", log.ToString());
             Assert.Equal(11, Status.Ruby);
             Assert.False(StandInStore.NextPurchasePaid);
@@ -99,6 +100,31 @@ public class ShopTests
             Game.Until(() => !Game.Shows("CoolDownTime"), "the countdown gone");
             Game.Click("BtnGetMore");
             Game.Until(() => Game.Shows("ticketsToggle [Toggle] on"), "the ticket tab");
+        }
+    }
+
+    [Fact]
+    public void TheTicketThatOpensTheNextChapterRefillsInTheSession()
+    {
+        // A full start (no countdown at login), chapter 1 played to its end and chapter 2 opened for a ticket.
+        var server = Game.ServerWith(rules => rules["ticket_refill_seconds"] = 3);
+        using (var log = new Printed())
+        {
+            Game.Login(server: server);
+            Game.Until(() => Game.Shows("m_inputField"), "the name input");
+            UnityEngine.UI.StandInConsole.Type("m_inputField", "Kai");
+            Game.Click("BtnOnOk");
+            Game.Until(() => { Game.Tap(); return Game.Shows("Choice2"); }, "the choice");
+            Game.Click("Choice2");
+            Game.Until(() => { Game.Tap(); return Game.Shows("Chapter complete"); }, "the chapter end");
+            Game.Click("BtnOnOK");
+            Game.Until(() => Game.Shows("BtnContinue"), "the chapter end modal");
+            Assert.DoesNotContain("schedule #10001", log.ToString());
+            Game.Click("BtnContinue");
+            Game.Until(() => Status.TicketNum == 4, "the ticket spent");
+            Game.Until(() => Status.TicketNum == 5, "the refilled ticket");
+            Assert.Single(log.ToString().Split('\n'), l => l.Contains("schedule #10001 in ") && l.EndsWith(" ms: Tickets / A free ticket is ready."));
+            Assert.Contains("[050011 050001", log.ToString());
         }
     }
 

@@ -313,7 +313,7 @@ namespace QuavoTo.Minigames
 
                 if (calldata.canPlay)
                 {
-                    curPoints = calldata.points;
+                    gainedPoints = curPoints = calldata.points;
                     if (calldata.points > 0)
                     {
                         Texture icon = getIcon(calldata.iconGroupName);

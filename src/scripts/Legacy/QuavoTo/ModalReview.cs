@@ -41,6 +41,7 @@ namespace QuavoTo
 		{
       base.Init();
       starNum = 0;
+      for (int i = 0; i < stars.Length; ++i) { int n = i + 1; stars[i].onClick.AddListener(() => OnReview(n)); }
 		}
 
 		public void OnReview(int star)

@@ -38,12 +38,24 @@ namespace QuavoTo
                 dic.TryGetValue("description",out description);
                 dic.TryGetValue("param",out param);
 
-                ModalSurvey.Show(title,description,param,null);
+                m_busySurvey = true;
+                ModalSurvey.Show(title,description,param,rated => { m_busySurvey = false; });
 
                 return true;
             }
 
             return false;
 		}
+
+        public override void Force(bool playing) {
+            m_busySurvey = false;
+        }
+
+        public override void Init() {
+            m_busySurvey = false;
+        }
+
+        bool m_busySurvey;
+        public override bool IsReady() { return !m_busySurvey; }
     }
 }

@@ -529,10 +529,13 @@ namespace QuavoTo {
             SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaSaveData.IsDirty = isDirty;
         }
 
+        bool ticketRefillTimerRunning;
+
         IEnumerator GiftTicketCountDownTimer() {
             if (!IsRefillingTicket()) {
                 yield break;
             }
+            ticketRefillTimerRunning = true;
 
             SingletonMonoBehaviour<NotificationManager>.Instance.ClearNotification(10001);
 
@@ -545,11 +548,14 @@ namespace QuavoTo {
                 yield return new WaitForSecondsRealtime(0.5f);
             }
 
+            ticketRefillTimerRunning = false;
             SingletonMonoBehaviour<ApiManager>.Instance.RequestTicketRefill();
         }
 
         public void ActivateTicketRefillTimer() {
-            StartCoroutine(GiftTicketCountDownTimer());
+            if (!ticketRefillTimerRunning) {
+                StartCoroutine(GiftTicketCountDownTimer());
+            }
         }
 
         public bool IsRefillingTicket() {

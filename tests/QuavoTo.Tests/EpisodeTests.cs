@@ -78,7 +78,7 @@ public class EpisodeTests
     }
 
     [Fact]
-    public void TheLastChapterEndsTheEpisode()
+    public void TheLastChapterWaitsForItsSurveyToBeSentThenEndsTheEpisode()
     {
         Game.Begin();
         Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
@@ -90,6 +90,16 @@ public class EpisodeTests
         StartAndName("Kai");
         Game.Until(() => Game.Shows("Maybe next time we can go to the sea together."), "chapter 2 without courage");
         TapUntil("That is the end of our little story. Thank you, Kai!");
+        using (var sent = new Printed())
+        {
+            TapUntil("How was the story?");
+            StandIn.RunFor(3);
+            Assert.False(Game.Shows("Chapter complete"));
+            Game.Click("music");
+            Game.Click("BtnOk");
+            Game.Until(() => sent.ToString().Contains("\"id\":\"011003\""), "the survey sent");
+            Assert.Contains("\"chapter_id\":\"2\",\"story\":\"0\",\"characters\":\"0\",\"music\":\"1\",\"desc\":\"Tell us what you liked most\"", sent.ToString());
+        }
         TapUntil("Chapter complete");
         Game.Click("BtnOnOK");
         if (Game.Shows("BtnOnCancel"))

@@ -101,15 +101,15 @@ public class ServicesTests : IDisposable
     public void ReviewWithFiveStarsOpensTheStoreAndFewerThanks()
     {
         StartInMain();
-        var review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
         Assert.False(ModalReview.IsOpenPopup());
-        review.OnReview(5);
+        Game.Click("Star5");
         Game.Click("BtnOnSubmit");
         Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=jp.quavoto.drama", m_log);
         Assert.True(UserDataManager.Instance.UserLocal.IsReviewed);
 
-        review = (ModalReview)UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
-        review.OnReview(3);
+        UIManager.ShowModal(ModalName.MODAL_REVIEW, null, null, true);
+        Game.Click("Star3");
         Game.Click("BtnOnSubmit");
         Assert.True(Game.Shows("Thank you for your review!"));
         var stars = Events("review");
@@ -117,20 +117,6 @@ public class ServicesTests : IDisposable
         Assert.Contains("\"star\":5", stars[0]);
         Assert.Contains("\"star\":3", stars[1]);
 
-    }
-
-    [Fact]
-    public void ScriptSurveyIsAnsweredAndSent()
-    {
-        StartInGame();
-        SingletonMonoBehaviour<CommonModule>.Instance.ApplyCommandToState("survey", new List<string> { "How was it?", "Tell us", "story,music" }, null, null);
-        Game.Until(() => Game.Shows("How was it?"), "the survey");
-        Assert.True(Game.Shows("Story") && Game.Shows("Music"));
-        Game.Click("music");
-        Game.Click("BtnOk");
-        Game.Until(() => Received.Contains("\"id\":\"011003\""), "the survey sent");
-        Assert.Contains("\"drama_id\":\"1\",\"episode_id\":\"1\",\"chapter_id\":\"1\",\"story\":\"0\",\"music\":\"1\",\"desc\":\"Tell us\"", Received);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<ModalSurvey>());
     }
 
     [Fact]

@@ -232,7 +232,7 @@ public class LoaderTests : IDisposable
     }
 
     // A VMD: "センター" moves x 0 -> 3 and turns 0 -> 90 degrees about y over frames 0-30, the move eased by the
-    // second key's Bezier (handles (1,0),(1,0)); "まばたき" 0 -> 1 over frames 0-45; "左足ＩＫ" off at 0, on at 30.
+    // second key's Bezier (handles (1,0),(1,0)); "まばたき" 0 -> 1 over frames 0-45; a self-shadow key; "左足ＩＫ" off at 0, on at 30.
     static byte[] Vmd()
     {
         return Bytes(w =>
@@ -266,7 +266,8 @@ public class LoaderTests : IDisposable
                 w.Write(k * 45);
                 w.Write((float)k);
             }
-            w.Write(0); w.Write(0); w.Write(0);
+            w.Write(0); w.Write(0);
+            w.Write(1); w.Write(0); w.Write((byte)1); w.Write(0.1f);
             w.Write(2);
             for (int k = 0; k < 2; k++)
             {
@@ -412,6 +413,12 @@ public class LoaderTests : IDisposable
         Assert.True(packed.Open(Gadp(true, 1, "a deflated line, a deflated line")));
         Assert.Equal(AssetPack.CompressionType.DEFLATE, packed.ReadHeader().dataCompression);
         Assert.Equal("a deflated line, a deflated line", Encoding.UTF8.GetString(packed.ReadData()));
+
+        var written = new MemoryStream();
+        Assert.True(AssetPack.Write(new BinaryWriter(written), "立ち絵/葵.png", Encoding.UTF8.GetBytes("aoi")));
+        Assert.True(packed.Open(written.ToArray()));
+        Assert.Equal("立ち絵/葵.png", packed.ReadHeader().name);
+        Assert.Equal("aoi", Encoding.UTF8.GetString(packed.ReadData()));
     }
 
     [Fact]
@@ -431,6 +438,10 @@ public class LoaderTests : IDisposable
         Assert.True(pack.Open(cut));
         Assert.Null(pack.ReadHeader());
         Assert.Equal("invalid header size", pack.error);
+        BitConverter.GetBytes(4).CopyTo(cut, 8);
+        Assert.True(pack.Open(cut));
+        Assert.Null(pack.ReadHeader());
+        Assert.Equal("Unable to read beyond the end of the stream.", pack.error);
     }
 
     [Fact]

@@ -254,7 +254,8 @@ namespace QuavoTo
                 // IK state
                 if (reader.BaseStream.Position + 8 >= reader.BaseStream.Length)
                     return anim;
-                reader.ReadInt32(); // another unknown weird value
+                int numShadows = reader.ReadInt32(); // self shadow animations ignored
+                reader.BaseStream.Position += numShadows * 9;
                 int numIKStates = reader.ReadInt32();
                 if(numIKStates > 0)
                 {

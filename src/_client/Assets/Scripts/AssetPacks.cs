@@ -129,8 +129,8 @@ namespace QuavoTo
 			}
 			catch(IOException e)
 			{
-				error = e.Message;
 				Close();
+				error = e.Message;
 				return null;
 			}
 			return m_header;
@@ -167,8 +167,8 @@ namespace QuavoTo
 			}
 			catch(IOException e)
 			{
-				error = e.Message;
 				Close();
+				error = e.Message;
 				return null;
 			}
 		}
@@ -339,7 +339,7 @@ namespace QuavoTo
 
 		static void WriteString(BinaryWriter bw, string s)
 		{
-			bw.Write((ushort)s.Length);
+			bw.Write((ushort)Encoding.UTF8.GetByteCount(s));
 			bw.Write(Encoding.UTF8.GetBytes(s));
 		}
 

@@ -30,7 +30,6 @@ namespace MsgPack
         public MessagePackObject(MessagePackObjectDictionary value) : this((object)value, true) { }
 
         public object UnderlyingValue { get { return m_value; } }
-        public bool IsNil { get { return m_value == null; } }
         public bool IsDictionary { get { return m_value is MessagePackObjectDictionary; } }
         public bool IsRaw { get { return m_value is string || m_value is byte[]; } }
 

@@ -32,8 +32,6 @@ namespace TapjoyUnity
             }
         }
 
-        public static bool IsConnected { get { return true; } }
-
         public static string UserId { get; private set; }
 
         public static void SetUserID(string userId)

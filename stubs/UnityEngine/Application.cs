@@ -29,13 +29,6 @@ namespace UnityEngine
         Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
     public enum LogType
     {
         Error = 0,
@@ -62,14 +55,11 @@ namespace UnityEngine
 
         public static string persistentDataPath { get { return Folder("persistent"); } }
         public static string temporaryCachePath { get { return Folder("cache"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string identifier { get { return StandIn.Identifier; } }
         public static string version { get { return "1.0.0"; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isMobilePlatform { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         // The machine's language when it is one the game knows, else English.
         public static SystemLanguage systemLanguage
@@ -261,8 +251,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static bool HasKey(string key) { lock (s_Lock) return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_Lock) Prefs.Remove(key); }
-        public static void DeleteAll() { lock (s_Lock) Prefs.Clear(); }
 
         public static void Save()
         {
@@ -279,8 +267,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Assertions
 {
+    // Imported by the game's files, which call nothing in it.
     public static class Assert
     {
-        public static void IsTrue(bool condition) { Debug.Assert(condition); }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float time { get { return s_Time; } }
         public static float deltaTime { get { return s_Delta; } }
         public static float unscaledTime { get { return s_UnscaledTime; } }
-        public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
         public static int frameCount { get { return s_Frame; } }
         public static float timeScale { get; set; } = 1f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
@@ -93,7 +92,6 @@ namespace UnityEngine
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
-        public static float dpi { get { return 420f; } }
         public static bool fullScreen { get; set; } = true;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static bool autorotateToPortrait { get; set; } = true;
@@ -173,8 +171,6 @@ namespace UnityEngine
         private static Vector3 s_MousePosition;
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-        public static bool anyKey { get { return s_Now.Held || s_Now.Down; } }
         public static bool anyKeyDown { get { return s_Now.Down; } }
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Portrait; } }
 

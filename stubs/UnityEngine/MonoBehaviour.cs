@@ -49,9 +49,8 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { Player.StopRoutines(this, c => c.m_MethodName == methodName); }
         public void StopAllCoroutines() { Player.StopRoutines(this, c => true); }
 
-        // Invoke by method name, after `time` seconds of game time (then every repeatRate seconds).
+        // Invoke by method name, after `time` seconds of game time.
         public void Invoke(string methodName, float time) { Player.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Player.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { Player.s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this)); }
         public void CancelInvoke(string methodName) { Player.s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this) && i.Method == methodName); }
         public bool IsInvoking() { return Player.s_Invokes.Exists(i => ReferenceEquals(i.Owner, this)); }
@@ -103,13 +102,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !m_Predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private float m_Until = -1f;
@@ -136,7 +128,7 @@ namespace UnityEngine
         }
     }
 
-    // Done once its work ends: scene loads here; web requests (UnityWebRequestAsyncOperation) call Complete().
+    // Done once its work ends: scene and resource loads call Complete().
     public class AsyncOperation : YieldInstruction
     {
         private bool m_IsDone;

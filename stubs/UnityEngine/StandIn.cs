@@ -86,14 +86,6 @@ namespace UnityEngine
             }
         }
 
-        public static void RunFrames(int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                Frame();
-            }
-        }
-
         // Frames until cond holds (true) or the real-time timeout passes (false).
         public static bool RunUntil(Func<bool> cond, double realSecondsTimeout = 30)
         {

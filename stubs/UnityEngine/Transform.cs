@@ -246,8 +246,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; Changed(); } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; Changed(); } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; Changed(); } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; Changed(); } }
 

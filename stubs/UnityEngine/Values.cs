@@ -44,7 +44,6 @@ namespace UnityEngine
     {
         private static System.Random s_Random = new System.Random();
 
-        public static void InitState(int seed) { s_Random = new System.Random(seed); }
         public static float value { get { return (float)s_Random.NextDouble(); } }
         // max exclusive, as Unity's int Range; a reversed range counts down.
         public static int Range(int min, int max) { return min < max ? s_Random.Next(min, max) : min > max ? max + 1 + s_Random.Next(0, min - max) : min; }
@@ -224,11 +223,6 @@ namespace UnityEngine
         {
             float s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public int AddKey(Keyframe key)

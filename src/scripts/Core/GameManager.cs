@@ -255,7 +255,7 @@ namespace QuavoTo
             foreach (var asset in assets)
             {
                 string url = ipaddress + "/" + asset.Path;
-                string path = ToDramaAssetPath(asset.Hash, packageName);
+                string path = ToDramaAssetPath(asset.Path, packageName);
                 var cond = new Dictionary<string, object>
                 {
                     {"retry", 3},
@@ -558,7 +558,12 @@ namespace QuavoTo
                 return null;
             }
 
-            return this.engine.Manifest.Episodes.FirstOrDefault(e => e.EpisodeId == LoadedSaveData.StoryId);
+            int epIdx = LoadedSaveData.StoryId - 1;
+            if (epIdx < 0 || epIdx >= this.engine.Manifest.Episodes.Count)
+            {
+                return null;
+            }
+            return this.engine.Manifest.Episodes[epIdx];
         }
 
         private List<AssetManifest> GetAllOtherAssets()
@@ -596,8 +601,20 @@ namespace QuavoTo
                 return null;
             }
 
-            EpisodeManifest episodeManifest = this.GetEpisodeManifest();
-            return episodeManifest?.Chapters.FirstOrDefault(c => c.ChapterId == LoadedSaveData.ChapterId);
+            int epIdx = LoadedSaveData.StoryId - 1;
+            if (epIdx < 0 || epIdx >= this.engine.Manifest.Episodes.Count)
+            {
+                return null;
+            }
+
+            EpisodeManifest episodeManifest = this.engine.Manifest.Episodes[epIdx];
+
+            int chapIdx = LoadedSaveData.ChapterId - 1;
+            if (chapIdx < 0 || chapIdx >= episodeManifest.Chapters.Count)
+            {
+                return null;
+            }
+            return episodeManifest.Chapters[chapIdx];
         }
 
         IEnumerator _DownloadAssetAndStart()
@@ -962,7 +979,7 @@ namespace QuavoTo
 
             foreach (var resource in resources)
             {
-                var path = ToDramaAssetPath(resource.Hash);
+                var path = ToDramaAssetPath(resource.Hash, LoadedDramaData.PackageName);
                 var cond = new Dictionary<string, object>
                 {
                     {"s3_encryption_key", resource.EncryptionKey},

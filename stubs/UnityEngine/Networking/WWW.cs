@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW and WWWForm, and the HTTP transfer under UnityWebRequest, over System.Net.Http (Unity is not on this machine).
+// Stand-in for Unity's WWW and WWWForm, over System.Net.Http (Unity is not on this machine).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -662,8 +662,6 @@ public class CanvasData
 			return ParseNodeAttributes<CameraAlpha>(attributes);
 		case "variants":
 			return ParseNodeAttributes<Variants>(attributes);
-		case "include":
-			return ParseNodeAttributes<Include>(attributes);
 		case "parts":
 			attributes["kind"] = "variants";
 			return ParseNodeAttributes<Variants>(attributes);

@@ -1,3 +1,4 @@
+// Replacement for B83.Image.BMP's BMPLoader (Bunny83's BMP loader for Unity, third-party code the game's SharedTextures calls).
 using System;
 using System.Buffers.Binary;
 using System.Numerics;

@@ -1,3 +1,4 @@
+// Replacement for the RuntimeAudioClipLoader Unity asset (third-party code the game's SharedSounds calls), over NVorbis and NAudio.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -105,7 +105,7 @@ namespace QuavoTo
         void DeleteDramaFile()
         {
             UIManager.Instance.ShowMessageModal(MasterDataManager.Instance.I18N("DRAMA_DATA_DELETE"), "", delegate () {
-                StartCoroutine(DeleteAssets());
+                UIManager.Instance.StartCoroutine(DeleteAssets());
             }, delegate () {
             });
         }

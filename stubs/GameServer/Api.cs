@@ -398,6 +398,17 @@ namespace QuavoTo.GameServer
                     {
                         FileUrl(byHash[h]), byHash[h].Substring(package.Length + 1), h, (string)drama["asset_key"], (Files[byHash[h]].Length + 1023) / 1024,
                     }).ToList();
+                case "020004":
+                    var banners = dramas.Select(d => (object)new Dictionary<string, object> { { "dr", (int)d["drama_id"] }, { "ep", 0 }, { "thumb", 4 } }).ToList();
+                    return new Dictionary<string, object>
+                    {
+                        { "drama_group", new List<object>
+                        {
+                            new Dictionary<string, object> { { "name", "QUAVOTO_TITLE" }, { "type", 1 }, { "banner_list", banners } },
+                            new Dictionary<string, object> { { "name", "QUAVOTO_TITLE" }, { "type", 2 }, { "banner_list", banners } },
+                        } },
+                        { "dmd_list", dramas.Select(d => (object)DramaMaster(d)).ToList() },
+                    };
                 case "020005":
                     string word = (Str(p, "keyword") ?? "").Trim();
                     var found = dramas.Where(d => ((string)d["title"] + " " + d["comment"] + " " + d["package_name"]).IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -84,12 +84,14 @@ public static class Game
         Until(() => GameManager.Instance.LoadedSaveData != null && GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the first episode");
     }
 
-    /// <summary>Then Home, to the main menu.</summary>
+    /// <summary>Then, the episode running, Home to the main menu, and its login-bonus message closed.</summary>
     public static void ToMenu(bool debugBuild = false, QuavoTo.GameServer.Server server = null)
     {
         Login(debugBuild, server);
+        Until(() => GameManager.Instance.ActiveThread != null, "the episode's download done and its story running");
         Click("BtnOnHome");
-        Until(() => GlobalSceneManager.Instance.IsMainScene() && Shows("BtnPlay"), "the main menu");
+        Until(() => GlobalSceneManager.Instance.IsMainScene() && Shows("BtnPlay") && Shows("\"Login bonus\""), "the main menu and its login bonus");
+        Click("BtnOnOK");
     }
 
     /// <summary>A touch of the screen's centre (the console's `tap`), then half a second of frames.</summary>

@@ -55,6 +55,10 @@ public class MainMenuTests
         Game.Click("BtnSaveSettings");
         Assert.Equal("Mika", UserDataManager.Instance.UserLocal.DefaultName);
         Assert.True(Game.Shows("BtnPlay") && Game.Shows("Label [Text] \"Ruby\""));
+        Game.Click("BtnGoSettings");
+        Assert.True(StandInConsole.Type("InpNickName", ""));
+        Game.Click("BtnSaveSettings");
+        Assert.Equal("Mika", UserDataManager.Instance.UserLocal.DefaultName);
 
         Game.Click("TglBgm");
         Game.Click("TglBgm");
@@ -67,29 +71,48 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void SearchShowsMatchesOrNoResults()
+    public void MenuOpensTheTopSearchDramaAndEpisodePagesAndComesBack()
     {
         Game.ToMenu();
-        UIManager.ChangeScreen("Prefabs/Screens/SearchScreen");
-        Game.Until(() => Game.Shows("No results"), "the empty search");
-        Assert.True(StandInConsole.Type("InpKeyword", "morning"));
-        Game.Until(() => GameObject.Find("SearchProductItem(Clone)") != null, "the drama found");
-        Assert.False(Game.Shows("No results"));
-        Assert.Equal("jp.quavoto.drama", MasterDataManager.Instance.DramaSearchResponseData.DramaList.Single().PackageName);
+        Game.Click("BtnOpenTop");
+        Game.Until(() => Game.Shows("Title [Text] \"QuavoTo\"") && Game.Shows("BtnonClick"), "the top page's dramas");
+        Game.Click("BtnOnBack");
+        Game.Until(() => Game.Shows("BtnOpenSearch"), "the menu");
 
+        Game.Click("BtnOpenSearch");
+        Game.Until(() => Game.Shows("No results"), "the empty search");
+        Assert.True(StandInConsole.Type("InpKeyword", "sea"));
+        Game.Until(() => Game.Shows("A Morning by the Sea"), "the drama found");
+        Game.Click("A Morning by the Sea");
+        Game.Until(() => Game.Shows("Title [Text] \"A Morning by the Sea\"") && Game.Shows("BtnOnEpisode"), "the drama page");
+        Assert.True(StandInConsole.Swipe("ProductPageWindow(Clone)", 300));
+        Game.Until(() => Game.Shows("InpKeyword") && !Game.Shows("BtnOnEpisode"), "the search again");
         Assert.True(StandInConsole.Type("InpKeyword", "winter"));
-        Game.Until(() => Game.Shows("No results") && GameObject.Find("SearchProductItem(Clone)") == null, "no results");
+        Game.Until(() => Game.Shows("No results") && !Game.Shows("A Morning by the Sea"), "no results");
+        Game.Click("BtnOnBack");
+        Game.Until(() => Game.Shows("BtnOpenDramaPage [Button] \"Drama\"") && !Game.Shows("InpKeyword"), "the menu");
+
+        Game.Click("BtnOpenDramaPage");
+        Game.Click("BtnOnEpisode");
+        Game.Until(() => Game.Shows("Title [Text] \"Episode 1 : Chapter 1\""), "the episode page");
+        Assert.True(StandInConsole.Swipe("EpisodePageWindow(Clone)", 300));
+        Game.Until(() => Game.Shows("BtnOnEpisode"), "the drama page again");
+        Assert.True(StandInConsole.Swipe("ProductPageWindow(Clone)", 300));
+        Game.Until(() => !Game.Shows("BtnOnEpisode") && Game.Shows("BtnPlay [Button] \"Play\""), "the menu");
+        Game.Click("BtnOpenDramaPage");
+        Game.Click("BtnOnEpisode");
+        Game.Click("BtnOnPlay");
+        Game.Until(InGame, "the episode from its page");
     }
 
     [Fact]
-    public void EpisodePageResetClearsTheSave()
+    public void EpisodePageResetClearsTheSaveAndDeleteRemovesTheData()
     {
         Game.ToMenu();
-        UIManager.OpenDramaPage(1);
+        Game.Click("BtnOpenDramaPage");
         Game.Click("BtnOnEpisode");
-        Game.Until(() => GameObject.Find("EpisodeDetailItem(Clone)") != null, "the episode page");
         Game.Click("BtnOnSetting");
-        Game.Until(() => Game.Shows("\"Reset episode\""), "the episode settings");
+        Game.Until(() => Game.Shows("\"Reset episode\"") && Game.Shows("\"Delete data\""), "the episode settings");
 
         Game.Click("Reset episode");
         Game.Click("cancel");
@@ -98,13 +121,18 @@ public class MainMenuTests
         Game.Click("ok");
         Game.Until(() => !HasSave(), "the reset");
         Game.Until(() => Game.Shows("BtnHide") && !Game.Shows("\"Reset episode\""), "the episode settings without a reset");
+
+        Game.Click("Delete data");
+        Game.Click("ok");
+        Game.Until(() => !GameManager.ExistAssets("jp.quavoto.drama"), "the data deleted");
+        Game.Until(() => Game.Shows("BtnHide") && !Game.Shows("\"Delete data\""), "the episode settings without a delete");
     }
 
     [Fact]
-    public void SettingModalChangesTheLanguageAndReloadsLogin()
+    public void SettingModalChangesTheLanguageOfTheMenu()
     {
         Game.ToMenu();
-        UIManager.ShowModal(ModalName.MODAL_SETTING);
+        Game.Click("BtnOpenSetting");
         Game.Until(() => Game.Shows("\"Contact\""), "the setting modal");
         Assert.False(Game.Shows("Debug Options"));
         Game.Click("User settings");
@@ -116,8 +144,11 @@ public class MainMenuTests
         Game.Click("日本語");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("LoginScene"), "the login scene");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the login done");
-        Assert.Equal(2, UserDataManager.Instance.UserStatus.LanguageId);
         Assert.Equal("ja", MasterDataManager.Instance.CurrentLanguage.isoName);
-        Assert.Equal("言語", MasterDataManager.Instance.I18N("SETTING_LANGUAGE"));
+        Game.Click("BtnOnHome");
+        Game.Until(() => Game.Shows("BtnOpenTop"), "the menu");
+        Game.Click("BtnOpenTop");
+        Game.Click("BtnOnBack");
+        Game.Until(() => Game.Shows("BtnPlay [Button] \"プレイ\"") && Game.Shows("BtnOpenSetting [Button] \"オプション\""), "the menu in Japanese");
     }
 }

@@ -24,6 +24,11 @@ namespace QuavoTo
             LoadResult();
         }
 
+        public void OnBack()
+        {
+            UIManager.ChangeScreen("Prefabs/Screens/IndividualScreen");
+        }
+
         void ClearObjects()
         {
             // Clear

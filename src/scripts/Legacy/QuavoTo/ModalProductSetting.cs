@@ -78,7 +78,7 @@ namespace QuavoTo
     void DeleteDramaFile(){
       SingletonMonoBehaviour<UIManager>.Instance.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("DRAMA_DATA_DELETE"), "", () =>
       {
-        StartCoroutine(DeleteAssets());
+        SingletonMonoBehaviour<UIManager>.Instance.StartCoroutine(DeleteAssets());
       }, () =>
       {
         return;

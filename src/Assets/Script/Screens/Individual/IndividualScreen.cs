@@ -104,6 +104,8 @@ namespace QuavoTo
         {
             base.Init();
 
+            if (Screens.Count > 0) return; //Opened again on the way back from a page: the menu is already loaded and shown
+
             //Sets the proper orientation first before loading anything
             Screen.orientation = config.isPortrait ? ScreenOrientation.Portrait : ScreenOrientation.LandscapeRight;
 
@@ -135,6 +137,9 @@ namespace QuavoTo
             {
                 playIntroCb();
             }
+
+            if (UserDataManager.Instance.HasLoginBonus())
+                UserDataManager.Instance.AnnounceLoginBonus();
         }
 
         /// <summary>
@@ -274,11 +279,7 @@ namespace QuavoTo
 
         void SetPlayerName (string newName)
         {
-            if (string.IsNullOrEmpty(newName) && NickNameInput)
-            {
-                UserDataManager.Instance.SetCharacterName (NickNameInput.text);
-            }
-            else if (!string.IsNullOrEmpty(newName))
+            if (!string.IsNullOrEmpty(newName))
             {
                 UserDataManager.Instance.SetCharacterName(newName);
             }
@@ -441,6 +442,26 @@ namespace QuavoTo
         void ContinueGame()
         {
             AppManager.Instance.StartLastEpisode();
+        }
+
+        void OpenSetting()
+        {
+            UIManager.ShowModal(ModalName.MODAL_SETTING);
+        }
+
+        void OpenDramaPage()
+        {
+            UIManager.OpenDramaPage(MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName()).DramaId);
+        }
+
+        void OpenSearch()
+        {
+            UIManager.ChangeScreen("Prefabs/Screens/SearchScreen");
+        }
+
+        void OpenTop()
+        {
+            UIManager.ChangeScreen("Prefabs/Screens/TopScreen");
         }
 
         /// <summary>

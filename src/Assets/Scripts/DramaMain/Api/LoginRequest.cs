@@ -23,6 +23,11 @@ namespace QuavoTo
                 dic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
                 requestList.Add(new MessagePackObject(dic));
 
+                // ドラマリスト取得
+                dic = new MessagePackObjectDictionary();
+                dic.Add(new MessagePackObject("id"), new MessagePackObject("020004"));
+                requestList.Add(new MessagePackObject(dic));
+
                 // 置き換え済み処理情報取得
                 dic = new MessagePackObjectDictionary();
                 dic.Add(new MessagePackObject("id"), new MessagePackObject("010004"));

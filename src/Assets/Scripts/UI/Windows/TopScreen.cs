@@ -20,6 +20,11 @@ namespace QuavoTo
                 UserDataManager.Instance.AnnounceLoginBonus();
         }
 
+        public void OnBack()
+        {
+            UIManager.ChangeScreen("Prefabs/Screens/IndividualScreen");
+        }
+
         void ClearObjects()
         {
             foreach (UnityEngine.GameObject g in m_DramaGroupList)

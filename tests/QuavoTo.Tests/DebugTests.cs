@@ -17,11 +17,11 @@ public class DebugTests : IDisposable
     }
 
     // A first start (debug build or not) through the first episode's start, then the main menu and its settings
-    // (what the footer's settings tab opens).
+    // (the menu's Options button).
     static void StartInSettings(bool debugBuild)
     {
         Game.ToMenu(debugBuild);
-        UIManager.ShowModal(ModalName.MODAL_SETTING);
+        Game.Click("BtnOpenSetting");
         Game.Until(() => Game.Shows("Instagram"), "the settings");
     }
 

@@ -95,7 +95,6 @@ public static class Game
     public static void ToMenu(bool debugBuild = false, QuavoTo.GameServer.Server server = null)
     {
         Login(debugBuild, server);
-        Until(() => GameManager.Instance.ActiveThread != null, "the episode's download done and its story running");
         Click("BtnOnHome");
         Until(() => GlobalSceneManager.Instance.IsMainScene() && Shows("BtnPlay") && Shows("\"Login bonus\""), "the main menu and its login bonus");
         Click("BtnOnOK");
@@ -120,10 +119,11 @@ public static class Game
         return UnityEngine.UI.StandInConsole.Screen().Contains(text);
     }
 
+    /// <summary>Clicks as the console's `click` (name, path or label [N]) once the control is there.</summary>
     public static void Click(string name)
     {
         StandIn.RunFor(0.5f);
-        Assert.True(UnityEngine.UI.StandInConsole.Click(name), "no button " + name + " on\n" + UnityEngine.UI.StandInConsole.Screen());
+        Until(() => UnityEngine.UI.StandInConsole.Click(name), "the button " + name);
         StandIn.RunFor(0.5f);
     }
 }

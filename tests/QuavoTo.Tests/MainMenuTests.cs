@@ -143,7 +143,7 @@ public class MainMenuTests
         Game.Until(() => Game.Shows("日本語"), "the language list");
         Game.Click("日本語");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("LoginScene"), "the login scene");
-        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene"), "the login done");
+        Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("GameScene") && Game.Shows("A quiet morning."), "the login done and the episode again");
         Assert.Equal("ja", MasterDataManager.Instance.CurrentLanguage.isoName);
         Game.Click("BtnOnHome");
         Game.Until(() => Game.Shows("BtnOpenTop"), "the menu");

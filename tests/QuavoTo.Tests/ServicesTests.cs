@@ -128,9 +128,8 @@ public class ServicesTests : IDisposable
         common.ApplyCommandToState("metrics", new List<string> { "chapter", "seen" }, null, null);
         Assert.Single(Events("metrics"));
         ApiManager.Instance.RequestUserStatus();
-        Game.Until(() => Events("metrics").Count == 0, "the metrics sent");
+        Game.Until(() => Events("metrics").Count == 0 && Received.Contains("\\\"name\\\":\\\"chapter\\\",\\\"value\\\":\\\"seen\\\""), "the metrics sent");
         Assert.Contains("{\"id\":\"011002\",\"json\":\"[{\\\"type\\\":\\\"metrics\\\"", Received);
-        Assert.Contains("\\\"name\\\":\\\"chapter\\\",\\\"value\\\":\\\"seen\\\"", Received);
 
         Game.Server.Analytics = false;
         common.ApplyCommandToState("metrics", new List<string> { "chapter", "again" }, null, null);
@@ -170,11 +169,13 @@ public class ServicesTests : IDisposable
         StandIn.RunFor(1);
         Assert.DoesNotContain("[010001", Received.Substring(Received.LastIndexOf("[050004")));
 
+        int second = Received.Length;
         Pause(true);
+        Game.Until(() => Received.Substring(second).Contains("[050004"), "the game saved on the second pause");
         local.LastLoginAt -= 3601;
         Pause(false);
         Game.Until(() => TimeUtil.SecondsSinceEpoch - local.LastLoginAt < 60, "the login again");
-        Assert.Contains("[010001", Received.Substring(Received.LastIndexOf("[050004")));
+        Assert.Contains("[010001", Received.Substring(second));
         Assert.True(GameManager.Instance.IsInGame);
     }
 }

@@ -17,21 +17,10 @@ public class EpisodeTests
         Game.Until(() => Game.Shows(text), text);
     }
 
-    // From the language choice into the first episode; a new player names herself.
-    static void StartAndName(string name)
-    {
-        Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
-        Game.Click("BtnSelect");
-        Game.Until(() => Game.Shows("m_inputField"), "the nickname");
-        StandInConsole.Type("m_inputField", name);
-        Game.Click("BtnOnOk");
-    }
-
     [Fact]
     public void ChapterOnePlaysThroughTapsAndAChoiceToTheChapterEndAndGoesOnToChapterTwo()
     {
-        Game.Begin();
-        StartAndName("Kai");
+        Game.Login();
         Game.Until(() => Game.Shows("A quiet morning."), "the first line");
         TapUntil("Good morning, Kai! You are up early today.");
         Assert.True(Game.Shows("SpeakerName [Text] \"Aoi"));
@@ -56,8 +45,7 @@ public class EpisodeTests
     [Fact]
     public void QuittingInAChoiceBlockResumesAtTheSavedLineWithTheSceneAndVariablesRebuilt()
     {
-        Game.Begin();
-        StartAndName("Kai");
+        Game.Login();
         Game.Until(() => Game.Shows("A quiet morning."), "the first line");
         TapUntil("Choice2");
         Game.Click("Choice2");
@@ -80,6 +68,7 @@ public class EpisodeTests
     [Fact]
     public void TheLastChapterWaitsForItsSurveyToBeSentThenEndsTheEpisode()
     {
+        // a saved start of chapter 2 before the first login
         Game.Begin();
         Game.Until(() => Game.Shows("BtnSelect"), "the language choice");
         var save = new UserSaveData(GameManager.ToSaveDataPath(1, 1, GameManager.DEFAULT_SAVE_SLOT))
@@ -87,7 +76,10 @@ public class EpisodeTests
             DramaId = 1, EpisodeId = 1, StoryId = 1, ChapterId = 2, CommandId = 1, SaveSlot = GameManager.DEFAULT_SAVE_SLOT,
         };
         GameManager.Instance.WriteData(save);
-        StartAndName("Kai");
+        Game.Click("BtnSelect");
+        Game.Until(() => Game.Shows("m_inputField"), "the nickname");
+        StandInConsole.Type("m_inputField", "Kai");
+        Game.Click("BtnOnOk");
         Game.Until(() => Game.Shows("Maybe next time we can go to the sea together."), "chapter 2 without courage");
         TapUntil("That is the end of our little story. Thank you, Kai!");
         using (var sent = new Printed())

@@ -24,7 +24,6 @@ public static class Game
             {
                 s_server = new QuavoTo.GameServer.Server(0, Path.Combine(AppContext.BaseDirectory, "data"));
                 s_server.Start();
-                Environment.SetEnvironmentVariable("QUAVOTO_SERVER", s_server.BaseAddress.TrimEnd('/'));
             }
             return s_server;
         }
@@ -55,7 +54,7 @@ public static class Game
         Environment.SetEnvironmentVariable("QUAVOTO_SERVER", (server ?? Server).BaseAddress.TrimEnd('/'));
         StandIn.Reset();
         // The game's statics outlive the player's objects (a real process would start anew): the scenes being loaded,
-        // the scene responders (destroyed without OnDestroy) and the modal-hiding override an open shop sets.
+        // the scene responders (destroyed without OnDestroy), the modal-hiding override an open shop sets, the store and the shop header.
         var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
         ((System.Collections.IDictionary)typeof(GlobalSceneManager).GetField("m_loadingScenes", statics).GetValue(null)).Clear();
         typeof(GlobalSceneManager).GetField("m_responders", statics).SetValue(null, null);

@@ -162,6 +162,14 @@ public class InGameTests
         UserLocalData kept = UserDataManager.Instance.UserLocal;
         Assert.Equal(new[] { 0.3f, 2f, 0.2f, 1f }, new[] { kept.BGMVolume, kept.VoiceVolume, kept.DialogBoxAlpha, kept.AutoDialogSpeed });
 
+        // The music, turned down, fades out from where it is when its whole group stops with a fade.
+        AudioSource music = AudioManager.getChannel(AudioGroup.GroupType.BGM, "music").source;
+        AudioManager.SetVolume("music", AudioGroup.GroupType.BGM, 0.5f);
+        AudioManager.Stop(AudioGroup.GroupType.BGM, 1f);
+        StandIn.Frame();
+        Assert.True(music.isPlaying && music.volume < 0.5f, "volume " + music.volume);
+        Game.Until(() => !music.isPlaying, "the music faded out");
+
         Game.Click("BtnOnMenu");
         Game.Click("Settings");
         Game.Click("BtnHome");

@@ -63,7 +63,7 @@ namespace QuavoTo
 				
                 if (fadeTime > 0)
 				{
-					iTween.ValueTo(SingletonMonoBehaviour<AudioManager>.Instance.gameObject, 1, 0, (V) => {
+					iTween.ValueTo(SingletonMonoBehaviour<AudioManager>.Instance.gameObject, channel.source.volume, 0, (V) => {
 						channel.source.volume = (float)V;
 					}, fadeTime, () => {
 						channel.source.Stop();

@@ -143,7 +143,7 @@ namespace QuavoTo
 
 			if (group != null)
             {
-				group.Stop();
+				group.Stop(fadeTime);
             }
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -70,11 +71,26 @@ public class LoaderTests : IDisposable
         Assert.True(Math.Abs(expected - actual) < 1e-3f, "expected " + expected + ", got " + actual);
     }
 
+    // load's result on a system whose culture writes decimals with a comma.
+    static T CommaDecimals<T>(Func<T> load)
+    {
+        CultureInfo was = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            return load();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = was;
+        }
+    }
+
     static Encoding ShiftJis { get { return CodePagesEncodingProvider.Instance.GetEncoding(932); } }
 
     // A PMX 2.0 model: 4 vertices (one BDEF2), 2 materials sharing a texture (material 0 as its toon, material 1 as
-    // its main texture), bones root-knee-foot with an IK bone on the foot, a vertex morph "smile".
-    static byte[] Pmx(float version = 2f, byte textEncoding = 0)
+    // its main texture), bones root-knee-foot with an IK bone on the foot, a vertex morph "smile" (or no morph).
+    static byte[] Pmx(float version = 2f, byte textEncoding = 0, bool morph = true)
     {
         return Bytes(w =>
         {
@@ -120,10 +136,13 @@ public class LoaderTests : IDisposable
                     w.Write(new byte[] { 1, 0, 0, 0 });
                 }
             }
-            w.Write(1);
-            s("smile"); s(""); w.Write((byte)1); w.Write((byte)1); w.Write(2);
-            w.Write((byte)0); f(new[] { 0f, 0.5f, 0f });
-            w.Write((byte)3); f(new[] { 0.1f, 0f, 0f });
+            w.Write(morph ? 1 : 0);
+            if (morph)
+            {
+                s("smile"); s(""); w.Write((byte)1); w.Write((byte)1); w.Write(2);
+                w.Write((byte)0); f(new[] { 0f, 0.5f, 0f });
+                w.Write((byte)3); f(new[] { 0.1f, 0f, 0f });
+            }
             w.Write(0); w.Write(0); w.Write(0);
         });
     }
@@ -134,7 +153,7 @@ public class LoaderTests : IDisposable
         byte[] wrongMagic = Pmx();
         wrongMagic[0] = (byte)'Q';
         Provide("models/cube.pmx", Pmx(), "models/tex/skin.png", Served("images/ren.png"),
-            "a.pmx", wrongMagic, "b.pmx", Pmx(version: 2.1f), "c.pmx", Pmx(textEncoding: 1));
+            "a.pmx", wrongMagic, "b.pmx", Pmx(version: 2.1f), "c.pmx", Pmx(textEncoding: 1), "models/plain.pmx", Pmx(morph: false));
         MMDModel model = MMDLoader.LoadPmx("models/cube.pmx");
 
         Assert.Equal("mmd cube", model.gameObject.name);
@@ -166,6 +185,7 @@ public class LoaderTests : IDisposable
         Assert.Equal(new Color(0.1f, 0, 0, 0), morphTex.GetPixel((int)mesh.uv2[3].y, 0));
         Assert.True((foot.position - new Vector3(1, 1, 0)).magnitude < 0.01f, "foot at " + foot.position);
 
+        Assert.Empty(MMDLoader.LoadPmx("models/plain.pmx").Morphs);
         Assert.Null(MMDLoader.LoadPmx("a.pmx"));
         Assert.Null(MMDLoader.LoadPmx("b.pmx"));
         Assert.Null(MMDLoader.LoadPmx("c.pmx"));
@@ -180,7 +200,7 @@ public class LoaderTests : IDisposable
     }
 
     // A VMD: "センター" moves x 0 -> 3 and turns 0 -> 90 degrees about y over frames 0-30, the move eased by the
-    // second key's Bezier (handles (1,0),(1,0)); "まばたき" 0 -> 1 over frames 0-45; a self-shadow key; "左足ＩＫ" off at 0, on at 30.
+    // second key's Bezier (handles (1,0),(1,0)); "まばたき" 0 -> 1 over frames 0-45 (last key first); a self-shadow key; "左足ＩＫ" off at 0, on at 30.
     static byte[] Vmd()
     {
         return Bytes(w =>
@@ -208,7 +228,7 @@ public class LoaderTests : IDisposable
                 w.Write(interp);
             }
             w.Write(2);
-            for (int k = 0; k < 2; k++)
+            for (int k = 1; k >= 0; k--)
             {
                 Sjis(w, "まばたき", 15);
                 w.Write(k * 45);
@@ -249,6 +269,7 @@ public class LoaderTests : IDisposable
         Near((float)Math.Cos(Math.PI / 8), q.w);
         var morph = (AnimationCurve)((IDictionary)Field(anim, "m_morphCurves"))["まばたき"];
         Near(0.5f, morph.Evaluate(0.75f));
+        Near(0.25f, morph.Evaluate(0.375f));
         var ik = (AnimationCurve)((IDictionary)Field(anim, "m_ikCurves"))["左足ＩＫ"];
         Near(1f, ik.Evaluate(0.5f));
         Near(0f, ik.Evaluate(1f));
@@ -262,7 +283,7 @@ public class LoaderTests : IDisposable
         Assert.Equal("motion.vmd", clip.name);
         Assert.Equal(1.5f, clip.length, 3);
 
-        VMDAnimation pose = VmdLoader.Load("pose.vpd");
+        VMDAnimation pose = CommaDecimals(() => VmdLoader.Load("pose.vpd"));
         Assert.Equal(new[] { "頭" }, ((IDictionary)Field(pose, "m_boneCurves")).Keys.Cast<string>());
         Near(0.5f, Curve(pose, "頭", "posX").Evaluate(0f));
         Near(90f, Curve(pose, "頭", "rotY").Evaluate(0f));
@@ -277,11 +298,12 @@ public class LoaderTests : IDisposable
     [Fact]
     public void XmlAnimationInterpolatesVec2AndFloatCurvesAndLoops()
     {
-        string xml = "<animation loop=\"true\"><curve name=\"pos\" type=\"vec2\"><f t=\"0\" x=\"0\" y=\"0\"/><f t=\"1\" x=\"10\" y=\"-4\"/></curve>"
-            + "<curve name=\"alpha\" type=\"float\"><f t=\"0.5\" v=\"1\"/><f t=\"1.5\" v=\"0\"/></curve></animation>";
-        Provide("fx/fade.xml", Encoding.UTF8.GetBytes(xml), "fx/bad.xml", Encoding.UTF8.GetBytes("<anim/>"));
+        string xml = "<animation loop=\"true\"><curve name=\"pos\" type=\"vec2\"><f t=\"0\" x=\"0\" y=\"0\"/><!-- moves --><f t=\"1\" x=\"10\" y=\"-4\"/></curve>"
+            + "<!-- fades --><curve name=\"alpha\" type=\"float\"><f t=\"0.5\" v=\"1\"/><f t=\"1.5\" v=\"0\"/></curve></animation>";
+        Provide("fx/fade.xml", Encoding.UTF8.GetBytes(xml), "fx/bad.xml", Encoding.UTF8.GetBytes("<anim/>"),
+            "fx/once.xml", Encoding.UTF8.GetBytes("<animation><curve name=\"alpha\" type=\"float\"><f t=\"1\" v=\"1\"/></curve></animation>"));
         var animations = new SharedAnimations();
-        QuavoTo.Animation anim = animations.Load("fx/fade.xml");
+        QuavoTo.Animation anim = CommaDecimals(() => animations.Load("fx/fade.xml"));
 
         Assert.Equal(1500, anim.Length);
         Assert.Equal(new Vector2(2.5f, -1f), anim.GetCurve<Vector2>("pos").Get(250));
@@ -290,6 +312,7 @@ public class LoaderTests : IDisposable
         Assert.Equal(0.5f, anim.GetCurve<float>("alpha").Get(1000));
         Assert.Null(anim.GetCurve<float>("pos"));
         Assert.Null(animations.Load("fx/bad.xml").GetCurve<float>("alpha"));
+        Assert.False(animations.Load("fx/once.xml").Looped);
     }
 
     // A pack as the asset tools write it (XOR-encrypted header): deflated, or raw in entries of 4 bytes.
@@ -348,7 +371,15 @@ public class LoaderTests : IDisposable
     [Fact]
     public void TexturesLoadFromAServedPngAndUnreadableOnesAreNull()
     {
-        Provide("bg/room.png", Served("images/bg_room.png"), "bg/broken.png", new byte[] { 1, 2, 3 });
+        // An 8x8 DXT1 DDS with two of its four mip levels (4 blocks, then 1, of 8 bytes).
+        var dds = new byte[128 + 40];
+        Encoding.ASCII.GetBytes("DDS ").CopyTo(dds, 0);
+        Encoding.ASCII.GetBytes("DXT1").CopyTo(dds, 84);
+        foreach (int[] field in new[] { new[] { 12, 8 }, new[] { 16, 8 }, new[] { 28, 2 }, new[] { 80, 4 } })
+        {
+            BitConverter.GetBytes(field[1]).CopyTo(dds, field[0]);
+        }
+        Provide("bg/room.png", Served("images/bg_room.png"), "bg/broken.png", new byte[] { 1, 2, 3 }, "bg/mipped.dds", dds);
         var textures = new SharedTextures();
 
         Texture2D room = textures.Load("bg/room.png");
@@ -356,6 +387,8 @@ public class LoaderTests : IDisposable
         Assert.Equal("bg/room.png", room.name);
         Assert.Same(room, textures.Load("bg/room.png"));
         Assert.Null(textures.Load("bg/broken.png"));
+        Texture2D mipped = textures.Load("bg/mipped.dds");
+        Assert.Equal(new[] { 8, 8, 2 }, new[] { mipped.width, mipped.height, mipped.mipmapCount });
         Assert.Null(textures.Load("bg/missing.png"));
     }
 

@@ -577,7 +577,7 @@ namespace QuavoTo
                 var texXCount = 512;
                 var numData = vmorphs.Count * rowLength;
                 while (numData > texXCount * texXCount) texXCount *= 2;
-                var texYCount = (numData + texXCount - 1) / texXCount;
+                var texYCount = Math.Max(1, (numData + texXCount - 1) / texXCount);
                 var buffer = new float[texXCount * texYCount * 4];
                 mmd.m_vmorphBuf = new Vector4[16];
                 mmd.m_vmorphCount.y = texXCount;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -127,9 +128,9 @@ namespace QuavoTo
                 var frame = new VMDFrame();
                 frames.Add(frame);
                 for (int i = 0; i < 3; i++)
-                    frame.posRot[i] = float.Parse(posSplit[i]);
+                    frame.posRot[i] = float.Parse(posSplit[i], CultureInfo.InvariantCulture);
                 for (int i = 0; i < 4; i++)
-                    frame.posRot[i + 3] = float.Parse(rotSplit[i]);
+                    frame.posRot[i + 3] = float.Parse(rotSplit[i], CultureInfo.InvariantCulture);
 
                 anim.m_boneCurves.Add(boneName, FramesToBoneCurves(frames));
 
@@ -221,6 +222,8 @@ namespace QuavoTo
                 {
                     var curve = new AnimationCurve();
 
+                    // sort keyframes by time
+                    m.Value.Sort((x, y) => x.time.CompareTo(y.time));
                     Keyframe[] keyframes = new Keyframe[m.Value.Count];
                     for (int j = 0; j < m.Value.Count; j++)
                     {

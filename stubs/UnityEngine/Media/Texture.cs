@@ -113,12 +113,21 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain ? -1 : 1, false)
         {
+        }
+
+        // mipCount -1: the full chain.
+        public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                throw new ArgumentException("Failed to create texture because of invalid parameters.");
+            }
             m_Width = width;
             m_Height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
+            mipmapCount = mipCount < 0 ? 1 + (int)Math.Floor(Math.Log(Math.Max(width, height), 2)) : mipCount;
         }
 
         public static Texture2D whiteTexture
@@ -150,22 +159,29 @@ namespace UnityEngine
             return true;
         }
 
-        // Raw data in the texture's own format: the uncompressed formats are read into pixels; compressed
-        // (GPU) data is kept as given and reads as opaque white.
+        // Raw data in the texture's own format, every mip level: the uncompressed formats are read into pixels
+        // (first level); compressed (GPU) data is kept as given and reads as opaque white.
         public void LoadRawTextureData(byte[] data)
         {
             int size = format == TextureFormat.RGBAFloat ? 16 : format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 ? 1
                 : format == TextureFormat.RGBA32 || format == TextureFormat.ARGB32 || format == TextureFormat.BGRA32 ? 4 : 0;
+            int block = format == TextureFormat.DXT5 || format == TextureFormat.ETC2_RGBA8 ? 16
+                : format == TextureFormat.DXT1 || format == TextureFormat.ETC_RGB4 || format == TextureFormat.ETC2_RGB || format == TextureFormat.ETC2_RGBA1 ? 8 : 0;
+            long needed = 0;
+            for (int i = 0, w = m_Width, h = m_Height; i < mipmapCount; i++, w = Math.Max(1, w / 2), h = Math.Max(1, h / 2))
+            {
+                needed += size > 0 ? (long)w * h * size : (long)((w + 3) / 4) * ((h + 3) / 4) * block;
+            }
+            if (data.Length < needed)
+            {
+                throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
+            }
             m_Encoded = null;
             m_Pixels = null;
             if (size == 0)
             {
                 m_Encoded = data;
                 return;
-            }
-            if (data.Length < m_Width * m_Height * size)
-            {
-                throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
             }
             Color[] px = new Color[m_Width * m_Height];
             for (int i = 0; i < px.Length; i++)

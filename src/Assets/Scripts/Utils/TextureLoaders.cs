@@ -48,7 +48,7 @@ namespace QuavoTo
             {
                 return null;
             }
-            return TextureBytes.Create(width, height, ToFormat(glInternalFormat, glFormat), read > 1, raw.ToArray());
+            return TextureBytes.Create(width, height, ToFormat(glInternalFormat, glFormat), read, raw.ToArray());
         }
 
         static TextureFormat ToFormat(int glInternalFormat, int glFormat)
@@ -114,7 +114,7 @@ namespace QuavoTo
                 size = Math.Min(size, data.Length - header);
                 var raw = new byte[size];
                 Buffer.BlockCopy(data, header, raw, 0, size);
-                return TextureBytes.Create(width, height, fourCC == "DXT1" ? TextureFormat.DXT1 : TextureFormat.DXT5, levels > 1, raw);
+                return TextureBytes.Create(width, height, fourCC == "DXT1" ? TextureFormat.DXT1 : TextureFormat.DXT5, levels, raw);
             }
 
             if (bits != 24 && bits != 32)
@@ -142,7 +142,7 @@ namespace QuavoTo
                     output[p * outBytes + c] = masks[c] == 0 ? (byte)255 : TextureBytes.Channel(value, (uint)masks[c]);
                 }
             }
-            return TextureBytes.Create(width, height, bits == 32 ? TextureFormat.RGBA32 : TextureFormat.RGB24, false, output);
+            return TextureBytes.Create(width, height, bits == 32 ? TextureFormat.RGBA32 : TextureFormat.RGB24, 1, output);
         }
     }
 
@@ -217,7 +217,7 @@ namespace QuavoTo
                     }
                 }
             }
-            return TextureBytes.Create(width, height, TextureFormat.RGBA32, false, pixels);
+            return TextureBytes.Create(width, height, TextureFormat.RGBA32, 1, pixels);
         }
 
         static int Width(byte[] data) { return data[12] | data[13] << 8; }
@@ -240,9 +240,9 @@ namespace QuavoTo
             return (byte)(((value & mask) >> shift) * 255 / max);
         }
 
-        public static Texture2D Create(int width, int height, TextureFormat format, bool mipChain, byte[] raw)
+        public static Texture2D Create(int width, int height, TextureFormat format, int mipCount, byte[] raw)
         {
-            var tex = new Texture2D(width, height, format, mipChain);
+            var tex = new Texture2D(width, height, format, mipCount, false);
             tex.LoadRawTextureData(raw);
             tex.Apply();
             return tex;

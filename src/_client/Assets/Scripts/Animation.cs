@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Xml;
 using System;
 using UnityEngine;
@@ -48,9 +50,9 @@ namespace QuavoTo
 			XmlElement e = x.DocumentElement;
 			if(e == null || e.Name != "animation")
 				return false;
-			Looped = Convert.ToBoolean(e.GetAttribute("loop"));
+			Looped = e.HasAttribute("loop") && Convert.ToBoolean(e.GetAttribute("loop"));
 			m_curves = new List<KeyValuePair<string, object>>();
-			foreach(XmlElement t in e.ChildNodes)
+			foreach(XmlElement t in e.ChildNodes.OfType<XmlElement>())
 			{
 				if(t.Name == "curve")
 				{
@@ -62,7 +64,7 @@ namespace QuavoTo
 					{
 						Curve<Vector2> c2 = new Curve<Vector2>();
 						c2.m_interpolate = (fs, a, b) => {return Vector2.Lerp(a, b, fs);};
-						foreach(XmlElement f in t.ChildNodes)
+						foreach(XmlElement f in t.ChildNodes.OfType<XmlElement>())
 						{
 							int time = (int)(XmlAttributeFloat(f, "t") * 1000);
 							Vector2 v = new Vector2(XmlAttributeFloat(f, "x"), XmlAttributeFloat(f, "y"));
@@ -79,7 +81,7 @@ namespace QuavoTo
 					{
 						Curve<float> cf = new Curve<float>();
 						cf.m_interpolate = (fs, a, b) => {return a + (b - a) * fs;};
-						foreach(XmlElement f in t.ChildNodes)
+						foreach(XmlElement f in t.ChildNodes.OfType<XmlElement>())
 						{
 							int time = (int)(XmlAttributeFloat(f, "t") * 1000);
 							float v = XmlAttributeFloat(f, "v");
@@ -105,7 +107,7 @@ namespace QuavoTo
 		private float XmlAttributeFloat(XmlElement e, string a)
 		{
 			string s = e.GetAttribute(a);
-			return !string.IsNullOrEmpty(s) ? float.Parse(s) : 0;
+			return !string.IsNullOrEmpty(s) ? float.Parse(s, CultureInfo.InvariantCulture) : 0;
 		}
 
 		public Curve<T> GetCurve<T>(string name) where T: new()

@@ -76,6 +76,23 @@ public class EditorTests
     }
 
     [Fact]
+    public void PreviewJumpReplacesItsCommandThread()
+    {
+        Game.Begin();
+        StartScript();
+        var canvas = new CanvasData();
+        Assert.True(canvas.Load(Canvas));
+        var preview = new EditorPreview();
+        preview.Init(canvas);
+        Game.Until(() => EditorInteractManager.Instance.transform.Find("engine") != null, "the preview's engine");
+        preview.SetScript(Script);
+        preview.Jump(2);
+        StandIn.RunFor(0.5f);
+        Assert.Single(EditorInteractManager.Instance.transform.Find("engine").GetComponentsInChildren<QuavoTo.V1.CommandThreadV1>());
+        preview.Finish();
+    }
+
+    [Fact]
     public void UnknownCommandsAndMissingInputsAnswerErrors()
     {
         Game.Begin();
@@ -84,5 +101,6 @@ public class EditorTests
         Assert.Contains("Nope", (string)answer["error"]);
         Assert.Null(EditorInteractManager.Instance.InstantMessage("{\"requestID\":\"r1\"}"));
         Assert.Equal("unable to read file", (string)Send("ParseScript", ",\"url\":\"/no/such/script.txt\"")["error"]);
+        Assert.Equal("unable to read pack", (string)Send("Start", ",\"pack\":\"" + Canvas + "\"")["error"]);
     }
 }

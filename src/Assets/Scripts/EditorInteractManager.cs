@@ -413,7 +413,7 @@ namespace QuavoTo
                             }
                             else
                             {
-                                break;
+                                return RequestResult(requestID, error: "unable to read pack");
                             }
                         }
 

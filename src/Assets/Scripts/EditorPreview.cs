@@ -88,6 +88,13 @@ namespace QuavoTo
                 GameUIManager.CloseAllModals();
             }
 
+            // 再生中のプレビューを終了して破棄
+            if (m_previewCommandThread != null)
+            {
+                m_previewCommandThread.Terminate();
+                Object.Destroy(m_previewCommandThread.gameObject);
+            }
+
             m_previewCommandThread = m_engine.transform.AddChildGameObjectComponent<CommandThreadV1>("preview");
             m_previewCommandThread.Init(m_engine, script, m_previewCommandIdx);
 

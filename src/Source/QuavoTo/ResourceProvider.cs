@@ -143,7 +143,14 @@ class ZipResProvider : ResourcesProvider
             Encoding = Encoding.UTF8
         };
 
-        m_zip = Ionic.Zip.ZipFile.Read(path, opt);
+        try
+        {
+            m_zip = Ionic.Zip.ZipFile.Read(path, opt);
+        }
+        catch (Exception)
+        {
+            // 読めないパックはIsValid()がfalse
+        }
     }
 
     /// <summary>

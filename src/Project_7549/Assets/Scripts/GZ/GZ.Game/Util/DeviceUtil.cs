@@ -300,22 +300,24 @@ namespace QuavoTo
 
 		private static AndroidJavaObject GetAppContext()
         {
-			AndroidJavaClass uPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			return uPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			using (AndroidJavaClass uPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			{
+				return uPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			}
         }
 
 		public static void SetVolume(float volume)
         {
-			using (AndroidJavaObject audioManager = GetAppContext().Call<AndroidJavaObject>("getSystemService", "audio"))
+			using (AndroidJavaObject context = GetAppContext(), audioManager = context.Call<AndroidJavaObject>("getSystemService", "audio"))
 			{
-				audioManager.Call("setStreamVolume", 3, volume, 0);
+				audioManager.Call("setStreamVolume", 3, (int)volume, 0);
 			}
 		}
 
 		public static float GetVolume()
         {
 			int currentVolume;
-			using (AndroidJavaObject audioManager = GetAppContext().Call<AndroidJavaObject>("getSystemService", "audio"))
+			using (AndroidJavaObject context = GetAppContext(), audioManager = context.Call<AndroidJavaObject>("getSystemService", "audio"))
 			{
 				currentVolume = audioManager.Call<int>("getStreamVolume", 3);
 			}
@@ -325,7 +327,7 @@ namespace QuavoTo
 		public static float GetMaxVolume()
         {
 			int MaxVolume;
-			using (AndroidJavaObject audioManager = GetAppContext().Call<AndroidJavaObject>("getSystemService", "audio"))
+			using (AndroidJavaObject context = GetAppContext(), audioManager = context.Call<AndroidJavaObject>("getSystemService", "audio"))
 			{
 				MaxVolume = audioManager.Call<int>("getStreamMaxVolume", 3);
 			}

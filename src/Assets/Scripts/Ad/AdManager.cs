@@ -84,6 +84,10 @@ namespace QuavoTo
                         {
                             ModalAd.Show(appData, at, cb);
                         }
+                        else if (cb != null)
+                        {
+                            cb();
+                        }
                         return;
                     }
                 }

@@ -470,7 +470,10 @@ namespace QuavoTo.Minigames
         {
             ResultType rType = ResultType.RANDOM;
 
-            Enum.TryParse<ResultType>(resultType, true, out rType);
+            if (!Enum.TryParse<ResultType>(resultType, true, out rType))
+            {
+                rType = ResultType.RANDOM;
+            }
             Play(rType);
         }
 

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using QuavoTo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,12 +78,43 @@ public class MainMenuTests
         Game.ToMenu();
         Game.Click("BtnOpenTop");
         Game.Until(() => Game.Shows("Title [Text] \"QuavoTo\"") && Game.Shows("BtnonClick"), "the top page's dramas");
+        // Banners 100 wide: five sit in order around the current one; of two, a swipe keeps the shown one and brings its neighbour.
+        var slider = Object.FindObjectOfType<ScrollSlider>();
+        var field = BindingFlags.NonPublic | BindingFlags.Instance;
+        ((GameObject)typeof(ScrollSlider).GetField("ScrollItem", field).GetValue(slider)).GetComponent<RectTransform>().sizeDelta = new Vector2(100, 50);
+        var banners = (List<GameObject>)typeof(ScrollSlider).GetField("m_itemList", field).GetValue(slider);
+        var banner = MasterDataManager.Instance.TopDramaList.First(g => g.DisplayType == 1).BannerList[0];
+        float[] Load(int count)
+        {
+            slider.LoadBanners(new DramaGroupData { Name = "QUAVOTO_TITLE", DisplayType = 1, BannerList = Enumerable.Repeat(banner, count).ToList() });
+            return banners.Select(b => b.transform.localPosition.x).ToArray();
+        }
+        float[] Swipe(float dx)
+        {
+            Assert.True(StandInConsole.Swipe("Slider", dx));
+            float[] xs = banners.Select(b => b.transform.localPosition.x).ToArray();
+            StandIn.RunFor(0.5f);
+            return xs;
+        }
+        Assert.Equal(new[] { 0f, 100f, 200f, -200f, -100f }, Load(5));
+        Assert.Equal(new[] { 0f, 100f }, Load(2));
+        Assert.Equal(new[] { 0f, 100f }, Swipe(-300));
+        Assert.Equal(new[] { -100f, 0f }, Swipe(300));
+        Swipe(-300);
+        Assert.Equal(new[] { 100f, 0f }, Swipe(-300));
         Game.Click("BtnOnBack");
         Game.Until(() => Game.Shows("BtnOpenSearch"), "the menu");
 
         Game.Click("BtnOpenSearch");
         Game.Until(() => Game.Shows("No results"), "the empty search");
-        Assert.True(StandInConsole.Type("InpKeyword", "sea"));
+        lock (System.Console.Out)
+        {
+            // The server stand-in prints each request before it answers: the search for winter stays under way while sea is typed.
+            Assert.True(StandInConsole.Type("InpKeyword", "winter"));
+            StandIn.RunFor(0.5f);
+            Assert.True(StandInConsole.Type("InpKeyword", "sea"));
+            StandIn.RunFor(0.5f);
+        }
         Game.Until(() => Game.Shows("A Morning by the Sea"), "the drama found");
         Game.Click("A Morning by the Sea");
         Game.Until(() => Game.Shows("Title [Text] \"A Morning by the Sea\"") && Game.Shows("BtnOnEpisode"), "the drama page");

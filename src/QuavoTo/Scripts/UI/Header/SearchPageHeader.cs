@@ -31,12 +31,12 @@ namespace QuavoTo
 
         public void Update()
         {
-            if (requestMargin < 0 && Dirty)
+            if (requestMargin < 0 && Dirty && !IsRequesting)
             {
                 requestMargin = 0;
                 Dirty = false;
 
-                if (!string.IsNullOrEmpty(InputText.text) && !IsRequesting)
+                if (!string.IsNullOrEmpty(InputText.text))
                 {
                     IsRequesting = true;
                     ApiManager.Instance.RequestDramaSearch(InputText.text, () =>

@@ -159,16 +159,18 @@ namespace QuavoTo
 
             var start = wrap.transform.localPosition.x;
             var to = ScrollItem.GetComponent<RectTransform>().rect.width + space;
-            var tmpIndex = m_itemList.Count - 1;
+            var tmpIndex = (index + m_itemList.Count - 1) % m_itemList.Count;
             if (type == AnimType.RIGHT)
             {
-                var _x = (m_itemList[0].transform.localPosition.x) - (ScrollItem.GetComponent<RectTransform>().rect.width + space);
+                var _x = (m_itemList[index].transform.localPosition.x) - (ScrollItem.GetComponent<RectTransform>().rect.width + space);
                 UpdateGameObjectPosition(m_itemList[tmpIndex].gameObject, _x);
                 index--;
                 index = index < 0 ? m_itemList.Count - 1 : index;
             }
             else if (type == AnimType.LEFT)
             {
+                var _x = (m_itemList[index].transform.localPosition.x) + (ScrollItem.GetComponent<RectTransform>().rect.width + space);
+                UpdateGameObjectPosition(m_itemList[(index + 1) % m_itemList.Count].gameObject, _x);
                 to = (ScrollItem.GetComponent<RectTransform>().rect.width + space) * -1;
                 index++;
                 index = index >= m_itemList.Count ? 0 : index;
@@ -263,8 +265,8 @@ namespace QuavoTo
             {
                 int _index = i - index;
 
-                _index = _index > halfIndex ? halfIndex - _index : _index;
-                _index = _index < -1 * halfIndex ? -1 * (halfIndex + _index) : _index;
+                _index = _index > halfIndex ? _index - m_itemList.Count : _index;
+                _index = _index < -1 * halfIndex ? _index + m_itemList.Count : _index;
 
                 float _x = (ScrollItem.GetComponent<RectTransform>().rect.width + space) * _index;
 

@@ -139,6 +139,19 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void SoftMaskScrollFadesEveryGraphicOfItsContent()
+    {
+        Game.Begin(start: false);
+        var scroll = new GameObject("Scroll").AddComponent<ScrollRect>();
+        scroll.content = scroll.transform.AddChildGameObjectComponent<RectTransform>("Content");
+        Image item = scroll.content.AddChildGameObjectComponent<Image>("Item");
+        Text label = item.transform.AddChildGameObjectComponent<Text>("Label");
+        VerticalSoftMaskScrollRect.Create(scroll);
+        Assert.NotNull(label.material);
+        Assert.Same(label.material, item.material);
+    }
+
+    [Fact]
     public void EpisodePageResetClearsTheSaveAndDeleteRemovesTheData()
     {
         Game.ToMenu();

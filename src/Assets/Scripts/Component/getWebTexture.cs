@@ -11,7 +11,7 @@ public class getWebTexture : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (_webView.texture != null)
+        if (_webView.texture != null && (_image.overrideSprite == null || _image.overrideSprite.texture != _webView.texture))
         {
             _image.overrideSprite = Sprite.Create(_webView.texture, 
                 new Rect(0f, 0f, _webView.texture.width, _webView.texture.height), 

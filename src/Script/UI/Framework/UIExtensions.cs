@@ -47,9 +47,10 @@ namespace QuavoTo
         /// <summary>The T on the child found as Child(name, recursive) finds it; null when none.</summary>
         public static T Child<T>(this Transform parent, string name, bool recursive = false) where T : Component
         {
-            if (!recursive)
+            T direct = parent.Find<T>(name);
+            if (direct != null || !recursive)
             {
-                return parent.Find<T>(name);
+                return direct;
             }
             Transform found = Descendant(parent, name, c => c.GetComponent<T>() != null);
             return found != null ? found.GetComponent<T>() : null;

@@ -23,7 +23,7 @@ namespace QuavoTo
         {
             if (LoadingObj)
             {
-                LoadingObj.SetActive(true);
+                LoadingObj.SetActive(false);
             }
 
             if (ProgressBar)

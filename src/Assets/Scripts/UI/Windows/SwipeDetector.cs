@@ -82,6 +82,7 @@ namespace QuavoTo
                     OnSwipeDown();
                 }
                 fingerUp = fingerDown;
+                LastSwipe = DateTime.Now;
             }
 
             //Check if Horizontal swipe
@@ -96,6 +97,7 @@ namespace QuavoTo
                     OnSwipeLeft();
                 }
                 fingerUp = fingerDown;
+                LastSwipe = DateTime.Now;
             }
         }
 

@@ -95,7 +95,8 @@ namespace QuavoTo
         private void init(RectTransform clipRT, float edgeSize)
         {
             this.ClipRT = clipRT;
-            this.mat = new Material(Shader.Find("UI/VerticalSoftMaskScrollRectShader"));
+            if (!this.mat)
+                this.mat = new Material(Shader.Find("UI/VerticalSoftMaskScrollRectShader"));
             this._topPixels = _bottomPixels = defaultTopEdgeSize = edgeSize;
 
             setMaterialOnChildren(gameObject.transform);
@@ -103,19 +104,16 @@ namespace QuavoTo
         }
         private void setMaterialOnChildren(Transform T)
         {
-            if (T.childCount == 0)
-            {
-                Graphic img = T.GetComponent<Graphic>();
-                if (img != null)
-                    img.material = mat;
+            Graphic img = T.GetComponent<Graphic>();
+            if (img != null)
+                img.material = mat;
 
-                Text text = T.GetComponent<Text>();
-                if (text != null)
-                    text.material = mat;
-            }
-            else
-                foreach (Transform t in T)
-                    setMaterialOnChildren(t);
+            Text text = T.GetComponent<Text>();
+            if (text != null)
+                text.material = mat;
+
+            foreach (Transform t in T)
+                setMaterialOnChildren(t);
         }
         public void setShaderValues()
         {
@@ -136,6 +134,10 @@ namespace QuavoTo
         private void OnRectTransformDimensionsChange()
         {
             setShaderValues();
+        }
+        private void OnDestroy()
+        {
+            Destroy(mat);
         }
         #endregion
     }

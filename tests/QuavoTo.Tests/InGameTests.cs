@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -163,6 +164,22 @@ public class InGameTests
         Assert.Equal(new[] { 0.3f, 2f, 0.2f, 1f }, new[] { kept.BGMVolume, kept.VoiceVolume, kept.DialogBoxAlpha, kept.AutoDialogSpeed });
 
         Game.Click("BtnOnMenu");
+        // Instagram's icon tries the app, then after the server's app_open_timeout (1.5 s) the page, whatever the culture
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using (var printed = new Printed())
+            {
+                Game.Click("OptIco(Clone) 3");
+                StandIn.RunFor(1.5f);
+                Assert.Matches("OpenURL instagram://.*\n(.*\n)*OpenURL https://www.instagram.com/", printed.ToString());
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Game.Click("Settings");
         Game.Click("BtnHome");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("MainScene") && !GameManager.Instance.IsInGame, "the main menu");

@@ -58,6 +58,12 @@ public class ShopTests
         Game.Click("BtnAddTicket");
         Game.Click("coinsToggle");
         Game.Until(() => Game.Shows("1 ticket for 50 points"), "the point tab");
+        // a product priced in rubies needs rubies, not points
+        Game.Click("ShopExchangeCoinItem(Clone)");
+        Game.Until(() => Game.Shows("Exchange complete.") && Game.Shows("You got 10 points!"), "the ruby exchange");
+        Assert.Equal(10, Status.Ruby);
+        Game.Click("ok");
+        Game.Click("ok");
         using (var log = new Printed())
         {
             Game.Click("ShopExchangeTicketItem(Clone)");
@@ -73,7 +79,7 @@ public class ShopTests
         Assert.Equal(5, Status.TicketNum);
         Game.Click("ok");
         bool granted = false;
-        ApiManager.Instance.RequestDebugAssetGrant(ASSET.POINT, 120, () => granted = true);
+        ApiManager.Instance.RequestDebugAssetGrant(ASSET.POINT, 110, () => granted = true);
         Game.Until(() => granted, "the points");
         Game.Click("ShopExchangeTicketItem(Clone)");
         Game.Until(() => Game.Shows("Exchange complete."), "the exchange");

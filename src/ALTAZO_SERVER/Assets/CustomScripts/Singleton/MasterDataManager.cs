@@ -3,6 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using MiniJSON;
 using MsgPack;
@@ -306,8 +307,7 @@ namespace QuavoTo
             {
                 string data = ConstantList[key];
                 int ret = def;
-                int.TryParse( data, out ret );
-                return ret;
+                return int.TryParse( data, out ret ) ? ret : def;
             }
             return def;
         }
@@ -318,8 +318,7 @@ namespace QuavoTo
             {
                 string data = ConstantList[key];
                 double ret = def;
-                double.TryParse( data, out ret );
-                return ret;
+                return double.TryParse( data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret ) ? ret : def;
             }
             return def;
         }

@@ -38,7 +38,9 @@ namespace QuavoTo
 
         private void RequestExchange(ExchangeProductMasterData epmd)
         {
-            if (epmd.ExchangeAssetNum > SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Point)
+            var status = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus;
+            var balance = epmd.ExchangeAssetGroupId == ASSET.RUBY ? status.Ruby : epmd.ExchangeAssetGroupId == ASSET.TICKET ? status.TicketNum : status.Point;
+            if (epmd.ExchangeAssetNum > balance)
             {
                 GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("MS_NOT_ENOUGH_POINT"));
             }

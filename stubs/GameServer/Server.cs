@@ -172,9 +172,13 @@ namespace QuavoTo.GameServer
             object[] items = null;
             try
             {
-                // the client may send its stream's whole buffer: read the first value and ignore what follows
+                // one value and nothing after it (no trailing bytes of a stream's unused buffer)
                 var reader = new MessagePackReader(new ReadOnlyMemory<byte>(body));
                 items = MessagePackSerializer.Deserialize<object>(ref reader) as object[];
+                if (!reader.End)
+                {
+                    items = null;
+                }
             }
             catch (Exception)
             {

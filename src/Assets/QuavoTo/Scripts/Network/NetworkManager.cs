@@ -93,7 +93,7 @@ namespace QuavoTo
 				var data = param.data;
 				var headers = new System.Collections.Generic.Dictionary<string, string> ();
 				var server = System.Environment.GetEnvironmentVariable("QUAVOTO_SERVER");
-				var www = new WWW2(string.IsNullOrEmpty(server) ? "https://drama-api.example/oauth/token" : server + "/oauth/token", data, headers);
+				using var www = new WWW2(string.IsNullOrEmpty(server) ? "https://drama-api.example/oauth/token" : server + "/oauth/token", data, headers);
 				yield return www.W3;
 				
 				while (!www.isDone) {
@@ -156,7 +156,7 @@ namespace QuavoTo
 		{
 			using (var memory = new MemoryStream()) {
 				MessagePackSerializer.Get<MessagePackObject> ().Pack (memory, request);
-				var param = memory.GetBuffer ();
+				var param = memory.ToArray ();
 				if (headers == null) {
 					headers = new System.Collections.Generic.Dictionary<string, string> ();
 				}
@@ -164,7 +164,7 @@ namespace QuavoTo
 				headers.Add ("Accept", "application/json");
 				headers.Add ("Authorization", "Bearer " + this.oauthResponse.access_token);
 
-				var www = new WWW (url, param, headers);
+				using var www = new WWW (url, param, headers);
 				while (!www.isDone) {
 					yield return null;
 				}

@@ -29,7 +29,7 @@ namespace QuavoTo
                     else if (Directory.Exists(path))
                     {
                         var subRootDir = Path.GetDirectoryName(path);
-                        zip.AddDirectory(path, subRootDir);
+                        zip.AddDirectory(path, Path.Combine(subRootDir, Path.GetFileName(path)));
                     }
                 }
                 zip.Save(output);

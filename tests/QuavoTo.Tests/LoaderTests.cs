@@ -335,8 +335,15 @@ public class LoaderTests : IDisposable
     public void ZipPackMadeByZipUtilServesPlainAndPackedFiles()
     {
         string dir = Provide("src/manifest.xml", Encoding.UTF8.GetBytes("<manifest/>"), "src/sounds/line.gadp", Pack("line", "line one"),
-            "src/notes.tmp", Encoding.UTF8.GetBytes("left out"));
+            "src/notes.tmp", Encoding.UTF8.GetBytes("left out"), "a/same.txt", new byte[1], "b/same.txt", new byte[1]);
         ZipUtil.zip(dir + "src", dir + "pack.zip", new List<string> { ".xml", ".gadp" });
+        // two folders of one parent keep their own names
+        ZipUtil.zip(new List<string> { dir + "a", dir + "b" }, dir + "two.zip");
+        using (var two = Ionic.Zip.ZipFile.Read(dir + "two.zip"))
+        {
+            Assert.Single(two, e => e.FileName.EndsWith("/a/same.txt"));
+            Assert.Single(two, e => e.FileName.EndsWith("/b/same.txt"));
+        }
 
         Type type = typeof(ResourcesProvider).Assembly.GetType("QuavoTo.ZipResProvider");
         ResourcesProvider.provider = (ResourcesProvider)Activator.CreateInstance(type, dir + "pack.zip");

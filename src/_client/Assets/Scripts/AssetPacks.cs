@@ -165,7 +165,7 @@ namespace QuavoTo
 				}
 				return ud;
 			}
-			catch(IOException e)
+			catch(Exception e) when (e is IOException || e is ZlibException)
 			{
 				Close();
 				error = e.Message;

@@ -20,6 +20,7 @@ namespace QuavoTo
         [SerializeField]
         private GameObject m_CoolDownObj;
         private int m_ticketNum;
+        private int m_punchedTime = -1;
 
         public override void Init()
         {
@@ -82,9 +83,10 @@ namespace QuavoTo
 
                 System.TimeSpan t = System.TimeSpan.FromSeconds(refillTime);
                 this.m_CoolDownTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
-                if (t.Seconds % 5 == 0)
+                if (t.Seconds % 5 == 0 && refillTime != m_punchedTime)
                 {
-                    this.transform.localScale = Vector3.one;
+                    m_punchedTime = refillTime;
+                    this.m_CoolDownObj.transform.localScale = Vector3.one;
                     iTween.PunchScale(this.m_CoolDownObj, new Vector3(0.2f, 0.3f), 1f);
                 }
 
@@ -112,7 +114,7 @@ namespace QuavoTo
             }
         }
 
-        static bool isOpen = false;
+        bool isOpen = false;
         
 
         void Update()

@@ -67,8 +67,8 @@ namespace QuavoTo
                     data.Add(new MessagePackObject(@"drama_id"), new MessagePackObject(this.SaveData.DramaId.ToString()));	// drama id.
                     data.Add(new MessagePackObject(@"episode_id"), new MessagePackObject(this.SaveData.EpisodeId.ToString()));	// episode id.
                     data.Add(new MessagePackObject(@"chapter_id"), new MessagePackObject(this.SaveData.ChapterId.ToString()));  // chapter id.
-                    data.Add(new MessagePackObject(@"systemvol"), new MessagePackObject(systemVolume.ToString()));
-                    data.Add(new MessagePackObject(@"appvol"), new MessagePackObject(appVolume.ToString()));
+                    data.Add(new MessagePackObject(@"systemvol"), new MessagePackObject(systemVolume.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                    data.Add(new MessagePackObject(@"appvol"), new MessagePackObject(appVolume.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
                     ret.Add(new MessagePackObject(data));
                 }

@@ -43,6 +43,33 @@ public class EpisodeTests
     }
 
     [Fact]
+    public void TheChapterModalsRestartAndOpenTheNextChapterWithoutALocalSave()
+    {
+        Game.Login();
+        Game.Until(() => Game.Shows("A quiet morning."), "the first line");
+        var data = new System.Collections.Generic.Dictionary<string, object>
+        {
+            { "DramaMasterData", GameManager.Instance.LoadedDramaData },
+            { "EpisodeMasterData", MasterDataManager.Instance.GetEpisodeMasterData(1) },
+        };
+        GameManager.Instance.DeleteSaveData(1, 1);
+        GlobalSceneManager.ShowModal<ModalChapterEnd>(ModalName.MODAL_CHAPTER_END, data);
+        Game.Click("BtnContinue");
+        Game.Until(() => GameManager.Instance.LoadedSaveData.ChapterId == 2 && Game.Shows("Maybe next time"), "chapter 2 from the chapter end");
+
+        GameManager.Instance.DeleteSaveData(1, 1);
+        GlobalSceneManager.ShowModal<ModalChapterStart>(ModalName.MODAL_CHAPTER_START, data);
+        Game.Click("BtnRestartChapter");
+        Game.Click("ok");
+        Game.Until(() => GameManager.Instance.LoadedSaveData.ChapterId == 1 && Game.Shows("A quiet morning."), "chapter 1 restarted");
+
+        GameManager.Instance.DeleteSaveData(1, 1);
+        GlobalSceneManager.ShowModal<ModalChapterStart>(ModalName.MODAL_CHAPTER_START, data);
+        Game.Click("BtnContinue");
+        Game.Until(() => GameManager.Instance.LoadedSaveData.ChapterId == 2 && Game.Shows("Maybe next time"), "chapter 2 from the chapter start");
+    }
+
+    [Fact]
     public void QuittingInAChoiceBlockResumesAtTheSavedLineWithTheSceneAndVariablesRebuilt()
     {
         Game.Login();

@@ -128,12 +128,12 @@ namespace QuavoTo
                         chapterId++;
 
                         var loading = GlobalSceneManager.ShowLoading(true);
-                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, sd.SaveSlot,
+                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, sd?.SaveSlot ?? 1,
                         () =>
                         {
                             if (loading != null)
                                 loading.Hide();
-                            sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, sd.SaveSlot);
+                            sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, sd?.SaveSlot ?? 1);
                             if (sd != null)
                             {
                                 SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, sd, null, null);

@@ -136,13 +136,13 @@ namespace QuavoTo
 
                     var loading = GlobalSceneManager.ShowLoading(true);
 
-                    ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapter, us.SaveSlot,
+                    ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? 1,
                         ()=>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
 
-                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us.SaveSlot);
+                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? 1);
                             if (us != null)
                             {
                                 GameManager.Instance.StartGame(dmd, us);
@@ -179,13 +179,13 @@ namespace QuavoTo
                     {
                         var loading = GlobalSceneManager.ShowLoading(true);
 
-                        ApiManager.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapter, us.SaveSlot,
+                        ApiManager.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? 1,
                         () =>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
 
-                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us.SaveSlot);
+                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? 1);
                             if (us != null)
                             {
                                 GameManager.Instance.StartGame(dmd, us);

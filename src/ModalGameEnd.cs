@@ -125,9 +125,9 @@ namespace QuavoTo
                             if (loading != null)
                             {
                                 loading.Hide();
-                                dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
-                                GameManager.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, 1);                                
-                            }                               
+                            }
+                            dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                            GameManager.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, 1);
                         },
                             delegate ()
                             {

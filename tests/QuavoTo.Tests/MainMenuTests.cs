@@ -43,6 +43,16 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void NewGameWithoutASavePlaysOnceConfirmed()
+    {
+        Game.ToMenu();
+        GameManager.Instance.DeleteSaveData(1, 1);
+        Game.Click("BtnNewGame");
+        Game.Click("ok");
+        Game.Until(InGame, "the first episode");
+    }
+
+    [Fact]
     public void SettingsSubScreenSavesNameAndTextSizeAndMenuButtonsAct()
     {
         Game.ToMenu();

@@ -413,8 +413,8 @@ namespace QuavoTo
                                 if (loading != null)
                                 { 
                                     loading.Hide();
-                                    Play();
                                 }
+                                Play();
                             }, () =>
                             {
                                 if (loading != null)
@@ -423,6 +423,10 @@ namespace QuavoTo
                                 }
                             });
                         }
+                    }
+                    else
+                    {
+                        Play();
                     }
                 }, () =>
                 {

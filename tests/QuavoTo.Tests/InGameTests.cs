@@ -169,6 +169,25 @@ public class InGameTests
     }
 
     [Fact]
+    public void ALanguageChangeWhoseSaveFailsEndsItsLoadingWithTheNetworkError()
+    {
+        var server = Game.ServerWith(rules => { });
+        Game.Login(server: server, name: "Mika");
+        Game.Until(() => Text().Contains(Line1), "the first line");
+        Game.Click("BtnOnMenu");
+        Game.Click("User settings");
+        Game.Click("Language");
+        Game.Until(() => Game.Shows("m_dropdown"), "the language list");
+        Assert.True(StandInConsole.Select("m_dropdown", 1));
+        GameManager.Instance.LoadedSaveData.IsDirty = true; // as a pause leaves it
+        server.Dispose();
+        Game.Click("BtnSelect");
+        Game.Until(() => Game.Shows("A network error occurred."), "the network error");
+        Assert.False(Game.Shows("Loading..."));
+        Assert.Equal("en", MasterDataManager.Instance.CurrentLanguage.isoName);
+    }
+
+    [Fact]
     public void ResetEpisodeAsksThenRestartsAtTheFirstLine()
     {
         Play();

@@ -341,6 +341,8 @@ namespace QuavoTo
                         });
                     },
                     () => {
+                        loading.Hide();
+                        GlobalSceneManager.ShowMessageModal(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("NETWORK_DEFAULT_ERROR"), "");
                     });
                 },
                 true

@@ -94,6 +94,8 @@ public class ShopTests
             Assert.Contains(" ms: Tickets / A free ticket is ready.", log.ToString());
             GlobalSceneManager.ShowModal<ModalNotEnoughTicket>(ModalName.MODAL_NOT_ENOUGH_TICKET);
             Game.Until(() => Game.Shows("CoolDownTime [Text] \"00:00:0"), "the countdown");
+            StandIn.RunFor(0.5f);
+            Assert.True(GameObject.Find("CoolDownObj").GetComponents<iTween>().Length <= 2);
             Game.Until(() => Status.TicketNum == 5, "the refilled ticket");
             Assert.Contains("[050011 050001", log.ToString());
             Assert.False(UserDataManager.Instance.IsRefillingTicket());
@@ -154,5 +156,11 @@ public class ShopTests
         Assert.DoesNotContain("BtnOpenShop", UnityEngine.UI.StandInConsole.Screen());
         Game.Click("BtnBack");
         Game.Until(() => Game.Shows("BtnOpenShop"), "the menu's header again");
+        using (var log = new Printed())
+        {
+            GlobalSceneManager.ShowModal<ModalShop>(ModalName.MODAL_SHOP, new System.Collections.Generic.Dictionary<string, object> { { "tab", "ticket" } });
+            Game.Until(() => Game.Shows("ticketsToggle [Toggle] on"), "the shop opened without a header entry");
+            Assert.DoesNotContain("Exception", log.ToString());
+        }
     }
 }

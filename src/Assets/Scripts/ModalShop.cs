@@ -143,7 +143,7 @@ namespace QuavoTo
                 }
             }
             RequestShopProduct(loadShop);
-            bool showheader = (bool)Data["showHeader"];
+            bool showheader = Data != null && Data.ContainsKey("showHeader") && (bool)Data["showHeader"];
             if (showheader)
             {
                 ShopHeader.Show(base.transform);

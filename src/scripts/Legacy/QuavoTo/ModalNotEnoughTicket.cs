@@ -22,6 +22,7 @@ namespace QuavoTo
     [SerializeField]
     private GameObject m_header;
     private Button BtnCancel;
+    private int m_lastRemainTime = -1;
 
 
     void Awake()
@@ -60,6 +61,7 @@ namespace QuavoTo
     {
       if (SingletonMonoBehaviour<UserDataManager>.Instance.IsRefillingTicket())
       {
+        bool shown = m_CoolDownObj.activeSelf;
         m_CoolDownObj.SetActive(true);
         int remainTime = (int)SingletonMonoBehaviour<UserDataManager>.Instance.GetTimeTillRefillTicekt();
         if (remainTime >= 0)
@@ -68,15 +70,19 @@ namespace QuavoTo
           {
             return;
           };
-          m_CoolDownObj.transform.localScale = Vector3.one;
-          iTween.ScaleFrom(m_CoolDownObj, iTween.Hash("scale", Vector3.zero, "oncomplete", _anim));
+          if (!shown)
+          {
+            m_CoolDownObj.transform.localScale = Vector3.one;
+            iTween.ScaleFrom(m_CoolDownObj, iTween.Hash("scale", Vector3.zero, "oncomplete", _anim));
+          }
           TimeSpan span = TimeSpan.FromSeconds(remainTime);
           m_CoolDownTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", span.Hours, span.Minutes, span.Seconds);
-          if (span.Seconds % 5 == 0)
+          if (shown && span.Seconds % 5 == 0 && remainTime != m_lastRemainTime)
           {
             transform.localScale = Vector3.one;
             iTween.PunchScale(m_CoolDownObj, new Vector3(0.2f, 0.3f), 1f);
           }
+          m_lastRemainTime = remainTime;
           return;
         }
         m_CoolDownTime.text = string.Format("{0:D2}:{1:D2}:{2:D2}", 0, 0, 0);

@@ -41,5 +41,6 @@ public class LoginTests
         Environment.SetEnvironmentVariable("QUAVOTO_SERVER", server);
         Game.Click("ok");
         Game.Until(() => Game.Shows("BtnSelect"), "the language choice after the retry");
+        UnityEngine.Object.FindObjectOfType<LoginScreen>().HideLoading();
     }
 }

@@ -402,7 +402,7 @@ namespace QuavoTo
             }
             else
             {
-                onHide();
+                onHide?.Invoke();
             }
         }
 

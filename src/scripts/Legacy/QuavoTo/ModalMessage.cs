@@ -27,7 +27,7 @@ namespace QuavoTo
         {
           __obj.SetText(Data.GetValueOrDefault(LBL_TITLE)?.ToString());
         }
-        __obj.gameObject.SetActive(!string.IsNullOrEmpty(__obj?.text));
+        __obj?.gameObject.SetActive(!string.IsNullOrEmpty(__obj?.text));
       }
 
       if(Data.ContainsKey("canBeClosed") && (bool)Data["canBeClosed"]){

@@ -32,7 +32,11 @@ namespace QuavoTo{
       }
       initiated = true;
       base.Init();
-      WebView.Init(OnCall, true, "", (string err)=>{}, OnLoad);
+      WebView.Init(OnCall, true, "", (string err)=>{
+        foreach (var url in new List<string>(OnLoadEvents.Keys)) {
+          OnLoad(url);
+        }
+      }, OnLoad);
       WebView.LoadURL(Url);
       var width = Screen.width;
       var height = Screen.height;

@@ -62,10 +62,10 @@ namespace QuavoTo {
 				state.Permanent<PermanentState>().bgmFadeTime = args.Count > 0 ? ParseFloat(args[0], BGMFade) : BGMFade;
 				break;
 			case "ambient":
-				state.Permanent<PermanentState>().ambient = args[0];
+				state.Permanent<PermanentState>().ambient = args.Count > 0 ? args[0] : null;
 				break;
 			case "bgm":
-				state.Permanent<PermanentState>().bgm = args[0];
+				state.Permanent<PermanentState>().bgm = args.Count > 0 ? args[0] : null;
 				break;
 			case "se": if (args.Count > 0 && !string.IsNullOrEmpty(args[0])) state.Immediate<ImmediateState>().soundEffects.Add(args[0]); break;
 			case "se_stop":
@@ -125,7 +125,7 @@ namespace QuavoTo {
 
 			var s2 = state_.Immediate<ImmediateState>();
 			if (s2.voiceStop){
-				AudioManager.Stop(AudioGroup.GroupType.BGM, bgmChannel, 0);
+				AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);
 			}
 			if (s2.voices.Count > 0 || s2.voiceStop){
 				AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);

@@ -1,6 +1,7 @@
 using QuavoTo.V1;
 using QuavoTo.MenuItems;
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Assertions;
 using System.Collections.Generic;
@@ -88,9 +89,9 @@ namespace QuavoTo{
 			case "quake": {
 					var a = new ImmediateState.QuakeEvent();
 					if (args.Count > 2) {
-						a.duration = Convert.ToSingle(args[0]);
+						a.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
 						a.type = (args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
-						a.strength = Convert.ToSingle(args[2]);
+						a.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
 					}
 					state.Immediate<ImmediateState>().quake = a;
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using MiniJSON;
@@ -138,14 +139,14 @@ namespace QuavoTo
 					{
 						var unit = limitTextureMemory[limitTextureMemory.Length - 2];
 						int limitTextureMemoryInt;
-						if (int.TryParse(limitTextureMemory.Substring(0, limitTextureMemory.Length - 2), out limitTextureMemoryInt))
+						if (int.TryParse(limitTextureMemory.Substring(0, limitTextureMemory.Length - (char.IsDigit(unit) ? 1 : 2)), out limitTextureMemoryInt))
 						{
 							if (unit == 'm')
-								limitTextureMemoryInt = limitTextureMemoryInt << 20;
+								limitTextureMemoryInt = (int)Math.Min((long)limitTextureMemoryInt << 20, int.MaxValue);
 							else if (unit == 'k')
-								limitTextureMemoryInt = limitTextureMemoryInt << 10;
+								limitTextureMemoryInt = (int)Math.Min((long)limitTextureMemoryInt << 10, int.MaxValue);
 							else if (unit == 'g')
-								limitTextureMemoryInt = limitTextureMemoryInt << 30;
+								limitTextureMemoryInt = (int)Math.Min((long)limitTextureMemoryInt << 30, int.MaxValue);
 							m_textures.MemLimitCount = limitTextureMemoryInt;
 							m_textures.LimitCount = -1;
 						}
@@ -648,13 +649,16 @@ namespace QuavoTo
 				{
 					var l = GetLayer(layerName);
 					if (l == null)
+					{
+						UnityEngine.Object.Destroy(go);
 						return null;
+					}
 					l.root.AddChild(go);
 				}
 				else
 				{
 					var p = m_parent.GetOrAdd(layerName);
-					if (p == null) return null;
+					if (p == null) { UnityEngine.Object.Destroy(go); return null; }
 					p.transform.AddChild(go);
 				}
 				go.SetActive(m_visible);
@@ -1056,7 +1060,7 @@ namespace QuavoTo
 							int[] times2 = new int[times.Length];
 							for (int i = 0; i < times2.Length; i++)
 							{
-								if (!float.TryParse(times[i], out float seconds))
+								if (!float.TryParse(times[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
 									seconds = 0;
 								times2[i] = (int)(seconds * 1000f);
 								if (times2[i] == 0)
@@ -1074,6 +1078,7 @@ namespace QuavoTo
 								time += dt;
 								if (time < times2[frame])
 									return;
+								time -= times2[frame];
 								frame++;
 								if (frame >= times2.Length)
 								{
@@ -1268,7 +1273,11 @@ namespace QuavoTo
 						else a.PlayDragonBonesAnim(animName, count, layer);
 					});
 					if (applied)
+					{
+						if (count < 0 && OnFinish != null)
+							OnFinish();
 						return;
+					}
 				}
 				if (layer == 0)
 				{
@@ -1655,6 +1664,7 @@ namespace QuavoTo
 						pt.ReadPixels(new Rect(0, 0, 1, 1), 0, 0);
 						pt.Apply();
 						var color = pt.GetPixel(0, 0);
+						UnityEngine.Object.Destroy(pt);
 						RenderTexture.active = rt;
 						RenderTexture.ReleaseTemporary(tmp);
 						if (color.a > 0.0f)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -52,6 +53,20 @@ public class EditorTests
         Assert.Equal(new[] { "ContentCommand", "WaitCommand", "CharacterCommand" }, result.Select(c => ((JProperty)c.First).Name));
         Assert.Equal("Aoi", (string)result[0]["ContentCommand"]["NickName"]);
         Assert.Equal(3, (int)result[2]["CharacterCommand"]["Id"]);
+
+        // a block's closing brace with a comment after it, and a fractional wait in a comma-decimal culture
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            result = (JArray)Send("ParseScript", ",\"textBase64\":\"" + B64("if(a)\n{\n(Aoi) Hi\n} // end of if\nwait(0.5)\n") + "\"")["result"];
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(new[] { "ConditionStartCommand", "ConditionCommand", "ContentCommand", "ConditionEndCommand", "WaitCommand" }, result.Select(c => ((JProperty)c.First).Name));
+        Assert.Equal(0.5f, (float)result[4]["WaitCommand"]["Time"]);
     }
 
     [Fact]
@@ -73,6 +88,69 @@ public class EditorTests
         StandIn.RunFor(1);
         Assert.Null(GameManager.Instance.ActiveThread);
         Assert.False(Game.Shows("Second line"));
+    }
+
+    // The first object named name under the scene's roots, active or not.
+    static GameObject Named(string name)
+    {
+        Func<Transform, Transform> find = null;
+        find = t => t.name == name ? t : t.Cast<Transform>().Select(find).FirstOrDefault(c => c != null);
+        return StandIn.Roots.Select(r => find(r.transform)).First(t => t != null).gameObject;
+    }
+
+    [Fact]
+    public void AScriptOnItsOwnCanvasPlaysInACommaDecimalCulture()
+    {
+        // a canvas with a texture memory limit whose first image is missing, a two-frame sequence and a skeleton
+        string served = Path.Combine(AppContext.BaseDirectory, "data", "files", "jp.quavoto.drama");
+        string images = Path.Combine(served, "images");
+        string dir = Path.Combine(Path.GetTempPath(), "quavoto-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "dancer_ske.json"), "{\"armature\":[{\"name\":\"dancer\",\"animation\":[{\"name\":\"wave\",\"duration\":24}]}]}");
+        File.WriteAllText(Path.Combine(dir, "dancer_tex.json"), "{\"imagePath\":\"dancer.png\"}");
+        File.Copy(Path.Combine(images, "aoi_smile.png"), Path.Combine(dir, "dancer.png"));
+        string canvas = Path.Combine(dir, "canvas.xml");
+        File.WriteAllText(canvas, "<canvas w=\"1080\" h=\"1920\" tex_cache_memory=\"64mb\"><layer name=\"chara\" camera=\"character\" />"
+            + "<node name=\"Ren\"><image name=\"body\" path=\"" + images + "/nobody.png\" w=\"600\" h=\"1200\" /></node>"
+            + "<node name=\"Aoi\"><image name=\"normal\" path=\"" + images + "/aoi_normal.png\" w=\"600\" h=\"1200\" /></node>"
+            + "<node name=\"Seq\"><sequence times=\"0.5;0.6\" loop=\"true\"><image name=\"f0\" path=\"" + images + "/bg_room.png\" w=\"10\" h=\"10\" />"
+            + "<image name=\"f1\" path=\"" + images + "/bg_street.png\" w=\"10\" h=\"10\" /></sequence></node>"
+            + "<node name=\"Dancer\"><dragonbones path=\"" + dir + "/dancer_ske.json\" /></node></canvas>");
+        string script = "bgm(" + served + "/sounds/chime.ogg)\n@Ren enter\n@Aoi enter(x:-200.5, scale:0.5)\n@Seq enter\n@Dancer enter\n"
+            + "(Aoi) Music on\nvoice_stop\n(Aoi) Still music\n";
+        Game.Begin();
+        StartScript();
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Send("Start", ",\"scriptBase64\":\"" + B64(script) + "\",\"canvasURL\":\"" + canvas + "\"");
+            Game.Until(() => Game.Shows("Music on"), "the first line");
+            float shown = Time.time;
+            Assert.Equal(-200.5f, CanvasManager.GetObjectPosScale("Aoi").Pos.x);
+            Assert.Equal(0.5f, CanvasManager.GetObjectPosScale("Aoi").Scale);
+
+            // the second frame shown for its own 0.6 s
+            Func<bool> second = () => Named("f1").transform.parent.gameObject.activeSelf;
+            Game.Until(second, "the sequence's second frame");
+            Assert.True(Time.time - shown < 0.6f);
+            StandIn.RunFor(0.3f);
+            Assert.True(second());
+
+            // an animation played to its end at once finishes at once
+            bool finished = false;
+            CanvasManager.SetAnim("Dancer", "wave", -1, 0, () => finished = true);
+            Assert.True(finished);
+
+            Game.Tap();
+            Game.Until(() => Game.Shows("Still music"), "the line after voice_stop");
+            Assert.True(AudioManager.getChannel(AudioGroup.GroupType.BGM, "music").source.isPlaying);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

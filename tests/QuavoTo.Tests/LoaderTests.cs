@@ -289,7 +289,7 @@ public class LoaderTests : IDisposable
         Assert.Equal(new Vector2(2.5f, -1f), anim.GetCurve<Vector2>("pos").Get(1750));
         Assert.Equal(0.5f, anim.GetCurve<float>("alpha").Get(1000));
         Assert.Null(anim.GetCurve<float>("pos"));
-        Assert.Null(animations.Load("fx/bad.xml").GetCurve<float>("alpha"));
+        Assert.Null(animations.Load("fx/bad.xml"));
     }
 
     // A pack as the asset tools write it (XOR-encrypted header): deflated, or raw in entries of 4 bytes.
@@ -357,6 +357,43 @@ public class LoaderTests : IDisposable
         Assert.Same(room, textures.Load("bg/room.png"));
         Assert.Null(textures.Load("bg/broken.png"));
         Assert.Null(textures.Load("bg/missing.png"));
+    }
+
+    [Fact]
+    public void TexturesRetryAndReloadCanvasIncludesSaveBackAndMetaReadsDotDecimals()
+    {
+        string dir = Provide("bg/room.png", Served("images/aoi_normal.png"),
+            "main.xml", Encoding.UTF8.GetBytes("<canvas w=\"1080\" h=\"1920\"><include path=\"parts.xml\"/><node name=\"Room\" x=\"1.5\"/></canvas>"),
+            "parts.xml", Encoding.UTF8.GetBytes("<canvas><node name=\"Aoi\"/></canvas>"));
+        var textures = new SharedTextures();
+        Assert.Null(textures.Load("bg/street.png"));
+        File.WriteAllBytes(dir + "bg/street.png", Served("images/bg_street.png"));
+        Assert.NotNull(textures.Load("bg/street.png"));
+
+        Texture2D room = textures.Load("bg/room.png");
+        File.WriteAllBytes(dir + "bg/room.png", Served("images/bg_room.png"));
+        textures.ReloadResource("bg/room.png");
+        Assert.Equal(9, textures.Load("bg/room.png").width);
+        GC.KeepAlive(room);
+
+        // in a comma-decimal culture: an included canvas's nodes read, and written back as the canvas's own; meta decimals
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var canvas = new CanvasData();
+            Assert.True(canvas.Load("main.xml"));
+            Assert.Equal(new[] { "Room", "Aoi" }, canvas.Nodes.Select(n => n.id));
+            File.WriteAllText(dir + "saved.xml", canvas.ToXml());
+            Assert.True(canvas.Load("saved.xml"));
+            Assert.Equal(new[] { "Room", "Aoi" }, canvas.Nodes.Select(n => n.id));
+            Assert.Equal(1.5f, canvas.Nodes[0].x);
+            Assert.Equal(1.5f, new ResourceMeta(new Dictionary<string, string> { { "scale", "1.5" } }).GetFloat("scale"));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using System;
+using System.Globalization;
 using QuavoTo.V1;
 
 namespace QuavoTo{
@@ -235,7 +236,7 @@ namespace QuavoTo{
 
 		protected static float ParseFloat(string s, float def){
 			float value;
-			if (float.TryParse(s, out value))
+			if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				return value;
 			return def;
 		}

@@ -1,6 +1,7 @@
 namespace QuavoTo
 {
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// リソースに付加されたメタ情報を取得する機能を提供するクラスです。
@@ -79,7 +80,7 @@ public class ResourceMeta
         var value = GetValue(name);
         if (value != null)
         {
-            return float.Parse(value);
+            return float.Parse(value, CultureInfo.InvariantCulture);
         }
         return defaultValue;
     }

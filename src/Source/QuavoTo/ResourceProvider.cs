@@ -65,6 +65,11 @@ public class ResourcesProvider
 				enc = Encoding.BigEndianUnicode;
 				skip = 2;
 			}
+			else if (bytes[0] == 0xff && bytes[1] == 0xfe)
+			{
+				enc = Encoding.Unicode;
+				skip = 2;
+			}
 			if (enc != null)
 			{
 				byte[] target = new byte[bytes.Length - skip];

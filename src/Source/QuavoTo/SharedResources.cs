@@ -55,9 +55,9 @@ public abstract class SharedResources<T>
         {
             res = (T)w.Target;
         }
-        else
+        else if (!ResourceLoad(name, ref res))
         {
-            ResourceLoad(name, ref res);
+            return default(T);
         }
 
         if (w == null)
@@ -101,6 +101,10 @@ public abstract class SharedResources<T>
                 var x = (T)w.Target;
                 ResourceLoad(name, ref x);
                 w.GetType().GetProperty("Target").SetValue(w, x, null);
+                if (m_resources.ContainsKey(name))
+                {
+                    m_resources[name] = x;
+                }
                 UnloadLeastUsed();
             }
             else
@@ -372,6 +376,7 @@ public class SharedTextures : SharedResources<Texture2D>
             tex = new Texture2D(2, 2, TextureFormat.ARGB32, false);
             if (!tex.LoadImage(data, true))
             {
+                UnityEngine.Object.Destroy(tex);
                 tex = null;
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -49,7 +50,7 @@ public class CanvasData
 			string s;
 			float f;
 
-			if(!m_attributes.TryGetValue(a,out s) || s==null || !float.TryParse(s,out f))
+			if(!m_attributes.TryGetValue(a,out s) || s==null || !float.TryParse(s,NumberStyles.Float,CultureInfo.InvariantCulture,out f))
 				return def;
 			return f;
 		}
@@ -178,7 +179,7 @@ public class CanvasData
 			foreach (var field in fields){
 				if(string.Compare(name, field.Name)==0){
 					try{
-						var converted = Convert.ChangeType(value, field.FieldType);
+						var converted = Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture);
 						field.SetValue(this, converted);
 					}catch(Exception ex){
 						Debug.Log(ex);
@@ -304,7 +305,7 @@ public class CanvasData
 		{
 			yield return path;
 
-			int index = path.LastIndexOf("_ske.json");
+			int index = path==null ? -1 : path.LastIndexOf("_ske.json");
 			if(index>0){
 				string atlasPath = path.Substring(0,index) + "_tex.json";
 				yield return atlasPath;
@@ -464,13 +465,17 @@ public class CanvasData
 							name = name,
 							camera = ReadXmlAttribute(n,"camera"),
 						};
-						if(!float.TryParse(ReadXmlAttribute(n,"influence"), out layer.influence)){
+						if(!float.TryParse(ReadXmlAttribute(n,"influence"), NumberStyles.Float, CultureInfo.InvariantCulture, out layer.influence)){
 							layer.influence = 1;
 						}
 						Layers.Add(layer);
 					}
-				}else{
-					m_nodes.Add(ParseNode(n));
+				}else if(n.Name!="include"){
+					try{
+						m_nodes.Add(ParseNode(n));
+					}catch(FormatException){
+						return false;
+					}
 				}
 			}
 		}
@@ -534,7 +539,7 @@ public class CanvasData
 		foreach (var field in fields){
 			string v;
 			if(attr.TryGetValue(field.Name, out v) && !string.IsNullOrEmpty(v)){
-				field.SetValue(result, Convert.ChangeType(v,field.FieldType));
+				field.SetValue(result, Convert.ChangeType(v,field.FieldType,CultureInfo.InvariantCulture));
 			}
 		}
 		return result;
@@ -570,7 +575,7 @@ public class CanvasData
 				}else if((field.Name=="x" || field.Name=="y") && (float)value==0){
 					continue;
 				}else{
-					string valueString = value.ToString();
+					string valueString = Convert.ToString(value, CultureInfo.InvariantCulture);
 					if(!string.IsNullOrEmpty(valueString)){
 						if(field.Name=="layer" && string.Compare(layer,valueString)==0){
 							continue;
@@ -614,7 +619,7 @@ public class CanvasData
 					foreach (var field in fields){
 						var value = field.GetValue(layer);
 						if(value!=null)
-							writer.WriteAttributeString(field.Name, value.ToString() );
+							writer.WriteAttributeString(field.Name, Convert.ToString(value, CultureInfo.InvariantCulture) );
 					}
 					writer.WriteEndElement();
 				}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace QuavoTo.V1
@@ -99,7 +100,7 @@ namespace QuavoTo.V1
                         for (++i; i < textArray.Length; ++i)
                         {
                             line = textArray[i].Trim();
-                            if (line == "}")
+                            if (Code(line) == "}")
                                 break;
                             commands.Add(new ContentCommand()
                             {
@@ -152,7 +153,7 @@ namespace QuavoTo.V1
             {
                 WaitCommand cmd = new WaitCommand();
                 if (args.Count > 0)
-                    float.TryParse(args[0], out cmd.Time);
+                    float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out cmd.Time);
                 commands.Add(cmd);
                 return;
             }
@@ -268,7 +269,7 @@ namespace QuavoTo.V1
                     }
                     for (++i; i < textArray.Length; ++i)
                     {
-                        if (textArray[i].Trim() == "}")
+                        if (Code(textArray[i]) == "}")
                             break;
                         ParseCommands(ref i, textArray, ref commands);
                     }
@@ -301,7 +302,7 @@ namespace QuavoTo.V1
                 for(++i;i<textArray.Length;++i)
                 {
                     line = textArray[i].Trim();
-                    if (line == "}")
+                    if (Code(line) == "}")
                         break;
                     if (line.Length == 0)
                         continue;
@@ -339,7 +340,7 @@ namespace QuavoTo.V1
                     for (++i; i < textArray.Length; ++i)
                     {
                         line = textArray[i].Trim();
-                        if (line == "}")
+                        if (Code(line) == "}")
                             break;
                         ParseCommands(ref i, textArray, ref commands);
                     }
@@ -376,6 +377,12 @@ namespace QuavoTo.V1
             int a = line.IndexOf("//");
             if (a >= 0)
                 line = line.Substring(0, a);
+        }
+
+        static string Code(string line)
+        {
+            RemoveLineComment(ref line);
+            return line.Trim();
         }
     }
 }

@@ -54,19 +54,21 @@ public class EditorTests
         Assert.Equal("Aoi", (string)result[0]["ContentCommand"]["NickName"]);
         Assert.Equal(3, (int)result[2]["CharacterCommand"]["Id"]);
 
-        // a block's closing brace with a comment after it, and a fractional wait in a comma-decimal culture
+        // block lines with a comment after them, and a fractional wait in a comma-decimal culture
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try
         {
-            result = (JArray)Send("ParseScript", ",\"textBase64\":\"" + B64("if(a)\n{\n(Aoi) Hi\n} // end of if\nwait(0.5)\n") + "\"")["result"];
+            result = (JArray)Send("ParseScript", ",\"textBase64\":\"" + B64("if(a)\n{ // then\n(Aoi) Hi\n} // end of if\nelse // otherwise\n{\n(Aoi) Ho\n}\nwait(0.5)\n") + "\"")["result"];
         }
         finally
         {
             CultureInfo.CurrentCulture = culture;
         }
-        Assert.Equal(new[] { "ConditionStartCommand", "ConditionCommand", "ContentCommand", "ConditionEndCommand", "WaitCommand" }, result.Select(c => ((JProperty)c.First).Name));
-        Assert.Equal(0.5f, (float)result[4]["WaitCommand"]["Time"]);
+        Assert.Equal(new[] { "ConditionStartCommand", "ConditionCommand", "ContentCommand", "ConditionCommand", "ContentCommand", "ConditionEndCommand", "WaitCommand" },
+            result.Select(c => ((JProperty)c.First).Name));
+        Assert.Equal("1", (string)result[3]["ConditionCommand"]["Expression"]);
+        Assert.Equal(0.5f, (float)result[6]["WaitCommand"]["Time"]);
     }
 
     [Fact]

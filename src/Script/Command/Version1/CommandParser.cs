@@ -95,7 +95,7 @@ namespace QuavoTo.V1
                 i++;
                 if (i < textArray.Length)
                 {
-                    if (textArray[i].Trim() == "{")
+                    if (Code(textArray[i]) == "{")
                     {
                         for (++i; i < textArray.Length; ++i)
                         {
@@ -226,7 +226,7 @@ namespace QuavoTo.V1
                     }
                     else
                     {
-                        line = textArray[i].Trim();
+                        line = Code(textArray[i]);
                         if (line.Length == 0)
                             continue;
                         if (string.Compare(line, 0, "else", 0, 4) == 0)
@@ -256,7 +256,7 @@ namespace QuavoTo.V1
                     ++i;
                     if (i < textArray.Length)
                     {
-                        if (textArray[i].Trim() != "{")
+                        if (Code(textArray[i]) != "{")
                         {
                             --i;
                             break;
@@ -287,7 +287,7 @@ namespace QuavoTo.V1
             if (line.Equals("choice"))
             {
                 ++i;
-                if(i >= textArray.Length || textArray[i].Trim() != "{")
+                if(i >= textArray.Length || Code(textArray[i]) != "{")
                 {
                     --i;
                     return;
@@ -332,7 +332,7 @@ namespace QuavoTo.V1
                         --i;
                         continue;
                     }
-                    if (textArray[i].Trim() != "{")
+                    if (Code(textArray[i]) != "{")
                     {
                         --i;
                         continue;

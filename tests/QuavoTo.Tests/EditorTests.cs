@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -55,16 +54,10 @@ public class EditorTests
         Assert.Equal(3, (int)result[2]["CharacterCommand"]["Id"]);
 
         // block lines with a comment after them, and a fractional wait in a comma-decimal culture
-        var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        Game.CommaDecimals(() =>
         {
             result = (JArray)Send("ParseScript", ",\"textBase64\":\"" + B64("if(a)\n{ // then\n(Aoi) Hi\n} // end of if\nelse // otherwise\n{\n(Aoi) Ho\n}\nwait(0.5)\n") + "\"")["result"];
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        });
         Assert.Equal(new[] { "ConditionStartCommand", "ConditionCommand", "ContentCommand", "ConditionCommand", "ContentCommand", "ConditionEndCommand", "WaitCommand" },
             result.Select(c => ((JProperty)c.First).Name));
         Assert.Equal("1", (string)result[3]["ConditionCommand"]["Expression"]);
@@ -92,14 +85,6 @@ public class EditorTests
         Assert.False(Game.Shows("Second line"));
     }
 
-    // The first object named name under the scene's roots, active or not.
-    static GameObject Named(string name)
-    {
-        Func<Transform, Transform> find = null;
-        find = t => t.name == name ? t : t.Cast<Transform>().Select(find).FirstOrDefault(c => c != null);
-        return StandIn.Roots.Select(r => find(r.transform)).First(t => t != null).gameObject;
-    }
-
     [Fact]
     public void AScriptOnItsOwnCanvasPlaysInACommaDecimalCulture()
     {
@@ -123,9 +108,7 @@ public class EditorTests
         Game.Begin();
         StartScript();
 
-        var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        Game.CommaDecimals(() =>
         {
             Send("Start", ",\"scriptBase64\":\"" + B64(script) + "\",\"canvasURL\":\"" + canvas + "\"");
             Game.Until(() => Game.Shows("Music on"), "the first line");
@@ -134,7 +117,7 @@ public class EditorTests
             Assert.Equal(0.5f, CanvasManager.GetObjectPosScale("Aoi").Scale);
 
             // the second frame shown for its own 0.6 s
-            Func<bool> second = () => Named("f1").transform.parent.gameObject.activeSelf;
+            Func<bool> second = () => StandIn.Roots.Select(r => r.transform.Child("f1", true)).First(t => t != null).parent.gameObject.activeSelf;
             Game.Until(second, "the sequence's second frame");
             Assert.True(Time.time - shown < 0.6f);
             StandIn.RunFor(0.3f);
@@ -148,11 +131,7 @@ public class EditorTests
             Game.Tap();
             Game.Until(() => Game.Shows("Still music"), "the line after voice_stop");
             Assert.True(AudioManager.getChannel(AudioGroup.GroupType.BGM, "music").source.isPlaying);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        });
     }
 
     [Fact]

@@ -113,6 +113,21 @@ public static class Game
         Assert.True(StandIn.RunUntil(cond, seconds), "timed out waiting for " + what + " on\n" + UnityEngine.UI.StandInConsole.Screen());
     }
 
+    /// <summary>Runs run on a system whose culture writes decimals with a comma, then restores the culture.</summary>
+    public static void CommaDecimals(Action run)
+    {
+        var was = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            run();
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = was;
+        }
+    }
+
     public static bool Shows(string text)
     {
         return UnityEngine.UI.StandInConsole.Screen().Contains(text);

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -173,9 +172,7 @@ public class InGameTests
 
         Game.Click("BtnOnMenu");
         // Instagram's icon tries the app, then after the server's app_open_timeout (1.5 s) the page, whatever the culture
-        var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        Game.CommaDecimals(() =>
         {
             using (var printed = new Printed())
             {
@@ -183,11 +180,7 @@ public class InGameTests
                 StandIn.RunFor(1.5f);
                 Assert.Matches("OpenURL instagram://.*\n(.*\n)*OpenURL https://www.instagram.com/", printed.ToString());
             }
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
+        });
         Game.Click("Settings");
         Game.Click("BtnHome");
         Game.Until(() => GlobalSceneManager.Instance.IsCurrentScene("MainScene") && !GameManager.Instance.IsInGame, "the main menu");

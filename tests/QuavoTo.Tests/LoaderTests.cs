@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -69,21 +68,6 @@ public class LoaderTests : IDisposable
     static void Near(float expected, float actual)
     {
         Assert.True(Math.Abs(expected - actual) < 1e-3f, "expected " + expected + ", got " + actual);
-    }
-
-    // load's result on a system whose culture writes decimals with a comma.
-    static T CommaDecimals<T>(Func<T> load)
-    {
-        CultureInfo was = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
-        {
-            return load();
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = was;
-        }
     }
 
     static Encoding ShiftJis { get { return CodePagesEncodingProvider.Instance.GetEncoding(932); } }
@@ -283,7 +267,8 @@ public class LoaderTests : IDisposable
         Assert.Equal("motion.vmd", clip.name);
         Assert.Equal(1.5f, clip.length, 3);
 
-        VMDAnimation pose = CommaDecimals(() => VmdLoader.Load("pose.vpd"));
+        VMDAnimation pose = null;
+        Game.CommaDecimals(() => pose = VmdLoader.Load("pose.vpd"));
         Assert.Equal(new[] { "頭" }, ((IDictionary)Field(pose, "m_boneCurves")).Keys.Cast<string>());
         Near(0.5f, Curve(pose, "頭", "posX").Evaluate(0f));
         Near(90f, Curve(pose, "頭", "rotY").Evaluate(0f));
@@ -303,7 +288,8 @@ public class LoaderTests : IDisposable
         Provide("fx/fade.xml", Encoding.UTF8.GetBytes(xml), "fx/bad.xml", Encoding.UTF8.GetBytes("<anim/>"),
             "fx/once.xml", Encoding.UTF8.GetBytes("<animation><curve name=\"alpha\" type=\"float\"><f t=\"1\" v=\"1\"/></curve></animation>"));
         var animations = new SharedAnimations();
-        QuavoTo.Animation anim = CommaDecimals(() => animations.Load("fx/fade.xml"));
+        QuavoTo.Animation anim = null;
+        Game.CommaDecimals(() => anim = animations.Load("fx/fade.xml"));
 
         Assert.Equal(1500, anim.Length);
         Assert.Equal(new Vector2(2.5f, -1f), anim.GetCurve<Vector2>("pos").Get(250));
@@ -417,9 +403,7 @@ public class LoaderTests : IDisposable
         GC.KeepAlive(room);
 
         // in a comma-decimal culture: an included canvas's nodes read, and written back as the canvas's own; meta decimals
-        var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try
+        Game.CommaDecimals(() =>
         {
             var canvas = new CanvasData();
             Assert.True(canvas.Load("main.xml"));
@@ -429,11 +413,7 @@ public class LoaderTests : IDisposable
             Assert.Equal(new[] { "Room", "Aoi" }, canvas.Nodes.Select(n => n.id));
             Assert.Equal(1.5f, canvas.Nodes[0].x);
             Assert.Equal(1.5f, new ResourceMeta(new Dictionary<string, string> { { "scale", "1.5" } }).GetFloat("scale"));
-        }
-        finally
-        {
-            System.Globalization.CultureInfo.CurrentCulture = culture;
-        }
+        });
     }
 
     [Fact]

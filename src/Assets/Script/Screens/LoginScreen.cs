@@ -41,7 +41,7 @@ namespace QuavoTo
         {
             LoadSplashScreen();
             // Screenに合わせてシーンの表示位置を調整
-            transform.parent.GetComponent<CanvasScaler>().matchWidthOrHeight = SingletonMonoBehaviour<GameManager>.Instance.individualConfig.isPortrait ? (float)1 : (float)0;
+            transform.parent.GetComponent<CanvasScaler>().matchWidthOrHeight = SingletonMonoBehaviour<GameManager>.Instance.individualConfig.isPortrait ? 1 : 0;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace QuavoTo
             GlobalSceneManager.RegisterModalInterface(this);
 
             // 親が居ないUIパーツを建てるコルーチンの登録
-            GNUIManager.InitBaseCourutine(this);
+            GNUIManager.InitBaseCoroutine(this);
 
             // ログイン
             Login();
@@ -324,7 +324,7 @@ namespace QuavoTo
                 { "allowHide", false }
             };
 
-            ModalList modal = (ModalList)GNUIManager.LoadUIBase<ModalList>(ModalName.MODAL_LIST, m_modalObj, param, true);
+            GNUIManager.LoadUIBase<ModalList>(ModalName.MODAL_LIST, m_modalObj, param, true);
         }
 
         /// <summary>
@@ -351,7 +351,7 @@ namespace QuavoTo
 
             var param = new Dictionary<string, object>() { {"cbOk", cbOk }, { "message", message } };
 
-            ModalMessage modal = (ModalMessage)GNUIManager.LoadUIBase<ModalMessage>(ModalName.MODAL_MESSAGE, m_modalObj, param, true);
+            GNUIManager.LoadUIBase<ModalMessage>(ModalName.MODAL_MESSAGE, m_modalObj, param, true);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace QuavoTo
                     {
                         result = instance.AddComponent<T>();
                     }
-                    ui = result as GNUIBase;
+                    ui = result;
 
                     if (initialize)
                     {
@@ -88,10 +88,10 @@ namespace QuavoTo
             ui.Initialize(param, cb);
             ui.Open();
             ui.Init();
-            InitBaseCourutine(ui);
+            InitBaseCoroutine(ui);
         }
 
-        public static void InitBaseCourutine(GNUIBase ui)
+        public static void InitBaseCoroutine(GNUIBase ui)
         {
             SingletonMonoBehaviour<GNUIManager>.Instance.StartCoroutine(InitGNUIBase(ui));
         }

@@ -79,11 +79,10 @@ namespace QuavoTo
                                                                    if (this != null && AdImage != null)
                                                                    {
                                                                        var w = AdImage.transform.parent.transform.GetComponent<RectTransform>().rect.width;
-                                                                       var aw = w;
                                                                        var ah = w * tex.height / tex.width;
                                                                        AdImage.transform.gameObject.SetActive(true);
 
-                                                                       AdImage.rectTransform.sizeDelta = new Vector2(aw, ah);
+                                                                       AdImage.rectTransform.sizeDelta = new Vector2(w, ah);
                                                                        AdImage.texture = tex;
                                                                    }
                                                                },

@@ -57,20 +57,20 @@ namespace QuavoTo {
         .Where(D => !D.Value.IsLocalFile)
         .Take(MaxParallelDownloads)
         .Where(D => !D.Value.Started)
-        .ForEach((Action<KeyValuePair<string, WWW2>>)(D => {
+        .ForEach(D => {
           D.Value.Start();
           CurrentDownloads.Add(D.Value.UniqueName);
-        }));
+        });
 
       // ファイルから取得
       DownloadQueue
         .Where(D => D.Value.IsLocalFile)
         .Take(MaxLocalFileDownloads)
         .Where(D => !D.Value.Started)
-        .ForEach((Action<KeyValuePair<string, WWW2>>)(D => {
+        .ForEach(D => {
           D.Value.Start();
           CurrentDownloads.Add(D.Value.UniqueName);
-        }));
+        });
     }
 
     IEnumerator DownloadQueueCheck() {

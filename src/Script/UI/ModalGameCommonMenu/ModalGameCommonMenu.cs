@@ -292,7 +292,7 @@ namespace QuavoTo {
             AddButton($"Tickets: {SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.TicketNum}");
             AddButton($"Rubies: {SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Ruby}");
             AddButton($"Language ID: {SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId}");
-            AddButton($"Next ticket\n{new DateTime((long) SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.nextTicketTimeStamp.Ticks).ToLocalTime():hh:mm:ss}");
+            AddButton($"Next ticket\n{new DateTime(SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.nextTicketTimeStamp.Ticks).ToLocalTime():hh:mm:ss}");
             AddButton($"EMail\n{SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.email}");
             AddButton($"Identifier\n{SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier}");
             AddButton("Back", Back);

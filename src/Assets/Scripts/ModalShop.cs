@@ -83,16 +83,16 @@ namespace QuavoTo
 
         public override void Remap()
         {
-            Content = base.transform.Child(CONTENT);
-            DealWrap = base.transform.Child(DEAL_WRAP);
-            NavBar = base.transform.Child<ToggleGroup>(NAV_TAB);
+            Content = transform.Child(CONTENT);
+            DealWrap = transform.Child(DEAL_WRAP);
+            NavBar = transform.Child<ToggleGroup>(NAV_TAB);
 
-            CoinsCounter = base.transform.Child<Text>(COINS_COUNTER);
-            TicketsCounter = base.transform.Child<Text>(TICKETS_COUNTER);
-            RubiesCounter = base.transform.Child<Text>(RUBIES_COUNTER);
-            BtnClose = base.transform.Child<Button>(BTN_CLOSE);
-            BtnBlock = base.transform.Child<Button>(BTN_BLOCK);
-            BtnTapjoy = base.transform.Child<Button>(BTN_TAPJOY);
+            CoinsCounter = transform.Child<Text>(COINS_COUNTER);
+            TicketsCounter = transform.Child<Text>(TICKETS_COUNTER);
+            RubiesCounter = transform.Child<Text>(RUBIES_COUNTER);
+            BtnClose = transform.Child<Button>(BTN_CLOSE);
+            BtnBlock = transform.Child<Button>(BTN_BLOCK);
+            BtnTapjoy = transform.Child<Button>(BTN_TAPJOY);
 
         }
 
@@ -146,7 +146,7 @@ namespace QuavoTo
             bool showheader = Data != null && Data.ContainsKey("showHeader") && (bool)Data["showHeader"];
             if (showheader)
             {
-                ShopHeader.Show(base.transform);
+                ShopHeader.Show(transform);
             }
         }
 

@@ -50,15 +50,15 @@ namespace QuavoTo
         /// </summary>
         public override void Remap()
         {
-            m_title = base.transform.Child<Text>(TEXT_TITLE);
-            m_desc = base.transform.Child<Text>(TEXT_DESC);
-            m_content = base.transform.Child(ITEMS_CONT);
+            m_title = transform.Child<Text>(TEXT_TITLE);
+            m_desc = transform.Child<Text>(TEXT_DESC);
+            m_content = transform.Child(ITEMS_CONT);
             m_baseItem = m_content.Child(ITEM);
             m_baseItem.gameObject.SetActive(false);
             m_baseItem.parent = m_content.parent;
-            base.transform.Child<Button>(BTN_OK).onClick.AddListener(Submit);
-            base.transform.Child<Button>(BTN_CANCEL).onClick.AddListener(Cancel);
-            base.transform.Child<Button>(BTN_LINK_REVIEW).onClick.AddListener(AddReview);
+            transform.Child<Button>(BTN_OK).onClick.AddListener(Submit);
+            transform.Child<Button>(BTN_CANCEL).onClick.AddListener(Cancel);
+            transform.Child<Button>(BTN_LINK_REVIEW).onClick.AddListener(AddReview);
         }
 
         public void AddReview()
@@ -90,19 +90,19 @@ namespace QuavoTo
             {
                 return;
             }
-            Transform transform = Instantiate(m_baseItem, default(Vector3), default(Quaternion), m_content);
-            transform.Child<Text>(ITEM_LABEL).text = label;
-            transform.GetComponentsInChildren<Toggle>(true).ForEach((Toggle t) =>
+            Transform item = Instantiate(m_baseItem, default(Vector3), default(Quaternion), m_content);
+            item.Child<Text>(ITEM_LABEL).text = label;
+            item.GetComponentsInChildren<Toggle>(true).ForEach((Toggle t) =>
             {
                 t.name = name;
-                var quitEntry = new EventTrigger.Entry();
-                quitEntry.eventID = EventTriggerType.PointerEnter;
-                quitEntry.callback.AddListener((x) => OnChange(t));
-                t.gameObject.AddComponent<EventTrigger>().triggers.Add(quitEntry);
+                var enterEntry = new EventTrigger.Entry();
+                enterEntry.eventID = EventTriggerType.PointerEnter;
+                enterEntry.callback.AddListener((x) => OnChange(t));
+                t.gameObject.AddComponent<EventTrigger>().triggers.Add(enterEntry);
             });
 
             this.itemList.Add(name, 0);
-            transform.gameObject.SetActive(true);
+            item.gameObject.SetActive(true);
         }
 
         private void FillValue<T>(ref T dst, string key, ReadOnlyDictionary<string, object> dic)

@@ -19,13 +19,13 @@ public class I18nComponent : MonoBehaviour
     {
         get
         {
-            string text = "UNKNOW";
+            string isoName = "UNKNOW";
             LanguageMasterData languageMasterData = SingletonMonoBehaviour<MasterDataManager>.Instance.CurrentLanguage;
             if (languageMasterData != null)
             {
-                text = languageMasterData.isoName;
+                isoName = languageMasterData.isoName;
             }
-            string currentLocalizedPath = I18nComponent.LOCALIZED_RESOURCES + "/" + text + "/";
+            string currentLocalizedPath = LOCALIZED_RESOURCES + "/" + isoName + "/";
             return (from r in PrefabManager.ResourcesList
                     where r.filePath.Contains(currentLocalizedPath)
                     select r).ToList<PrefabManager.ResFile>();
@@ -98,8 +98,7 @@ public class I18nComponent : MonoBehaviour
 
         public ComponentData(Text txt)
         {
-            string text = txt.text;
-            InitialValue = text.ToString();
+            InitialValue = txt.text;
             component = txt;
         }
 

@@ -88,29 +88,29 @@ namespace QuavoTo
 
         void AddLine() {
 
-            GameObject f = PrefabManager.LoadPrefab("Items/LineItem", m_Content, null);
-            m_SettingObjList.Add(f);
+            GameObject line = PrefabManager.LoadPrefab("Items/LineItem", m_Content, null);
+            m_SettingObjList.Add(line);
         }
 
         void AddSettingItem(string title, string item = "Items/SettingItem", Action cb = null) {
 
-            Dictionary<string, object> RenameData = new Dictionary<string, object> ();
-            RenameData["title"] = title;
-            RenameData["OnClick"] = cb;
-            GNUIBase newItem = GNUIManager.LoadUIBase(item, m_Content, RenameData);
+            Dictionary<string, object> data = new Dictionary<string, object> ();
+            data["title"] = title;
+            data["OnClick"] = cb;
+            GNUIBase newItem = GNUIManager.LoadUIBase(item, m_Content, data);
             m_SettingObjList.Add(newItem.gameObject);
         }
 
         void AddSettingItemToggle(string title, bool toggleVar, string item = "Items/SettingItemToggle", Action<bool> cb = null)
         {
-            Dictionary<string, object> RenameData = new Dictionary<string, object>();
-            GNUIBase newItem = GNUIManager.LoadUIBase(item, m_Content, RenameData);
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            GNUIBase newItem = GNUIManager.LoadUIBase(item, m_Content, data);
 
             UnityEngine.UI.Toggle tgl = newItem.GetComponentInChildren<UnityEngine.UI.Toggle>();
             tgl.isOn = toggleVar;
             
-            RenameData["title"] = title;
-            RenameData["OnClick"] = (Action)(() => {
+            data["title"] = title;
+            data["OnClick"] = (Action)(() => {
                 if (cb != null)
                     cb(tgl.isOn);
             });

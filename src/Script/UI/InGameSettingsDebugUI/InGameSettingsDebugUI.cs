@@ -125,8 +125,8 @@ namespace QuavoTo
         void AddSettingItemToggle(string title, bool toggleVar, Action<bool> cb = null)
         {
             var value = new Dictionary<string, object>();
-            var preSelectedComponent = GNUIManager.LoadUIBase("Items/SettingItemToggle", this.m_Content, value, true);
-            var tgl = preSelectedComponent.GetComponentInChildren<Toggle>();
+            var settingItem = GNUIManager.LoadUIBase("Items/SettingItemToggle", this.m_Content, value, true);
+            var tgl = settingItem.GetComponentInChildren<Toggle>();
             tgl.isOn = toggleVar;
             value["title"] = title;
             value["OnClick"] = (Action)(() => { cb?.Invoke(tgl.isOn); });

@@ -22,12 +22,12 @@ namespace QuavoTo
       if (Data == null)
         return;
       {
-        var __obj = transform.Child<Text>(LBL_TITLE);
-        if (__obj != null)
+        var title = transform.Child<Text>(LBL_TITLE);
+        if (title != null)
         {
-          __obj.SetText(Data.GetValueOrDefault(LBL_TITLE)?.ToString());
+          title.SetText(Data.GetValueOrDefault(LBL_TITLE)?.ToString());
         }
-        __obj?.gameObject.SetActive(!string.IsNullOrEmpty(__obj?.text));
+        title?.gameObject.SetActive(!string.IsNullOrEmpty(title?.text));
       }
 
       if(Data.ContainsKey("canBeClosed") && (bool)Data["canBeClosed"]){
@@ -40,8 +40,8 @@ namespace QuavoTo
       }
 
       {
-        var __obj = transform.Child<Text>(LBL_MESSAGE);
-        __obj?.SetText(Data.GetValueOrDefault(LBL_MESSAGE)?.ToString());
+        var message = transform.Child<Text>(LBL_MESSAGE);
+        message?.SetText(Data.GetValueOrDefault(LBL_MESSAGE)?.ToString());
       }
       transform.Child<Button>(BTN_OK)?.onClick.AddListener(delegate
       {

@@ -29,9 +29,9 @@ namespace QuavoTo
 
     void ClearObjects()
     {
-      foreach (GameObject tmp in m_SettingObjList)
+      foreach (GameObject obj in m_SettingObjList)
       {
-        GameObject.Destroy(tmp);
+        GameObject.Destroy(obj);
       }
       m_SettingObjList.Clear();
     }
@@ -53,18 +53,18 @@ namespace QuavoTo
           var data = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, 1);
           if (data != null)
           {
-            var gnui = GlobalSceneManager.ShowLoading(true);
+            var loading = GlobalSceneManager.ShowLoading(true);
             SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryReset(data, () =>
             {
-              if (gnui != null)
+              if (loading != null)
               {
-                gnui.Hide();
+                loading.Hide();
               }
             }, () =>
             {
-              if (gnui != null)
+              if (loading != null)
               {
-                gnui.Hide();
+                loading.Hide();
               }
             });
           }
@@ -86,12 +86,12 @@ namespace QuavoTo
     }
 
     IEnumerator DeleteAssets(){
-      var gnui = GlobalSceneManager.ShowLoading(true);
+      var loading = GlobalSceneManager.ShowLoading(true);
       GameManager.DeleteAssets(((DramaMasterData)Data["DramaMasterData"]).PackageName);
       yield return new WaitForSeconds(0.5f);
-      if (gnui != null)
+      if (loading != null)
       {
-        gnui.Hide();
+        loading.Hide();
       }
       Resume();
     }
@@ -124,8 +124,8 @@ namespace QuavoTo
 
     void AddLine()
     {
-      var __value = PrefabManager.LoadPrefab("Items/LineItem", m_Content);
-      m_SettingObjList.Add(__value);
+      var line = PrefabManager.LoadPrefab("Items/LineItem", m_Content);
+      m_SettingObjList.Add(line);
     }
 
     void AddSettingItem(String title, String item = "Items/SettingItem", Action cb = null)
@@ -133,8 +133,8 @@ namespace QuavoTo
       var data = new Dictionary<string, object>();
       data["title"] = title;
       data["OnClick"] = cb;
-      var __value = GNUIManager.LoadUIBase(item, m_Content, data);
-      m_SettingObjList.Add(__value.gameObject);
+      var ui = GNUIManager.LoadUIBase(item, m_Content, data);
+      m_SettingObjList.Add(ui.gameObject);
     }
 
     // toggleVar: the initial value of the toggle button.
@@ -142,8 +142,8 @@ namespace QuavoTo
     void AddSettingItemToggle(String title, String item, bool toggleVar, Action<bool> cb = null)
     {
       var data = new Dictionary<string, object>();
-      var __value = GNUIManager.LoadUIBase(item, m_Content, data);
-      var tgl = __value.GetComponentInChildren<Toggle>();
+      var ui = GNUIManager.LoadUIBase(item, m_Content, data);
+      var tgl = ui.GetComponentInChildren<Toggle>();
       tgl.isOn = toggleVar; // set initial value.
       data["title"] = title;
       data["OnClick"] = new Action(() =>
@@ -160,7 +160,7 @@ namespace QuavoTo
           cb(newVal);
         }
       });
-      m_SettingObjList.Add(__value.gameObject);
+      m_SettingObjList.Add(ui.gameObject);
     }
   }
 }

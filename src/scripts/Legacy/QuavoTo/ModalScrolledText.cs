@@ -54,9 +54,9 @@ namespace QuavoTo
     private void onBtnClick(Button btn)
     {
       iTween.PunchScale(btn.gameObject, new Vector3(0.8f, 0.5f, 0.0f), 0.4f);
-      if (((UnityEngine.Object)btn).name.Left(3) == "Btn")
+      if (btn.name.Left(3) == "Btn")
       {
-        Invoke(((UnityEngine.Object)btn).name.Substring(3), 0.0f);
+        Invoke(btn.name.Substring(3), 0.0f);
       }
     }
 
@@ -67,16 +67,16 @@ namespace QuavoTo
 
     public static void Show(string text)
     {
-      GNUIBase gnui;
+      GNUIBase modal;
       if (SingletonMonoBehaviour<GameManager>.Instance.IsInGame)
       {
-        gnui = GameUIManager.ShowModal<ModalScrolledText>(ModalName.MODAL_SCROLLED_TEXT);
+        modal = GameUIManager.ShowModal<ModalScrolledText>(ModalName.MODAL_SCROLLED_TEXT);
       }
       else
       {
-        gnui = UIManager.ShowModal<ModalScrolledText>(ModalName.MODAL_SCROLLED_TEXT);
+        modal = UIManager.ShowModal<ModalScrolledText>(ModalName.MODAL_SCROLLED_TEXT);
       }
-      gnui.GetComponent<ModalScrolledText>().textContent = text;
+      modal.GetComponent<ModalScrolledText>().textContent = text;
     }
   }
 }

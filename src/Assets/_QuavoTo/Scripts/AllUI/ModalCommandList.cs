@@ -16,8 +16,8 @@ namespace QuavoTo
         List<GameObject> m_SettingObjList = new List<GameObject>();
 
 
-        List<Command> CMDS => GameManager.Instance.ActiveThread == null || GameManager.Instance.ActiveThread.Commands == null ? new List<Command>() : GameManager.Instance.ActiveThread.Commands;
-        int CCMDID => GameManager.Instance.ActiveThread == null ? 1 : GameManager.Instance.ActiveThread.CommandId;
+        List<Command> Commands => GameManager.Instance.ActiveThread == null || GameManager.Instance.ActiveThread.Commands == null ? new List<Command>() : GameManager.Instance.ActiveThread.Commands;
+        int CurrentCommandId => GameManager.Instance.ActiveThread == null ? 1 : GameManager.Instance.ActiveThread.CommandId;
 
         public override void Init()
         {
@@ -50,17 +50,17 @@ namespace QuavoTo
 
         void LoadItems()
         {
-            foreach (var cmd in CMDS)
+            foreach (var cmd in Commands)
             {
                 string str = "";
-                if (CCMDID == cmd.Id)
+                if (CurrentCommandId == cmd.Id)
                 {
                     str += "<color=#FF1B00>";
                 }
 
                 str += cmd.ToString();
 
-                if (CCMDID == cmd.Id)
+                if (CurrentCommandId == cmd.Id)
                 {
                     str += "</color>";
                 }

@@ -84,8 +84,8 @@ namespace QuavoTo
         }
         private void AddLine()
         {
-            var gnui = PrefabManager.LoadPrefab("Items/LineItem", m_Content);
-            m_SettingObjList.Add(gnui);
+            var line = PrefabManager.LoadPrefab("Items/LineItem", m_Content);
+            m_SettingObjList.Add(line);
         }
 
         private void AddSettingItem(string title, Action cb = null)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ElviVan;
 using Newtonsoft.Json;
 
 namespace QuavoTo
@@ -66,11 +65,11 @@ namespace QuavoTo
                         m_loadObjList.Add(lineObj);
                     }
 
-                    Dictionary<string, object> parm = new Dictionary<string, object>();
-                    parm["SimpleDramaMasterData"] = dmd;
+                    Dictionary<string, object> param = new Dictionary<string, object>();
+                    param["SimpleDramaMasterData"] = dmd;
                     // Instantiate 
-                    GNUIBase commonItemComp = GNUIManager.LoadUIBase("Items/SearchProductItem", m_Content, parm, true);
-                    m_loadObjList.Add(commonItemComp.gameObject);
+                    GNUIBase item = GNUIManager.LoadUIBase("Items/SearchProductItem", m_Content, param, true);
+                    m_loadObjList.Add(item.gameObject);
 
                 }
             }

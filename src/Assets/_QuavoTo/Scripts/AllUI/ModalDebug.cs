@@ -96,7 +96,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out int num))
                 {
                     var loading = GlobalSceneManager.ShowLoading(true);
-                    ApiManager.Instance.RequestDebugAssetGrant((int)ASSET.RUBY, num,
+                    ApiManager.Instance.RequestDebugAssetGrant(ASSET.RUBY, num,
                         () =>
                         {
                             if (loading != null) loading.Hide();
@@ -130,7 +130,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out int num))
                 {
                     var loading = GlobalSceneManager.ShowLoading(true);
-                    ApiManager.Instance.RequestDebugAssetGrant((int)ASSET.TICKET, num,
+                    ApiManager.Instance.RequestDebugAssetGrant(ASSET.TICKET, num,
                         () =>
                         {
                             if (loading != null) loading.Hide();

@@ -23,7 +23,7 @@ namespace QuavoTo
             get
             {
                 ScrollRect scroll = GetComponent<ScrollRect>();
-                return scroll != null && scroll.content != null ? (Transform)scroll.content : transform;
+                return scroll != null && scroll.content != null ? scroll.content : transform;
             }
         }
 

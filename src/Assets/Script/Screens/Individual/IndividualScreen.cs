@@ -253,9 +253,9 @@ namespace QuavoTo
             }
 
             //context object for use Text
-            Text Text = transform.Child<Text>("context", true);
-            if (Text){
-                Text.fontSize = GameTextUI.useBigFont ? GameTextUI.bigFontSize : GameTextUI.smallFontSize;
+            Text context = transform.Child<Text>("context", true);
+            if (context){
+                context.fontSize = GameTextUI.useBigFont ? GameTextUI.bigFontSize : GameTextUI.smallFontSize;
             }
 
         }

@@ -133,15 +133,15 @@ namespace QuavoTo
         {
             this.m_Title?.SetText("x " + epmd.AssetNum);
             this.m_Description?.SetText(epmd.Description);
-            if (epmd.ExchangeAssetGroupId == 4)
+            if (epmd.ExchangeAssetGroupId == ASSET.POINT)
             {
                 m_ExchangeAssetNum?.SetText(epmd.ExchangeAssetNum.NumFormat() + " pt");
             }
-            else if (epmd.ExchangeAssetGroupId == 3)
+            else if (epmd.ExchangeAssetGroupId == ASSET.TICKET)
             {
                 m_ExchangeAssetNum?.SetText(epmd.ExchangeAssetNum.NumFormat() + " ticket");
             }
-            else if (epmd.ExchangeAssetGroupId == 2)
+            else if (epmd.ExchangeAssetGroupId == ASSET.RUBY)
             {
                 m_ExchangeAssetNum?.SetText(epmd.ExchangeAssetNum.NumFormat() + " ruby");
             }

@@ -16,7 +16,6 @@ namespace QuavoTo
 
                 // 言語設定
                 MessagePackObjectDictionary setLanguageDic = new MessagePackObjectDictionary();
-                setLanguageDic = new MessagePackObjectDictionary();
                 setLanguageDic.Add(new MessagePackObject("id"), new MessagePackObject("050007"));
                 setLanguageDic.Add(new MessagePackObject("language_id"), new MessagePackObject(language_id.ToString()));
                 requestList.Add(new MessagePackObject(setLanguageDic));
@@ -29,10 +28,10 @@ namespace QuavoTo
                 // ローカルの言語データを読み込めなければ取得
                 if (!SingletonMonoBehaviour<MasterDataManager>.Instance.LoadLocalI18n(language_id))
                 {
-                    MessagePackObjectDictionary refillDataDic = new MessagePackObjectDictionary();
-                    refillDataDic.Add(new MessagePackObject("id"), new MessagePackObject("070002"));
-                    refillDataDic.Add(new MessagePackObject("language_id"), new MessagePackObject(language_id.ToString()));
-                    requestList.Add(new MessagePackObject(refillDataDic));
+                    MessagePackObjectDictionary i18nDic = new MessagePackObjectDictionary();
+                    i18nDic.Add(new MessagePackObject("id"), new MessagePackObject("070002"));
+                    i18nDic.Add(new MessagePackObject("language_id"), new MessagePackObject(language_id.ToString()));
+                    requestList.Add(new MessagePackObject(i18nDic));
                 }
                 return requestList;
             }

@@ -34,10 +34,10 @@ namespace QuavoTo
                 requestList.Add(new MessagePackObject(dic));
 
                 // 定数データのバージョン
-                string language_crc = SingletonMonoBehaviour<MasterDataManager>.Instance.GetStringConstant("constants_version", "");
+                string constantsVersion = SingletonMonoBehaviour<MasterDataManager>.Instance.GetStringConstant("constants_version", "");
                 dic = new MessagePackObjectDictionary();
                 dic.Add(new MessagePackObject("id"), new MessagePackObject("010006"));
-                dic.Add(new MessagePackObject("version"), new MessagePackObject(language_crc));
+                dic.Add(new MessagePackObject("version"), new MessagePackObject(constantsVersion));
                 requestList.Add(new MessagePackObject(dic));
 
                 // ユーザーステータスリクエスト

@@ -13,10 +13,10 @@ namespace QuavoTo
             get
             {
                 IList<MessagePackObject> requestList = new List<MessagePackObject>();
-                MessagePackObjectDictionary DebugUserDeleteCommad = new MessagePackObjectDictionary();
-                DebugUserDeleteCommad.Add(new MessagePackObject("id"), new MessagePackObject("010003"));
-                DebugUserDeleteCommad.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
-                requestList.Add(new MessagePackObject(DebugUserDeleteCommad));
+                MessagePackObjectDictionary storeUrlDic = new MessagePackObjectDictionary();
+                storeUrlDic.Add(new MessagePackObject("id"), new MessagePackObject("010003"));
+                storeUrlDic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
+                requestList.Add(new MessagePackObject(storeUrlDic));
                 return requestList;
             }
         }

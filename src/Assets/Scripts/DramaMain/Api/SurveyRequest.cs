@@ -29,19 +29,19 @@ namespace QuavoTo
             get
             {
                 IList<MessagePackObject> requestList = new List<MessagePackObject>();
-                MessagePackObjectDictionary enemySettingCommandDic = new MessagePackObjectDictionary();
-                enemySettingCommandDic.Add(new MessagePackObject("id"), new MessagePackObject("011003"));
-                enemySettingCommandDic.Add(new MessagePackObject("drama_id"), new MessagePackObject(drama_id.ToString()));
-                enemySettingCommandDic.Add(new MessagePackObject("episode_id"), new MessagePackObject(episode_id.ToString()));
-                enemySettingCommandDic.Add(new MessagePackObject("chapter_id"), new MessagePackObject(chapter_id.ToString()));
+                MessagePackObjectDictionary surveyDic = new MessagePackObjectDictionary();
+                surveyDic.Add(new MessagePackObject("id"), new MessagePackObject("011003"));
+                surveyDic.Add(new MessagePackObject("drama_id"), new MessagePackObject(drama_id.ToString()));
+                surveyDic.Add(new MessagePackObject("episode_id"), new MessagePackObject(episode_id.ToString()));
+                surveyDic.Add(new MessagePackObject("chapter_id"), new MessagePackObject(chapter_id.ToString()));
 
                 foreach (var keyValue in data)
                 {
-                    enemySettingCommandDic.Add(new MessagePackObject(keyValue.Key), new MessagePackObject(keyValue.Value.ToString()));
+                    surveyDic.Add(new MessagePackObject(keyValue.Key), new MessagePackObject(keyValue.Value.ToString()));
                 }
 
-                enemySettingCommandDic.Add(new MessagePackObject("desc"), new MessagePackObject(desc));
-                requestList.Add(new MessagePackObject(enemySettingCommandDic));
+                surveyDic.Add(new MessagePackObject("desc"), new MessagePackObject(desc));
+                requestList.Add(new MessagePackObject(surveyDic));
                 return requestList;
             }
         }

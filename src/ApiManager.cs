@@ -1127,7 +1127,7 @@ namespace QuavoTo
         public void RequestI18nMaster(int languageId, Action cbSuccess = null, Action cbFailed = null)
         {
             var req = new I18nMasterRequest();
-            req.LangugeId = languageId;
+            req.LanguageId = languageId;
             var packed = req.packed;
             SendRequest(
                 packed, 

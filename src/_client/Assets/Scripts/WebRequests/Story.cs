@@ -7,10 +7,10 @@ namespace QuavoTo
     {
         public static void Unpack(MessagePackObject obj)
         {
-            foreach (KeyValuePair<MessagePackObject, MessagePackObject> obj2 in obj.AsDictionary())
+            foreach (KeyValuePair<MessagePackObject, MessagePackObject> pair in obj.AsDictionary())
             {
-                obj2.Key.AsString();
-                MessagePackObject value = obj2.Value;
+                pair.Key.AsString();
+                MessagePackObject value = pair.Value;
             }
         }
     }
@@ -18,10 +18,10 @@ namespace QuavoTo
     {
         public static void Unpack(MessagePackObject obj)
         {
-            foreach (KeyValuePair<MessagePackObject, MessagePackObject> obj2 in obj.AsDictionary())
+            foreach (KeyValuePair<MessagePackObject, MessagePackObject> pair in obj.AsDictionary())
             {
-                obj2.Key.AsString();
-                MessagePackObject value = obj2.Value;
+                pair.Key.AsString();
+                MessagePackObject value = pair.Value;
             }
         }
     }

@@ -10,16 +10,16 @@ namespace QuavoTo
         public static void Unpack(MessagePackObject obj)
         {
 
-            List<MessagePackObject> messageList = obj.AsDictionary().FirstOrDefault(D => D.Key ==
-                (MessagePackObject)"080001".ToString()).Value.AsList().ToList();
+            List<MessagePackObject> messageList = obj.AsDictionary().FirstOrDefault(pair => pair.Key ==
+                "080001").Value.AsList().ToList();
 
-            messageList.ForEach(ob =>
+            messageList.ForEach(item =>
             {
-                LocalProductMasterData localProduct = LocalProductMasterData.Unpack(ob);
+                LocalProductMasterData localProduct = LocalProductMasterData.Unpack(item);
 
-                int dac = ob.AsList()[8].AsInt32();
+                int ownedNum = item.AsList()[8].AsInt32();
 
-                UserDataManager.Instance.LocalProducts[localProduct.ID] = dac;
+                UserDataManager.Instance.LocalProducts[localProduct.ID] = ownedNum;
 
                 MasterDataManager.Instance.LocalProducts[localProduct.ID] = localProduct;
             });

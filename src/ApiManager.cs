@@ -687,13 +687,9 @@ namespace QuavoTo
 				packed,
 				res => 
 				{
-					res.AsDictionary().Keys.ToList().ForEach(K => 
-					{
-					});
-
 					// ターゲット
-					SingletonMonoBehaviour<UserDataManager>.Instance.ResponseUserStatusRequest(res.AsDictionary()[ (MessagePackObject) "050001" ]);
-					var response = res.AsDictionary()[ (MessagePackObject) "050012" ].AsList();
+					SingletonMonoBehaviour<UserDataManager>.Instance.ResponseUserStatusRequest(res.AsDictionary()[ "050001" ]);
+					var response = res.AsDictionary()[ "050012" ].AsList();
 
 					if(cbSuccess != null)
 					{

@@ -19,8 +19,7 @@ namespace QuavoTo
 
         public static string ToI18nMasterPath(int languageId)
         {
-            var path = FileUtil.CombinePath(FileIOManager.TemporaryCachePath, MASTER_DATA_DIRECTORY, MASTER_LANGUAGE_DIRECTORY, languageId.ToString());
-            return path;
+            return FileUtil.CombinePath(FileIOManager.TemporaryCachePath, MASTER_DATA_DIRECTORY, MASTER_LANGUAGE_DIRECTORY, languageId.ToString());
         }
 
         public static string ConstantsPath
@@ -238,22 +237,21 @@ namespace QuavoTo
             SingletonMonoBehaviour<MasterDataManager>.Instance.TopDramaList.Clear();
             foreach (var item in obj.AsDictionary())
             {
-                MessagePackObject key = item.Key;
-                var res = key.AsString();
+                var name = item.Key.AsString();
                 MessagePackObject val = item.Value;
-                if (string.Equals("drama_group", res))
+                if (string.Equals("drama_group", name))
                 {
-                    foreach (var res2 in val.AsList())
+                    foreach (var groupData in val.AsList())
                     {
-                        var dramaGroup = DramaGroupData.Unpack(res2);
+                        var dramaGroup = DramaGroupData.Unpack(groupData);
                         SingletonMonoBehaviour<MasterDataManager>.Instance.TopDramaList.Add(dramaGroup);
                     }
                 }
-                else if (string.Equals("dmd_list", res))
+                else if (string.Equals("dmd_list", name))
                 {
-                    foreach (var res2 in val.AsList())
+                    foreach (var dramaData in val.AsList())
                     {
-                        var dramaMasterData = DramaMasterData.Unpack(res2);
+                        var dramaMasterData = DramaMasterData.Unpack(dramaData);
                         SingletonMonoBehaviour<MasterDataManager>.Instance.SetDramaMasterData(dramaMasterData);
                     }
                 }
@@ -270,9 +268,9 @@ namespace QuavoTo
             {
                 if (FileIOManager.Instance.Exists(ConstantsPath))
                 {
-                    var rtxt = (Dictionary<string, object>)Json.Deserialize(System.IO.File.ReadAllText(ConstantsPath));
+                    var constants = (Dictionary<string, object>)Json.Deserialize(System.IO.File.ReadAllText(ConstantsPath));
                     constantList = new Dictionary<string, string>();
-                    foreach (var row in rtxt)
+                    foreach (var row in constants)
                     {
                         var value = (string)row.Value;
                         constantList.Add(row.Key, value);
@@ -369,7 +367,7 @@ namespace QuavoTo
                 {
                     var version = dic["version"].AsString();
 
-                    I18nMaster I18nMaster = new I18nMaster() { Version = version, LanguageId = languageId };
+                    I18nMaster master = new I18nMaster() { Version = version, LanguageId = languageId };
 
                     if (dic.ContainsKey("i18n"))
                     {
@@ -378,11 +376,11 @@ namespace QuavoTo
                         foreach (var i18nValue in i18nPack.AsList())
                         {
                             var i18nData = I18nMasterData.Unpack(i18nValue);
-                            I18nMaster.I18nDict[i18nData.I18nKey] = i18nData;
+                            master.I18nDict[i18nData.I18nKey] = i18nData;
                         }
 
-                        SaveI18nMaster(I18nMaster);
-                        I18nList[languageId] = I18nMaster;
+                        SaveI18nMaster(master);
+                        I18nList[languageId] = master;
                     }
                 }
             }
@@ -445,10 +443,10 @@ namespace QuavoTo
         {
             if (I18nList.ContainsKey(languageId))
             {
-                var I18nMaster = I18nList[languageId];
-                if (I18nMaster.I18nDict.ContainsKey(key))
+                var master = I18nList[languageId];
+                if (master.I18nDict.ContainsKey(key))
                 {
-                    var data = I18nMaster.I18nDict[key];
+                    var data = master.I18nDict[key];
                     return data.I18nValue;
                 }
             }

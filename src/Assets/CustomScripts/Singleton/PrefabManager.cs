@@ -65,7 +65,7 @@ namespace QuavoTo
             List<ResFile> validList = ResourcesList.Where((r) => r.filePath.Contains(overrideSubFolder)).ToList();
             paths.Keys.ToList().ForEach((key) =>
             {
-                string prefabName = paths[key].ToString().Split('/').Last();
+                string prefabName = paths[key].Split('/').Last();
                 ResFile resFile = validList.Find((res) => res.fileName == prefabName);
                 if (null != resFile)
                 {

@@ -368,8 +368,8 @@ namespace QuavoTo {
                                 }
                                 _tmpKey = "at";
                                 if (string.Equals(_tmpKey, _adData.Key.AsString())){
-                                    var _atKey = _adData.Value;
-                                    foreach (var _atData in _atKey.AsList()) {
+                                    var _atList = _adData.Value;
+                                    foreach (var _atData in _atList.AsList()) {
                                         _data.AtList.Add (_atData.AsString ());
                                     }
                                 }
@@ -406,9 +406,9 @@ namespace QuavoTo {
         }
 
         public void ResponseUserStatusRequest(MessagePackObject value) {
-            int bonus = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Point;
+            int previousPoint = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Point;
             SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus = UserStatusData.Unpack(value);
-            int gain = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Point - bonus;
+            int gain = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.Point - previousPoint;
 
             if (gain > 0 && !SingletonMonoBehaviour<GlobalSceneManager>.Instance.IsCurrentScene("MiniGamesScene") && SingletonMonoBehaviour<MasterDataManager>.Instance.ExistI18NKey("POINT_GET_COMPLETE")) {
                 GlobalSceneManager.ShowMessageModal(string.Format(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("POINT_GET_COMPLETE"), gain.ToString()), "", () => { }, null);

@@ -166,7 +166,7 @@ namespace QuavoTo
             }
             else
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
         }
 
@@ -209,8 +209,8 @@ namespace QuavoTo
                     }
                     for(int i=0;i<historyCount;++i)
                     {
-                        int id2 = reader.ReadInt32();
-                        HistoryTextIDs.Add(id2);
+                        int textId = reader.ReadInt32();
+                        HistoryTextIDs.Add(textId);
                     }
                 }
                 else

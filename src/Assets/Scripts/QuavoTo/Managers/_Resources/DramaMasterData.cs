@@ -44,13 +44,13 @@ namespace QuavoTo {
 
     public List<ManifestData> ManifestList { get; set; }
 
-    public ManifestData GetManifestData (int _serial){
+    public ManifestData GetManifestData (int serial){
       ManifestData md = ManifestList
-        .Where (data => data.serial == _serial)
+        .Where (data => data.serial == serial)
         .FirstOrDefault ();
       int highestSerialNum = ManifestList.Max (data => data.serial);
-      if (md == null && _serial > highestSerialNum) {
-        return md = ManifestList
+      if (md == null && serial > highestSerialNum) {
+        return ManifestList
           .Where (data => data.serial == highestSerialNum)
           .FirstOrDefault ();
 

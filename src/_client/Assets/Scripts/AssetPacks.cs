@@ -75,17 +75,17 @@ namespace QuavoTo
 			{
 				long streamLength = m_reader.BaseStream.Length;
 				m_reader.BaseStream.Seek(8, SeekOrigin.Begin);
-				int s = m_reader.ReadInt32();
+				int headerSize = m_reader.ReadInt32();
 				EncryptionType hEncryptionType = (EncryptionType)m_reader.ReadByte();
 				byte seed = m_reader.ReadByte();
-				if(s < 0 || s > streamLength - 16)
+				if(headerSize < 0 || headerSize > streamLength - 16)
 				{
 					Close();
 					error = "invalid header size";
 					return null;
 				}
 				m_reader.BaseStream.Seek(16, SeekOrigin.Begin);
-				byte[] data = m_reader.ReadBytes(s);
+				byte[] data = m_reader.ReadBytes(headerSize);
 				if(hEncryptionType != EncryptionType.UNENCRYPTED)
 				{
 					if(hEncryptionType == EncryptionType.SIMPLE_XOR)
@@ -97,24 +97,24 @@ namespace QuavoTo
 						return null;
 					}
 				}
-				BinaryReader b = new BinaryReader(new MemoryStream(data));
-				m_header.name = ReadString(b);
-				m_header.dataSize = b.ReadUInt32();
-				m_header.dataCRC32= b.ReadUInt32();
-				m_header.dataCompression = (CompressionType)b.ReadByte();
-				m_header.dataEncryption = (EncryptionType)b.ReadByte();
-				ushort dateCount =  b.ReadUInt16();
-				m_header.m_dataEntries = new Header.DataEntry[dateCount];
-				uint dataOffset = 16 + (uint)s;
+				BinaryReader headerReader = new BinaryReader(new MemoryStream(data));
+				m_header.name = ReadString(headerReader);
+				m_header.dataSize = headerReader.ReadUInt32();
+				m_header.dataCRC32= headerReader.ReadUInt32();
+				m_header.dataCompression = (CompressionType)headerReader.ReadByte();
+				m_header.dataEncryption = (EncryptionType)headerReader.ReadByte();
+				ushort entryCount =  headerReader.ReadUInt16();
+				m_header.m_dataEntries = new Header.DataEntry[entryCount];
+				uint dataOffset = 16 + (uint)headerSize;
 				uint unpackedOffset =0;
-				for(uint i=0; i<dateCount; i++)
+				for(uint i=0; i<entryCount; i++)
 				{
-					uint packedOffset = b.ReadUInt32();
+					uint packedOffset = headerReader.ReadUInt32();
 					m_header.m_dataEntries[i].packedOffset = packedOffset + dataOffset;
 					m_header.m_dataEntries[i].unpackedOffset = unpackedOffset;
-					m_header.m_dataEntries[i].packedSize = b.ReadUInt32();
-					m_header.m_dataEntries[i].unpackedSize = b.ReadUInt32();
-					m_header.m_dataEntries[i].crc32 = b.ReadUInt32();
+					m_header.m_dataEntries[i].packedSize = headerReader.ReadUInt32();
+					m_header.m_dataEntries[i].unpackedSize = headerReader.ReadUInt32();
+					m_header.m_dataEntries[i].crc32 = headerReader.ReadUInt32();
 					ulong packedEnd = (ulong)packedOffset + dataOffset + m_header.m_dataEntries[i].packedSize;
 					ulong unpackedEnd = (ulong)unpackedOffset + m_header.m_dataEntries[i].unpackedSize;
 					if(packedEnd > (ulong)streamLength || unpackedEnd > m_header.dataSize)
@@ -125,7 +125,7 @@ namespace QuavoTo
 					}
 					unpackedOffset += m_header.m_dataEntries[i].unpackedSize;
 				}
-				m_header.m_metaData = b.ReadBytes((int)(s - b.BaseStream.Position));
+				m_header.m_metaData = headerReader.ReadBytes((int)(headerSize - headerReader.BaseStream.Position));
 			}
 			catch(IOException e)
 			{
@@ -138,32 +138,32 @@ namespace QuavoTo
 		
 		public byte[] ReadData()
 		{
-			Header h = ReadHeader();
-			if(h == null)
+			Header header = ReadHeader();
+			if(header == null)
 				return null;
-		 	bool u = h.m_dataEntries.Length > 1;
-			byte[] ud = u ? new byte[h.dataSize] : null;
+		 	bool split = header.m_dataEntries.Length > 1;
+			byte[] unpacked = split ? new byte[header.dataSize] : null;
 			try
 			{
-				foreach(Header.DataEntry e in h.m_dataEntries)
+				foreach(Header.DataEntry e in header.m_dataEntries)
 				{
 					m_reader.BaseStream.Seek(e.packedOffset, SeekOrigin.Begin);
-					byte[] d = m_reader.ReadBytes((int)e.packedSize);
-					CompressionType c = h.dataCompression;
-					if(c != CompressionType.RAW && c == CompressionType.DEFLATE)
-						d = ZlibStream.UncompressBuffer(d);
-					if(u && d.Length < e.unpackedSize)
+					byte[] chunk = m_reader.ReadBytes((int)e.packedSize);
+					CompressionType compression = header.dataCompression;
+					if(compression != CompressionType.RAW && compression == CompressionType.DEFLATE)
+						chunk = ZlibStream.UncompressBuffer(chunk);
+					if(split && chunk.Length < e.unpackedSize)
 					{
 						Close();
 						error = "invalid data entry";
 						return null;
 					}
-					if(u)
-						Buffer.BlockCopy(d, 0, ud, (int)e.unpackedOffset, (int)e.unpackedSize);
+					if(split)
+						Buffer.BlockCopy(chunk, 0, unpacked, (int)e.unpackedOffset, (int)e.unpackedSize);
 					else
-						return d;
+						return chunk;
 				}
-				return ud;
+				return unpacked;
 			}
 			catch(Exception e) when (e is IOException || e is ZlibException)
 			{
@@ -247,12 +247,12 @@ namespace QuavoTo
 				if(m_meta != null || m_metaData == null)
 					return;
 				m_meta = new Dictionary<string, string>();
-				BinaryReader b = new BinaryReader(new MemoryStream(m_metaData));
-				uint mc = b.ReadUInt16();
-				for(uint i=0; i<mc; i++)
+				BinaryReader metaReader = new BinaryReader(new MemoryStream(m_metaData));
+				uint metaCount = metaReader.ReadUInt16();
+				for(uint i=0; i<metaCount; i++)
 				{
-					string k = ReadString(b);
-					string v = ReadString(b);
+					string k = ReadString(metaReader);
+					string v = ReadString(metaReader);
 					m_meta.Add(k,v);
 				}				
 			}
@@ -262,56 +262,56 @@ namespace QuavoTo
 		{
 			try
 			{
-				uint s = (uint)data.Length;
-				uint c = calculateCRC32 ? GetCRC32(data, 0, (uint)data.Length) : 0;
-				MemoryStream n = new MemoryStream();
-				BinaryWriter b = new BinaryWriter(n);
-				WriteString(b, name);
-				b.Write(s);
-				b.Write(c);
-				b.Write((byte)compressionType);
-				b.Write((byte)dataEncryptionType);
-				uint data_count = dataSplitSize == 0 ? 1 : (s-1)/dataSplitSize+1;
-				b.Write((ushort)data_count);
-				uint po = 0;
-				for(uint i=0; i<data_count; i++)
+				uint dataSize = (uint)data.Length;
+				uint crc = calculateCRC32 ? GetCRC32(data, 0, (uint)data.Length) : 0;
+				MemoryStream headerStream = new MemoryStream();
+				BinaryWriter headerWriter = new BinaryWriter(headerStream);
+				WriteString(headerWriter, name);
+				headerWriter.Write(dataSize);
+				headerWriter.Write(crc);
+				headerWriter.Write((byte)compressionType);
+				headerWriter.Write((byte)dataEncryptionType);
+				uint entryCount = dataSplitSize == 0 ? 1 : (dataSize-1)/dataSplitSize+1;
+				headerWriter.Write((ushort)entryCount);
+				uint offset = 0;
+				for(uint i=0; i<entryCount; i++)
 				{
-					b.Write(po);
-					uint us = s;
+					headerWriter.Write(offset);
+					uint unpackedSize = dataSize;
 					if(dataSplitSize > 0)
-						us = (i+1) < data_count ? dataSplitSize : s - i * dataSplitSize;
-					uint uc = calculateCRC32 ? GetCRC32(data, po, us) : 0;
+						unpackedSize = (i+1) < entryCount ? dataSplitSize : dataSize - i * dataSplitSize;
+					uint entryCrc = calculateCRC32 ? GetCRC32(data, offset, unpackedSize) : 0;
 					switch(compressionType)
 					{
 						case CompressionType.RAW:
-							b.Write(us);
+							headerWriter.Write(unpackedSize);
 						break;
 						case CompressionType.DEFLATE:
-							if(data_count > 1)
+							if(entryCount > 1)
 								return false;
 							data = ZlibStream.CompressBuffer(data);
-							b.Write(data.Length);
+							headerWriter.Write(data.Length);
 						break;
 						default:
 						return false;
 					}
-					b.Write(us);
-					b.Write(uc);
-					po += us;
+					headerWriter.Write(unpackedSize);
+					headerWriter.Write(entryCrc);
+					offset += unpackedSize;
 				}
 				if(meta != null)
 				{
-					b.Write((ushort)meta.Count);
+					headerWriter.Write((ushort)meta.Count);
 					foreach(KeyValuePair<string,string> i in meta)
 					{
-						WriteString(b, i.Key);
-						WriteString(b, i.Value);
+						WriteString(headerWriter, i.Key);
+						WriteString(headerWriter, i.Value);
 					}
 				}
 				else
-					b.Write((ushort)0);
+					headerWriter.Write((ushort)0);
 				byte hSeed = (byte)(m_random.Next()%255);
-				byte[] headerData = n.ToArray();
+				byte[] headerData = headerStream.ToArray();
 				if(headerEncryptionType != EncryptionType.UNENCRYPTED)
 				{
 					if(headerEncryptionType == EncryptionType.SIMPLE_XOR)
@@ -321,7 +321,7 @@ namespace QuavoTo
 				writer.Write((ushort)1); // 2 version
 				writer.Write((byte)targetPlatform); //1
 				writer.Write((byte)fileType); //1
-				writer.Write((uint)n.Length); //4
+				writer.Write((uint)headerStream.Length); //4
 				writer.Write((byte)headerEncryptionType); //1
 				writer.Write(hSeed);// 1
 				writer.Write(new byte[2]); // 2

@@ -41,16 +41,16 @@ namespace QuavoTo
             using (var zip = new ZipFile())
             {
                 zip.AddDirectory(sourceDirectory);
-                var remLst = new List<ZipEntry>();
-                zip.ForEach(F =>
+                var removeList = new List<ZipEntry>();
+                zip.ForEach(entry =>
                 {
-                    if (excludeFilter && extFilter.Contains(Path.GetExtension(F.FileName)) ||
-                    !excludeFilter && !extFilter.Contains(Path.GetExtension(F.FileName)))
+                    if (excludeFilter && extFilter.Contains(Path.GetExtension(entry.FileName)) ||
+                    !excludeFilter && !extFilter.Contains(Path.GetExtension(entry.FileName)))
                     {
-                        remLst.Add(F);
+                        removeList.Add(entry);
                     }
                 });
-                zip.RemoveEntries(remLst);
+                zip.RemoveEntries(removeList);
                 zip.Save(output);
             }
         }

@@ -36,10 +36,10 @@ namespace QuavoTo
         public void PlatformLogin(LoginType loginType, Action CBSuccess, Action CBFailed)
         {
             Action<bool> CBLogin =
-            delegate (bool R)
+            delegate (bool success)
             {
-                Debug.LogFormat("<color=orange>DoLogin for {0} Result:{1} </color>", loginType.ToString(), R);
-                if (R) CBSuccess();
+                Debug.LogFormat("<color=orange>DoLogin for {0} Result:{1} </color>", loginType.ToString(), success);
+                if (success) CBSuccess();
                 else CBFailed();
             };
 

@@ -33,7 +33,7 @@ namespace QuavoTo.GameServer
 
     internal sealed class Api
     {
-        const int RUBY = 2, TICKET = 3, POINT = 4;   // asset group ids (ExchangeProductItem.cs)
+        const int RUBY = 2, TICKET = 3, POINT = 4;   // asset group ids (the game's ASSET, Defines.cs)
 
         public string DataFolder { get; private set; }
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();

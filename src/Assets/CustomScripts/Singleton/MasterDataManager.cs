@@ -132,7 +132,7 @@ namespace QuavoTo
 
         public LocalProductMasterData GetLocalProduct(int episodeId, string key)
         {
-            return LocalProducts.Values.Where((P) => P.EpisodeId == episodeId && string.Equals(key, P.Key)).FirstOrDefault();
+            return LocalProducts.Values.Where((product) => product.EpisodeId == episodeId && string.Equals(key, product.Key)).FirstOrDefault();
         }
 
         public bool IsPurchasedProduct(int episodeId, string key)

@@ -12,16 +12,16 @@ namespace QuavoTo {
         public int Rubies { get; set; }
         public int Tickets { get; set; }
 
-        public static LocalProductMasterData Unpack(MessagePackObject Product) {
+        public static LocalProductMasterData Unpack(MessagePackObject product) {
             var sdata = new LocalProductMasterData() {
-                ID = Product.AsList()[0].AsInt32(),
-                Key = Product.AsList()[1].AsString(),
-                TypeID = Product.AsList()[2].AsInt32(),
-                DramaId = Product.AsList()[3].AsInt32(),
-                EpisodeId = Product.AsList()[4].AsInt32(),
-                ChapterId = Product.AsList()[5].AsInt32(),
-                Rubies = Product.AsList()[6].AsInt32(),
-                Tickets = Product.AsList()[7].AsInt32()
+                ID = product.AsList()[0].AsInt32(),
+                Key = product.AsList()[1].AsString(),
+                TypeID = product.AsList()[2].AsInt32(),
+                DramaId = product.AsList()[3].AsInt32(),
+                EpisodeId = product.AsList()[4].AsInt32(),
+                ChapterId = product.AsList()[5].AsInt32(),
+                Rubies = product.AsList()[6].AsInt32(),
+                Tickets = product.AsList()[7].AsInt32()
             };
             return sdata;
         }

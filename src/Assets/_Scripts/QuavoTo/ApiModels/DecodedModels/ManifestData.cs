@@ -17,9 +17,9 @@ namespace QuavoTo {
             var datalist = new List<ManifestData>();
             foreach (var item in obj.AsList()) {
                 var m = new ManifestData();
-                foreach (var dict in item.AsDictionary()) {
-                    var key = dict.Key.AsString();
-                    var value = dict.Value;
+                foreach (var pair in item.AsDictionary()) {
+                    var key = pair.Key.AsString();
+                    var value = pair.Value;
                     if (string.Equals("url", key)) {
                         m.url = value.AsString();
                     }

@@ -15,9 +15,9 @@ namespace QuavoTo {
 
         public static EpisodeMasterData Unpack(MessagePackObject obj) {
             var episodemasterData = new EpisodeMasterData();
-            foreach (var dict in obj.AsDictionary()) {
-                var key = dict.Key.AsString();
-                var value = dict.Value;
+            foreach (var pair in obj.AsDictionary()) {
+                var key = pair.Key.AsString();
+                var value = pair.Value;
                 if (string.Equals("episode_id", key)) {
                     episodemasterData.EpisodeId = value.AsInt32();
                 }

@@ -14,9 +14,9 @@ namespace QuavoTo {
 
         public static ExchangeProductMasterData Unpack(MessagePackObject obj) {
             var model = new ExchangeProductMasterData();
-            foreach (var dict in obj.AsDictionary()) {
-                var key = dict.Key.AsString();
-                var value = dict.Value;
+            foreach (var pair in obj.AsDictionary()) {
+                var key = pair.Key.AsString();
+                var value = pair.Value;
                 if (string.Equals("asset_id", key)) {
                     model.AssetId = value.AsInt32();
                 }

@@ -11,19 +11,19 @@ namespace QuavoTo {
 
         public static LanguageMasterData Unpack(MessagePackObject obj) {
             var model = new LanguageMasterData();
-            foreach (var dict in obj.AsDictionary()) {
-                var key = dict.Key.AsString();
+            foreach (var pair in obj.AsDictionary()) {
+                var key = pair.Key.AsString();
                 if (string.Equals(key, "id")) {
-                    model.LanguageId = dict.Value.AsInt32();
+                    model.LanguageId = pair.Value.AsInt32();
                 }
                 else if (string.Equals(key, "title")) {
-                    model.Title = dict.Value.AsString();
+                    model.Title = pair.Value.AsString();
                 }
                 else if (string.Equals(key, "version")) {
-                    model.Version = dict.Value.AsString();
+                    model.Version = pair.Value.AsString();
                 }
                 else if (string.Equals(key, "iso")) {
-                    model.isoName = dict.Value.AsString();
+                    model.isoName = pair.Value.AsString();
                 }
             }
             return model;

@@ -9,9 +9,9 @@ namespace QuavoTo {
 
         public static RecommendDramaData Unpack(MessagePackObject obj) {
             var model = new RecommendDramaData();
-            foreach (var dict in obj.AsDictionary()) {
-                var key = dict.Key.AsString();
-                var value = dict.Value;
+            foreach (var pair in obj.AsDictionary()) {
+                var key = pair.Key.AsString();
+                var value = pair.Value;
                 if (string.Equals("title", key)) {
                     model.Title = value.AsString();
                 }

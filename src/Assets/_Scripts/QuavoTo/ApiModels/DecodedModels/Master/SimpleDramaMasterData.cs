@@ -13,9 +13,9 @@ namespace QuavoTo {
 
         public static SimpleDramaMasterData Unpack(MessagePackObject obj) {
             var sdata = new SimpleDramaMasterData();
-            foreach (var dict in obj.AsDictionary()) {
-                var key = dict.Key.AsString();
-                var value = dict.Value;
+            foreach (var pair in obj.AsDictionary()) {
+                var key = pair.Key.AsString();
+                var value = pair.Value;
                 if (string.Equals("drama_id", key)) {
                     sdata.DramaId = value.AsInt32();
                 }

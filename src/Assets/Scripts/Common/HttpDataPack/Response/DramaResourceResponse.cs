@@ -29,10 +29,10 @@ namespace QuavoTo
                 {
                     ret.resources = new Dictionary<string, DramaResourceMasterData>();
 
-                    foreach (MessagePackObject ii in value.AsList())
+                    foreach (MessagePackObject item in value.AsList())
                     {
-                        DramaResourceMasterData messageData = DramaResourceMasterData.Unpack(ii);
-                        ret.resources.Add(messageData.Hash, messageData);
+                        DramaResourceMasterData resource = DramaResourceMasterData.Unpack(item);
+                        ret.resources.Add(resource.Hash, resource);
                     }
                 }
             }

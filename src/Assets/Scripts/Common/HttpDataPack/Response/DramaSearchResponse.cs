@@ -33,9 +33,9 @@ namespace QuavoTo
 
                     ret.DramaList = new List<SimpleDramaMasterData>();
 
-                    foreach (MessagePackObject ii in list[0].AsList())
+                    foreach (MessagePackObject item in list[0].AsList())
                     {
-                        SimpleDramaMasterData dramaMasterData = SimpleDramaMasterData.Unpack(ii);
+                        SimpleDramaMasterData dramaMasterData = SimpleDramaMasterData.Unpack(item);
                         ret.DramaList.Add(dramaMasterData);
                     }
                 }

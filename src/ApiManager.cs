@@ -687,13 +687,9 @@ namespace QuavoTo
 				packed,
 				res => 
 				{
-					res.AsDictionary().Keys.ToList().ForEach(K => 
-					{
-					});
-
 					// ターゲット
-					SingletonMonoBehaviour<UserDataManager>.Instance.ResponseUserStatusRequest(res.AsDictionary()[ (MessagePackObject) "050001" ]);
-					var response = res.AsDictionary()[ (MessagePackObject) "050012" ].AsList();
+					SingletonMonoBehaviour<UserDataManager>.Instance.ResponseUserStatusRequest(res.AsDictionary()[ "050001" ]);
+					var response = res.AsDictionary()[ "050012" ].AsList();
 
 					if(cbSuccess != null)
 					{
@@ -1127,7 +1123,7 @@ namespace QuavoTo
         public void RequestI18nMaster(int languageId, Action cbSuccess = null, Action cbFailed = null)
         {
             var req = new I18nMasterRequest();
-            req.LangugeId = languageId;
+            req.LanguageId = languageId;
             var packed = req.packed;
             SendRequest(
                 packed, 

@@ -800,9 +800,9 @@ namespace QuavoTo
 					if (string.IsNullOrEmpty(layerName) && m_layers.Count >= 1)
 						layerName = m_layers[m_layers.Count - 1].Name;
 				}
-				var l2 = m_desc.layer;
-				if (!string.IsNullOrEmpty(l2))
-					layerName = l2;
+				var descLayer = m_desc.layer;
+				if (!string.IsNullOrEmpty(descLayer))
+					layerName = descLayer;
 				string objValue = owner.GetVar(Name);
 				if (m_loaded && string.Equals(objValue, m_value) && m_desc.kind != "breath")
 				{ // already loaded
@@ -830,9 +830,9 @@ namespace QuavoTo
 							LoadChildren(owner, visible, layerName);
 							if (children != null)
 							{
-								var d2 = (CanvasData.Scroll)m_desc;
+								var scrollDesc = (CanvasData.Scroll)m_desc;
 								foreach (var c in children)
-									c.SetScrollAnim(d2.speedx, d2.speedy, d2.perspx, d2.perspy, d2.scalex, d2.scaley);
+									c.SetScrollAnim(scrollDesc.speedx, scrollDesc.speedy, scrollDesc.perspx, scrollDesc.perspy, scrollDesc.scalex, scrollDesc.scaley);
 							}
 							return true;
 						}
@@ -858,26 +858,26 @@ namespace QuavoTo
 							var go = m_root.GetOrAdd(layerName);
 							if (go == null)
 								break;
-							var d8 = (CanvasData.Image)m_desc;
-							Texture2D tex = string.IsNullOrEmpty(d8.path) ? Texture2D.whiteTexture : m_textures.Load(d8.path);
+							var imageDesc = (CanvasData.Image)m_desc;
+							Texture2D tex = string.IsNullOrEmpty(imageDesc.path) ? Texture2D.whiteTexture : m_textures.Load(imageDesc.path);
 							if (tex == null)
 								break;
-							GameObject child = new GameObject(d8.path);
+							GameObject child = new GameObject(imageDesc.path);
 							SpriteRenderer renderer = child.AddComponent<SpriteRenderer>();
 							renderer.enabled = visible;
 							renderer.name = m_desc.id;
 							tex.wrapMode = TextureWrapMode.Clamp;
-							renderer.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), d8.GetPivot(), 1f, 1u, SpriteMeshType.FullRect);
-							renderer.color = d8.GetColor();
+							renderer.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), imageDesc.GetPivot(), 1f, 1u, SpriteMeshType.FullRect);
+							renderer.color = imageDesc.GetColor();
 							go.transform.AddChild(child);
-							child.transform.localScale = new Vector3(d8.w / renderer.size.x, d8.h / renderer.size.y, 1f);
+							child.transform.localScale = new Vector3(imageDesc.w / renderer.size.x, imageDesc.h / renderer.size.y, 1f);
 							break;
 						}
 					case "text":
 						{
-							var d11 = (CanvasData.Text)m_desc;
-							string text = (m_value == null) ? d11.text : m_value;
-							if (d11.size <= 0)
+							var textDesc = (CanvasData.Text)m_desc;
+							string text = (m_value == null) ? textDesc.text : m_value;
+							if (textDesc.size <= 0)
 								break;
 							bool found = false;
 							foreach (GameObject go in m_root.layers.Values)
@@ -894,41 +894,41 @@ namespace QuavoTo
 							}
 							if (found || string.IsNullOrEmpty(text))
 								break;
-							var go9 = m_root.GetOrAdd(layerName);
-							if (go9 == null)
+							var layerObject = m_root.GetOrAdd(layerName);
+							if (layerObject == null)
 								break;
-							var child8 = new GameObject("Text");
-							var mesh2 = child8.AddComponent<TextMesh>();
-							child8.SetActive(visible);
-							mesh2.text = text;
-							mesh2.fontSize = d11.size;
-							mesh2.color = d11.GetColor();
-							go9.transform.AddChild(child8);
+							var child = new GameObject("Text");
+							var textMesh = child.AddComponent<TextMesh>();
+							child.SetActive(visible);
+							textMesh.text = text;
+							textMesh.fontSize = textDesc.size;
+							textMesh.color = textDesc.GetColor();
+							layerObject.transform.AddChild(child);
 							var ls = GetLayer(layerName).root.localScale;
-							child8.transform.localScale = new Vector3(0.5f / ls.x, 0.5f / ls.y, 1f);
-							child8.transform.localPosition = new Vector2(0f, child8.GetComponent<UnityEngine.Renderer>().bounds.size.y / (ls.y * CanvasManager.CameraScale));
-							mesh2.name = m_desc.id;
+							child.transform.localScale = new Vector3(0.5f / ls.x, 0.5f / ls.y, 1f);
+							child.transform.localPosition = new Vector2(0f, child.GetComponent<UnityEngine.Renderer>().bounds.size.y / (ls.y * CanvasManager.CameraScale));
+							textMesh.name = m_desc.id;
 							break;
 						}
 					case "dragonbones":
 						{
-							var d5 = (CanvasData.DragonBones)m_desc;
-							if (string.IsNullOrEmpty(d5.path))
+							var bonesDesc = (CanvasData.DragonBones)m_desc;
+							if (string.IsNullOrEmpty(bonesDesc.path))
 								break;
-							var go5 = m_root.GetOrAdd(layerName);
-							if (go5 == null)
+							var go = m_root.GetOrAdd(layerName);
+							if (go == null)
 								break;
 
-							int idx = d5.path.LastIndexOf("_ske.json");
+							int idx = bonesDesc.path.LastIndexOf("_ske.json");
 							if (idx < 0)
 								break;
 
-							var skePath = d5.path;
-							string ske = ResourcesProvider.LoadText(d5.path);
+							var skePath = bonesDesc.path;
+							string ske = ResourcesProvider.LoadText(bonesDesc.path);
 							if (ske == null)
 								break;
 							var ske_dict = (Dictionary<string, object>)Json.Deserialize(ske);
-							var texPath = d5.path.Substring(0, idx) + "_tex";
+							var texPath = bonesDesc.path.Substring(0, idx) + "_tex";
 							string tex = ResourcesProvider.LoadText(texPath + ".json");
 							if (tex == null)
 								break;
@@ -950,23 +950,23 @@ namespace QuavoTo
 							atlas._disposeEnabled = false;
 							atlas.texture = textureAtlasMaterial;
 
-							m_dragonBones = DragonBones.UnityFactory.factory.BuildArmatureComponent(d5.armature, skePath, "", "", null, false);
+							m_dragonBones = DragonBones.UnityFactory.factory.BuildArmatureComponent(bonesDesc.armature, skePath, "", "", null, false);
 							if (m_dragonBones == null)
 								break;
-							ApplyDragonbonesTags(d5.slotTags);
+							ApplyDragonbonesTags(bonesDesc.slotTags);
 
-							DragonBones.ListenerDelegate<DragonBones.EventObject> d5a = (string type, DragonBones.EventObject eventObject) =>
+							DragonBones.ListenerDelegate<DragonBones.EventObject> onComplete = (string type, DragonBones.EventObject eventObject) =>
 							{
 								if (eventObject == null || eventObject.animationState == null)
 									return;
 								if (eventObject.animationState.layer == 0)
 									OnAnimFinish();
 							};
-							m_dragonBones.AddEventListener("complete", d5a);
-							if (!string.IsNullOrEmpty(d5.animation))
-								m_dragonBones.animation.Play(d5.animation, 0);
+							m_dragonBones.AddEventListener("complete", onComplete);
+							if (!string.IsNullOrEmpty(bonesDesc.animation))
+								m_dragonBones.animation.Play(bonesDesc.animation, 0);
 							m_dragonBones.name = m_desc.name;
-							go5.transform.AddChild(m_dragonBones.transform.gameObject);
+							go.transform.AddChild(m_dragonBones.transform.gameObject);
 
 							DragonBones.UnityFactory.factory.Clear(false);
 
@@ -974,18 +974,18 @@ namespace QuavoTo
 						}
 					case "dragonbonestags":
 						{
-							var d13 = (CanvasData.DragonBonesTags)m_desc;
-							if (!string.IsNullOrEmpty(d13.target))
+							var tagsDesc = (CanvasData.DragonBonesTags)m_desc;
+							if (!string.IsNullOrEmpty(tagsDesc.target))
 							{
 								owner.ForEach(n =>
 								{
-									if (n.Name == d13.target)
-										n.ApplyDragonbonesTags(d13.tags);
+									if (n.Name == tagsDesc.target)
+										n.ApplyDragonbonesTags(tagsDesc.tags);
 								});
 							}
 							else
 							{
-								owner.ForEach(n => n.ApplyDragonbonesTags(d13.tags));
+								owner.ForEach(n => n.ApplyDragonbonesTags(tagsDesc.tags));
 							}
 							break;
 						}
@@ -1022,13 +1022,13 @@ namespace QuavoTo
 						}
 					case "cameraalpha":
 						{
-							var d15 = (CanvasData.CameraAlpha)m_desc;
-							if (d15.scaleTo > d15.scaleFrom)
+							var alphaDesc = (CanvasData.CameraAlpha)m_desc;
+							if (alphaDesc.scaleTo > alphaDesc.scaleFrom)
 							{
 								m_animation = dt =>
 								{
-									float f = (CanvasManager.CameraScale - d15.scaleFrom) / (d15.scaleTo - d15.scaleFrom);
-									float alpha = Mathf.Lerp(d15.scaleAlphaFrom, d15.scaleAlphaTo, f);
+									float f = (CanvasManager.CameraScale - alphaDesc.scaleFrom) / (alphaDesc.scaleTo - alphaDesc.scaleFrom);
+									float alpha = Mathf.Lerp(alphaDesc.scaleAlphaFrom, alphaDesc.scaleAlphaTo, f);
 									ForEach(c =>
 									{
 										foreach (GameObject go in c.m_root.layers.Values)
@@ -1050,40 +1050,40 @@ namespace QuavoTo
 						}
 					case "sequence":
 						{
-							var d16 = (CanvasData.Sequence)m_desc;
-							if (string.IsNullOrEmpty(d16.times))
+							var sequenceDesc = (CanvasData.Sequence)m_desc;
+							if (string.IsNullOrEmpty(sequenceDesc.times))
 								return true;
-							string[] times = d16.times.Split(';');
+							string[] times = sequenceDesc.times.Split(';');
 							if (times.Length == 0)
 								return true;
 							int time = 0;
-							int[] times2 = new int[times.Length];
-							for (int i = 0; i < times2.Length; i++)
+							int[] frameTimes = new int[times.Length];
+							for (int i = 0; i < frameTimes.Length; i++)
 							{
 								if (!float.TryParse(times[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
 									seconds = 0;
-								times2[i] = (int)(seconds * 1000f);
-								if (times2[i] == 0)
-									times2[i] = 1;
+								frameTimes[i] = (int)(seconds * 1000f);
+								if (frameTimes[i] == 0)
+									frameTimes[i] = 1;
 							}
 							LoadChildren(owner, visible, layerName);
-							if (children == null || children.Count == 0 || times2.Length <= 1)
+							if (children == null || children.Count == 0 || frameTimes.Length <= 1)
 								return true;
 							for (int i = 0; i < children.Count; i++)
 								children[i].Show(i == 0, null);
 							int frame = 0;
-							bool loop = d16.loop;
+							bool loop = sequenceDesc.loop;
 							m_animation = dt =>
 							{
 								time += dt;
-								if (time < times2[frame])
+								if (time < frameTimes[frame])
 									return;
-								time -= times2[frame];
+								time -= frameTimes[frame];
 								frame++;
-								if (frame >= times2.Length)
+								if (frame >= frameTimes.Length)
 								{
 									if (loop)
-										frame %= times2.Length;
+										frame %= frameTimes.Length;
 									else
 									{
 										m_animation = null;
@@ -1092,7 +1092,7 @@ namespace QuavoTo
 								}
 								for (int i = 0; i < children.Count; i++)
 									children[i].Show(i == frame, null);
-								time %= times2[frame];
+								time %= frameTimes[frame];
 							};
 							return true;
 						}
@@ -1366,11 +1366,11 @@ namespace QuavoTo
 					else if (c != 0)
 					{
 						currTag = t.Substring(0, c);
-						var t2 = t.Substring(c + 1);
+						var tag = t.Substring(c + 1);
 						if (!parentToTags.ContainsKey(currTag))
 							parentToTags.Add(currTag, new List<string>());
-						if (!string.IsNullOrEmpty(t2))
-							parentToTags[currTag].Add(t2);
+						if (!string.IsNullOrEmpty(tag))
+							parentToTags[currTag].Add(tag);
 					}
 				}
 				DragonBones.SkinData skin = null;
@@ -1541,9 +1541,9 @@ namespace QuavoTo
 								{
 									UnityEngine.Renderer rnd = child.gameObject.GetComponent<UnityEngine.Renderer>();
 									if (rnd == null || rnd.material == null) continue;
-									Color c2 = rnd.material.color;
-									c2.a = alphaC.Get(animTime);
-									rnd.material.color = c2;
+									Color color = rnd.material.color;
+									color.a = alphaC.Get(animTime);
+									rnd.material.color = color;
 								}
 							}
 						});
@@ -1818,10 +1818,10 @@ namespace QuavoTo
 					{
 						foreach (var c in g.children)
 						{
-							var c2 = new PosScale();
-							c2.Pos = c.GetPos() * p.Scale + p.Pos;
-							c2.Scale = c.GetScale() * p.Scale;
-							walk(c, c2, layer);
+							var childPosScale = new PosScale();
+							childPosScale.Pos = c.GetPos() * p.Scale + p.Pos;
+							childPosScale.Scale = c.GetScale() * p.Scale;
+							walk(c, childPosScale, layer);
 						}
 					}
 				};

@@ -123,22 +123,22 @@ namespace QuavoTo {
 				a.bgm = s.bgm;
 			}
 
-			var s2 = state_.Immediate<ImmediateState>();
-			if (s2.voiceStop){
+			var immediate = state_.Immediate<ImmediateState>();
+			if (immediate.voiceStop){
 				AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);
 			}
-			if (s2.voices.Count > 0 || s2.voiceStop){
+			if (immediate.voices.Count > 0 || immediate.voiceStop){
 				AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);
 			}
-			foreach (var v in s2.voices) {
+			foreach (var v in immediate.voices) {
 				if (!useExternalPlayer)
 					AudioManager.Play(m_sharedVoices.Load(v), voiceChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.VOICE, 0);
 			}
-			if (s2.soundEffectsStop){
+			if (immediate.soundEffectsStop){
 				if (!useExternalPlayer)
 					AudioManager.Stop(AudioGroup.GroupType.SFX, seChannel, 0);
 			}
-			foreach (var e in s2.soundEffects) {
+			foreach (var e in immediate.soundEffects) {
 				if (!useExternalPlayer)
 					AudioManager.Play(m_sharedSfx.Load(e), seChannel, AudioManager.PlayMode.ADD, AudioGroup.GroupType.SFX, 0);
 			}

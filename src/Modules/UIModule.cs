@@ -90,7 +90,7 @@ namespace QuavoTo{
 					var a = new ImmediateState.QuakeEvent();
 					if (args.Count > 2) {
 						a.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
-						a.type = (args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
+						a.type = (args[1].Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
 						a.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
 					}
 					state.Immediate<ImmediateState>().quake = a;
@@ -134,9 +134,9 @@ namespace QuavoTo{
 					return;
 				foreach (XmlElement el in node.SelectNodes("character")) {
 					var name = el.GetAttribute("name");
-					var ninnname = el.GetAttribute("nickname");
-					if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(ninnname))
-						m_legacyNicknames[name] = ninnname;
+					var nickname = el.GetAttribute("nickname");
+					if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(nickname))
+						m_legacyNicknames[name] = nickname;
 				}
 			}catch(XmlException){
 			}
@@ -172,22 +172,22 @@ namespace QuavoTo{
 				GameUIManager.Instance.UIHidden = s.uiHidden;
 				a.uiHidden = s.uiHidden;
 			}
-			var s2 = state_.Immediate<ImmediateState>();
-			if (s2.popup != null){
-				var content = s2.popup.content;
+			var immediate = state_.Immediate<ImmediateState>();
+			if (immediate.popup != null){
+				var content = immediate.popup.content;
 				m_busyMsgBox = true;
-				GameUIManager.Instance.ShowMessageModal(s2.popup.content, s2.popup.title, () => { m_busyMsgBox = false; }, null, true);
+				GameUIManager.Instance.ShowMessageModal(immediate.popup.content, immediate.popup.title, () => { m_busyMsgBox = false; }, null, true);
 			}
-			if (s2.fade.HasValue){
-				GameUIManager.Instance.FadeScreen.Fade(s2.fade.Value, 0.5f, null, FadeScreenUI.FADE_COLOR.BLACK);
+			if (immediate.fade.HasValue){
+				GameUIManager.Instance.FadeScreen.Fade(immediate.fade.Value, 0.5f, null, FadeScreenUI.FADE_COLOR.BLACK);
 			}
-			if (s2.flash){
-				GameUIManager.Instance.FadeScreen.Flash(s2.flashColor, null);
+			if (immediate.flash){
+				GameUIManager.Instance.FadeScreen.Flash(immediate.flashColor, null);
 			}
-			if (s2.quake != null) {
-				CameraManager.Instance.Quake(s2.quake.duration, s2.quake.type, s2.quake.strength);
+			if (immediate.quake != null) {
+				CameraManager.Instance.Quake(immediate.quake.duration, immediate.quake.type, immediate.quake.strength);
 			}
-			if (s2.restartTextAnimation) {
+			if (immediate.restartTextAnimation) {
 				GameUIManager.Instance.RestartTextAnimation();
 			}
 		}

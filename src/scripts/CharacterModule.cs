@@ -212,10 +212,10 @@ namespace QuavoTo
 						break;
 
 					case "exit":
-						var charaterDisappear = p.characters.GetIdx(characterName) >= 0;
+						var characterDisappear = p.characters.GetIdx(characterName) >= 0;
 						p.characters.Remove(characterName);
 
-						if (charaterDisappear && !string.IsNullOrEmpty(p.animationDisappear))
+						if (characterDisappear && !string.IsNullOrEmpty(p.animationDisappear))
 						{
 							s.events.RemoveAll(x => x.target == characterName && x.Looped());
 							s.events.Add(new ImmediateState.AnimationEvent { target = characterName, animation = p.animationDisappear, count = 1 });
@@ -527,11 +527,11 @@ namespace QuavoTo
 								if (!string.IsNullOrEmpty(pe.animation))
 								{
 									CanvasManager.SetAnim(pe.target, pe.animation, 0, 0, null);
-									var ev3 = next;
+									var finish = next;
 									next = () =>
 									{
 										CanvasManager.SetAnim(pe.target, "idle", 0, 0, null);
-										ev3();
+										finish();
 									};
 								}
 

@@ -342,10 +342,10 @@ namespace QuavoTo
         /// <summary>
         /// SaveData一覧取得API Response取得
         /// </summary>
-        /// <param name="obj"></param>
-        public void ResponseSaveData(MessagePackObject obj)
+        /// <param name="response"></param>
+        public void ResponseSaveData(MessagePackObject response)
         {
-            var body = obj.AsDictionary();
+            var body = response.AsDictionary();
 
             body.FirstOrDefault(D => D.Key == "050005").Value.AsList().ToList().ForEach(save =>
             {
@@ -412,14 +412,14 @@ namespace QuavoTo
             // ゲームスタート
             UserSaveData saveData = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dramaId, episodeId, slot);
             DramaMasterData dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(dramaId);
-            int c = 1;
+            int chapterId = 1;
             if (saveData != null)
             {
-                c = saveData.ChapterId;
+                chapterId = saveData.ChapterId;
             }
 
             GNUIBase loading = GlobalSceneManager.ShowLoading(true);
-            SingletonMonoBehaviour<ApiManager>.Instance.RequestEpisodeStart(dramaId, episodeId, c, slot, () =>
+            SingletonMonoBehaviour<ApiManager>.Instance.RequestEpisodeStart(dramaId, episodeId, chapterId, slot, () =>
             {
                 if (loading != null)
                 {
@@ -684,7 +684,7 @@ namespace QuavoTo
             // アセットをダウンロード
             if (assets.Count > 0)
             {
-                float _startTime = Time.realtimeSinceStartup;
+                float startTime = Time.realtimeSinceStartup;
                 co = new CoroutineWithData(this, this.DownloadAssetManifests(assets, allOtherAssets));
                 yield return co.Coroutine;
                 if (!co.IsSuccess)
@@ -693,14 +693,14 @@ namespace QuavoTo
                     yield break;
                 }
 
-                float _seconds = Mathf.Floor((Time.realtimeSinceStartup - _startTime) * 1000);
+                float milliseconds = Mathf.Floor((Time.realtimeSinceStartup - startTime) * 1000);
                 AnalyticsHelper.PushData(new AssetDownloadAnalyticsData
                 {
                     drama_id = LoadedSaveData.DramaId,
                     episode_id = LoadedSaveData.EpisodeId,
                     chapter_id = LoadedSaveData.ChapterId,
                     asset_num = assets.Count,
-                    ms = _seconds,
+                    ms = milliseconds,
                 }, false);
             }
 
@@ -1669,8 +1669,7 @@ namespace QuavoTo
             UserSaveData data = new UserSaveData(ToBackupPath(dramaId, episodeId, chapterId, slot));
             if (this.ReadData(data) && data.DramaId == dramaId && data.EpisodeId == episodeId && data.ChapterId == chapterId && data.SaveSlot == slot)
             {
-                var newPath = ToSaveDataPath(dramaId, episodeId, slot);
-                data.Path = newPath;
+                data.Path = ToSaveDataPath(dramaId, episodeId, slot);
                 WriteData(data);
                 return true;
             }

@@ -189,12 +189,12 @@ namespace QuavoTo
 
         public void StartEpisode(DramaMasterData dmd, int dramaId, int episodeId)
         {
-            UserSaveData sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dramaId, episodeId, 1);
+            UserSaveData sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dramaId, episodeId, GameManager.DEFAULT_SAVE_SLOT);
             if (sd != null)
             {
                 SingletonMonoBehaviour<ApiManager>.Instance.RequestEpisodeStart(dramaId, episodeId, sd.ChapterId, sd.SaveSlot, () =>
                  {
-                     sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, episodeId, 1);
+                     sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, episodeId, GameManager.DEFAULT_SAVE_SLOT);
                      SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, sd);
                  },
                 () =>
@@ -212,10 +212,10 @@ namespace QuavoTo
 
         public void StartLastEpisode()
         {
-            string drmaIdStr = DeviceUtil.GetPakcageName();
+            string packageName = DeviceUtil.GetPakcageName();
 
-            DramaMasterData dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(drmaIdStr);
-            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, 1);
+            DramaMasterData dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(packageName);
+            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
         }
 
         public void GoToMainScene()

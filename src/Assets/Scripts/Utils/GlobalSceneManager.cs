@@ -161,8 +161,7 @@ namespace QuavoTo
 
         private static IEnumerator LoadSceneRoutine(string name, Action executeOnLoad)
         {
-            var async = new AsyncOperation();
-            async = SceneManager.LoadSceneAsync(name, LoadSceneMode.Additive);
+            var async = SceneManager.LoadSceneAsync(name, LoadSceneMode.Additive);
 
             while (!async.isDone)
             {

@@ -91,7 +91,7 @@ public class CanvasData
 
 	public class Node
 	{
-		public string kind => this.GetType().Name.ToString().ToLower(); // familyのタイプ情報
+		public string kind => this.GetType().Name.ToLower(); // familyのタイプ情報
 		public string id; // デザインで利用される識別子
 		public string name; // エディタで編集される識別子
 		public string type;

@@ -1625,7 +1625,7 @@ namespace QuavoTo
 				m_animation = dt =>
 				{
 					animCurr += dt;
-					var p = Mathf.Min((float)animCurr / (float)animAll, 1.0f);
+					var p = Mathf.Min((float)animCurr / animAll, 1.0f);
 					m_root.Pos = Vector2.Lerp(posFrom, posTo, p);
 					m_root.Scale = scaleFrom * Mathf.Pow(2.0f, Mathf.Log(scaleTo / scaleFrom, 2.0f) * p);
 					if (animCurr <= animAll)

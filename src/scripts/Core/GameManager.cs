@@ -989,7 +989,7 @@ namespace QuavoTo
                 {
                     cnt++;
                     kb += resource.Kb;
-                    float p = (float)kb / (float)totalKb;
+                    float p = (float)kb / totalKb;
                     SingletonMonoBehaviour<GameUIManager>.Instance.Loading.DataProgress(kb, totalKb);
                     SingletonMonoBehaviour<GameUIManager>.Instance.Loading.Progress(p);
 

@@ -10,12 +10,12 @@ namespace QuavoTo
 {
 	public class DeviceUtil
 	{
-		private static bool openningApp;
+		private static bool openingApp;
 		private static float extAppOpenTimeoutSecs = 1f;
 		public static async Task OpenAppOrUrl(string appUrl, Action onFail)
 		{
-			if (openningApp) return;
-			openningApp = true;
+			if (openingApp) return;
+			openingApp = true;
 
 			Application.OpenURL(appUrl);
 			await new WaitForSeconds((float)SingletonMonoBehaviour<MasterDataManager>
@@ -32,7 +32,7 @@ namespace QuavoTo
 					Debug.LogError("OpenAppOrUrl:" + e.Message);
 				}
 			}
-			openningApp = false;
+			openingApp = false;
 		}
 
 		public static async Task OpenAppOrUrl(string appUrl, string webUrl)
@@ -43,8 +43,8 @@ namespace QuavoTo
 		public static async void OpenFacebookApp()
 		{
 			var fbPageId = "0000000000000001";
-			var musumeGame = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (musumeGame?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
+			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
 			{
 				fbPageId = "0000000000000002";
 			}
@@ -72,8 +72,8 @@ namespace QuavoTo
 
 		public static void OpenTwitterUrl()
 		{
-			var musumeGame = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (musumeGame?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
+			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
 			{
 				Application.OpenURL("https://twitter.com/sample_studio_girls");
 			}
@@ -84,8 +84,8 @@ namespace QuavoTo
 		}
 		public static void OpenInstagramUrl()
 		{
-			var musumeGame = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (musumeGame?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
+			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
 			{
 				Application.OpenURL("https://www.instagram.com/sample_studio_girls/");
 			}
@@ -96,8 +96,8 @@ namespace QuavoTo
 		}
         public static void OpenFacebookUrl()
         {
-            var musumeGame = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-            if (musumeGame?.Sex == DefineCommon.DetaCategorize.FEMALE)
+            var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
+            if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
             {
                 Application.OpenURL("https://www.facebook.com/sample_studio_girls/");
             }
@@ -109,8 +109,8 @@ namespace QuavoTo
 
         public static void OpenVkUrl()
 		{
-			var musumeGame = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (musumeGame?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
+			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
 			{
 				Application.OpenURL("https://vk.com/public000000000");
 			}
@@ -326,12 +326,12 @@ namespace QuavoTo
 
 		public static float GetMaxVolume()
         {
-			int MaxVolume;
+			int maxVolume;
 			using (AndroidJavaObject context = GetAppContext(), audioManager = context.Call<AndroidJavaObject>("getSystemService", "audio"))
 			{
-				MaxVolume = audioManager.Call<int>("getStreamMaxVolume", 3);
+				maxVolume = audioManager.Call<int>("getStreamMaxVolume", 3);
 			}
-			return MaxVolume;
+			return maxVolume;
 		}
 	}
 }

@@ -170,13 +170,13 @@ namespace QuavoTo
                 int numFrames = reader.ReadInt32();
                 for (int i = 0; i < numFrames; i++)
                 {
-                    string name2 = ReadString(reader, 15);
+                    string boneName = ReadString(reader, 15);
 
                     List<VMDFrame> frameList;
-                    if (!boneFrames.TryGetValue(name2, out frameList))
+                    if (!boneFrames.TryGetValue(boneName, out frameList))
                     {
                         frameList = new List<VMDFrame>();
-                        boneFrames.Add(name2, frameList);
+                        boneFrames.Add(boneName, frameList);
                     }
 
                     VMDFrame fr = new VMDFrame();
@@ -202,13 +202,13 @@ namespace QuavoTo
                 int numMorphs = reader.ReadInt32();
                 for (int i = 0; i < numMorphs; i++)
                 {
-                    string name2 = ReadString(reader, 15);
+                    string morphName = ReadString(reader, 15);
 
                     List<MorphFrame> frameList;
-                    if (!morphFrames.TryGetValue(name2, out frameList))
+                    if (!morphFrames.TryGetValue(morphName, out frameList))
                     {
                         frameList = new List<MorphFrame>();
-                        morphFrames.Add(name2, frameList);
+                        morphFrames.Add(morphName, frameList);
                     }
 
                     MorphFrame fr = new MorphFrame();

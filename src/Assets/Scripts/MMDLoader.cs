@@ -195,7 +195,7 @@ namespace QuavoTo
                 foreach (var idx in vertBoneIdx)
                 {
                     if (!boneToBufferDict.ContainsKey(idx))
-                        boneToBufferDict.Add(idx, (float)boneToBufferDict.Count);
+                        boneToBufferDict.Add(idx, boneToBufferDict.Count);
                 }
                 Color[] vertBoneIdxBuf = new Color[vertexCount];
                 for (int i = 0; i < vertexCount; ++i)
@@ -274,7 +274,7 @@ namespace QuavoTo
                     }
 
                     var ambientColor = ReadVec3(reader);
-                    var flag = reader.ReadByte(); ;
+                    var drawFlags = reader.ReadByte();
                     var edgeColor = ReadVec3(reader);
                     var edgeAlpha = reader.ReadSingle();
                     var edgeScale = reader.ReadSingle();
@@ -321,7 +321,7 @@ namespace QuavoTo
                         material.SetTexture("_EnvTex", textures[envIndex]);
                         material.SetVector("_EnvMode",new Vector4(envFlag==1 ? 1.0f: 0.0f,envFlag==2 ? 1.0f : 0.0f));
                     }    
-                    if ((flag & 1) != 0)
+                    if ((drawFlags & 1) != 0)
                         material.SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Off);
                 }
 

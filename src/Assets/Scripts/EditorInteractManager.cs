@@ -122,10 +122,10 @@ namespace QuavoTo
             var asset = msg.GetArg<string>("asset", "");
             var requestID = msg.GetArg<string>("requestID", "");
 
-            var s2u = url;
+            var sourceURL = url;
             if (!string.IsNullOrEmpty(asset))
             {
-                s2u = SingletonMonoBehaviour<GameManager>.Instance.Engine.Manifest.GetAsset(asset) == null ? "" : asset;
+                sourceURL = SingletonMonoBehaviour<GameManager>.Instance.Engine.Manifest.GetAsset(asset) == null ? "" : asset;
             }
 
 
@@ -165,29 +165,29 @@ namespace QuavoTo
                 //台本をパースしてJSONにする
                 case "ParseScript":
                     {
-                        string textBase64 = msg.GetArg<string>("textBase64", "");
-                        if (!string.IsNullOrEmpty(textBase64))
+                        string scriptText = msg.GetArg<string>("textBase64", "");
+                        if (!string.IsNullOrEmpty(scriptText))
                         {
-                            textBase64 = FromBase64(textBase64);
+                            scriptText = FromBase64(scriptText);
                         }
-                        else if (!string.IsNullOrEmpty(s2u))
+                        else if (!string.IsNullOrEmpty(sourceURL))
                         {
-                            textBase64 = ResourcesProvider.LoadText(s2u);
-                            if (string.IsNullOrEmpty(textBase64))
+                            scriptText = ResourcesProvider.LoadText(sourceURL);
+                            if (string.IsNullOrEmpty(scriptText))
                             {
                                 return RequestResult(requestID, error: "unable to read file");
                             }
                         }
                         else if (!string.IsNullOrEmpty(url))
                         {
-                            textBase64 = ResourcesProvider.LoadText(url);
-                            if (string.IsNullOrEmpty(textBase64))
+                            scriptText = ResourcesProvider.LoadText(url);
+                            if (string.IsNullOrEmpty(scriptText))
                             {
                                 return RequestResult(requestID, error: "unable to read file");
                             }
                         }
 
-                        var commands = CommandParser.Parse(textBase64);
+                        var commands = CommandParser.Parse(scriptText);
                         if (commands == null)
                         {
                             return RequestResult(requestID, error: "unable to parse script");
@@ -346,15 +346,15 @@ namespace QuavoTo
 
                 case "GetCanvasTypes":
                     {
-                        var time = System.Diagnostics.Stopwatch.StartNew();
+                        var checkTime = System.Diagnostics.Stopwatch.StartNew();
 
                         if (m_canvas == null)
                         {
                             return RequestResult(requestID, error: "Canvas not loaded");
                         }
 
-                        time.Stop();
-                        var time2 = System.Diagnostics.Stopwatch.StartNew();
+                        checkTime.Stop();
+                        var listTime = System.Diagnostics.Stopwatch.StartNew();
 
                         var namesOnly = msg.GetArg<bool>("namesOnly", false);
 
@@ -381,7 +381,7 @@ namespace QuavoTo
 
                         var r = JsonHelper.ToJson(results);
 
-                        time2.Stop();
+                        listTime.Stop();
 
                         return RequestResult(requestID, result: r);
                     }
@@ -569,7 +569,7 @@ namespace QuavoTo
                 }
                 else if (value.IsDouble)
                 {
-                    msg.args.Add(k, (double)((double)value));
+                    msg.args.Add(k, (double)value);
                 }
                 else
                 {
@@ -711,21 +711,21 @@ namespace QuavoTo
                 return "";
             }
             bool success = string.IsNullOrEmpty(error);
-            string o = "{ \"requestID\" : \"" + id + "\", \"success\" : " + success.ToString().ToLower();
+            string response = "{ \"requestID\" : \"" + id + "\", \"success\" : " + success.ToString().ToLower();
             if (success)
             {
                 if (!string.IsNullOrEmpty(result))
                 {
-                    o += ", \"result\" : " + result;
+                    response += ", \"result\" : " + result;
                 }
             }
             else
             {
-                o += ", \"error\" : \"" + error + "\"";
+                response += ", \"error\" : \"" + error + "\"";
             }
-            o += " }";
+            response += " }";
 
-            return o;
+            return response;
         }
 
         /// <summary>
@@ -740,8 +740,8 @@ namespace QuavoTo
         /// </summary>
         static string FromBase64(string str)
         {
-            byte[] tmp = Convert.FromBase64String(str);
-            return System.Text.Encoding.UTF8.GetString(tmp);
+            byte[] bytes = Convert.FromBase64String(str);
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>
@@ -749,8 +749,8 @@ namespace QuavoTo
         /// </summary>
         static string ToBase64(string str)
         {
-            byte[] tmp = System.Text.Encoding.UTF8.GetBytes(str);
-            return System.Convert.ToBase64String(tmp);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(str);
+            return System.Convert.ToBase64String(bytes);
         }
 
         /// <summary>

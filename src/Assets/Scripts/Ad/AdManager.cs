@@ -71,14 +71,14 @@ namespace QuavoTo
             }
 
             int rnd = UnityEngine.Random.Range(1, total+1);
-            int tmp = 0;
+            int weightSum = 0;
 
             foreach (var appData in SingletonMonoBehaviour<UserDataManager>.Instance.AdDataList)
             {
                 if (appData.AtList.Exists((v) => v == at))
                 {
-                    tmp += appData.Weight;
-                    if (rnd <= tmp)
+                    weightSum += appData.Weight;
+                    if (rnd <= weightSum)
                     {
                         if (!string.IsNullOrEmpty(appData.PackageName))
                         {

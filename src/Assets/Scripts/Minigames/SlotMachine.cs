@@ -481,10 +481,10 @@ namespace QuavoTo.Minigames
         {
             if (Input.anyKeyDown && anyRuning)
             {
-                var go = sliders.FirstOrDefault(s => s.runing && !s.pushed);
-                if (go)
+                var slider = sliders.FirstOrDefault(s => s.runing && !s.pushed);
+                if (slider)
                 {
-                    go.pushed = true;
+                    slider.pushed = true;
                 }
             }
 

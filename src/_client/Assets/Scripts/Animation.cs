@@ -32,7 +32,7 @@ namespace QuavoTo
 					{
 						if(i == 0)
 							return m_frames[i].Value;
-						float fs = (float)(time - m_frames[i-1].Key)/(float)(m_frames[i].Key -m_frames[i-1].Key);
+						float fs = (float)(time - m_frames[i-1].Key)/(m_frames[i].Key -m_frames[i-1].Key);
 						return m_interpolate(fs, m_frames[i-1].Value, m_frames[i].Value);
 					}
 				}
@@ -44,15 +44,15 @@ namespace QuavoTo
 		{
 			Length = 0;
 			Looped = false;
-			XmlDocument x = new XmlDocument();
-			x.XmlResolver = null;
-			x.LoadXml(text);
-			XmlElement e = x.DocumentElement;
-			if(e == null || e.Name != "animation")
+			XmlDocument doc = new XmlDocument();
+			doc.XmlResolver = null;
+			doc.LoadXml(text);
+			XmlElement root = doc.DocumentElement;
+			if(root == null || root.Name != "animation")
 				return false;
-			Looped = e.HasAttribute("loop") && Convert.ToBoolean(e.GetAttribute("loop"));
+			Looped = root.HasAttribute("loop") && Convert.ToBoolean(root.GetAttribute("loop"));
 			m_curves = new List<KeyValuePair<string, object>>();
-			foreach(XmlElement t in e.ChildNodes.OfType<XmlElement>())
+			foreach(XmlElement t in root.ChildNodes.OfType<XmlElement>())
 			{
 				if(t.Name == "curve")
 				{
@@ -62,37 +62,37 @@ namespace QuavoTo
 					string type = t.GetAttribute("type");
 					if(type == "vec2")
 					{
-						Curve<Vector2> c2 = new Curve<Vector2>();
-						c2.m_interpolate = (fs, a, b) => {return Vector2.Lerp(a, b, fs);};
+						Curve<Vector2> vecCurve = new Curve<Vector2>();
+						vecCurve.m_interpolate = (fs, a, b) => {return Vector2.Lerp(a, b, fs);};
 						foreach(XmlElement f in t.ChildNodes.OfType<XmlElement>())
 						{
 							int time = (int)(XmlAttributeFloat(f, "t") * 1000);
 							Vector2 v = new Vector2(XmlAttributeFloat(f, "x"), XmlAttributeFloat(f, "y"));
-							c2.m_frames.Add(new KeyValuePair<int, Vector2>(time, v));
+							vecCurve.m_frames.Add(new KeyValuePair<int, Vector2>(time, v));
 						}
-						c2.Looped = Looped;
-						if(c2.m_frames.Count > 0)
-							c2.Length = c2.m_frames[c2.m_frames.Count -1].Key;
-						if(c2.Length > Length)
-							Length = c2.Length;
-						m_curves.Add(new KeyValuePair<string, object>(name, c2));
+						vecCurve.Looped = Looped;
+						if(vecCurve.m_frames.Count > 0)
+							vecCurve.Length = vecCurve.m_frames[vecCurve.m_frames.Count -1].Key;
+						if(vecCurve.Length > Length)
+							Length = vecCurve.Length;
+						m_curves.Add(new KeyValuePair<string, object>(name, vecCurve));
 					}
 					else if(type == "float")
 					{
-						Curve<float> cf = new Curve<float>();
-						cf.m_interpolate = (fs, a, b) => {return a + (b - a) * fs;};
+						Curve<float> floatCurve = new Curve<float>();
+						floatCurve.m_interpolate = (fs, a, b) => {return a + (b - a) * fs;};
 						foreach(XmlElement f in t.ChildNodes.OfType<XmlElement>())
 						{
 							int time = (int)(XmlAttributeFloat(f, "t") * 1000);
 							float v = XmlAttributeFloat(f, "v");
-							cf.m_frames.Add(new KeyValuePair<int, float>(time, v));
+							floatCurve.m_frames.Add(new KeyValuePair<int, float>(time, v));
 						}
-						cf.Looped = Looped;
-						if(cf.m_frames.Count > 0)
-							cf.Length = cf.m_frames[cf.m_frames.Count -1].Key;
-						if(cf.Length > Length)
-							Length = cf.Length;
-						m_curves.Add(new KeyValuePair<string, object>(name, cf));
+						floatCurve.Looped = Looped;
+						if(floatCurve.m_frames.Count > 0)
+							floatCurve.Length = floatCurve.m_frames[floatCurve.m_frames.Count -1].Key;
+						if(floatCurve.Length > Length)
+							Length = floatCurve.Length;
+						m_curves.Add(new KeyValuePair<string, object>(name, floatCurve));
 					}
 				}
 			}
@@ -118,9 +118,9 @@ namespace QuavoTo
 			{
 				if(c.Key == name && c.Value.GetType() == typeof(Curve<T>))
 				{
-					Curve<T> cx = (Curve<T>)c.Value;
-					cx.Length = Length;
-					return cx;
+					Curve<T> curve = (Curve<T>)c.Value;
+					curve.Length = Length;
+					return curve;
 				}
 			}
 			return null;

@@ -214,8 +214,8 @@ namespace UnityEngine
             }
             string cmd;
             string args = Rest(line, out cmd);
-            string a1;
-            string a2 = Rest(args, out a1);
+            string target;
+            string rest = Rest(args, out target);
             switch (cmd.ToLowerInvariant())
             {
                 case "screen":
@@ -229,22 +229,22 @@ namespace UnityEngine
                     break;
                 case "swipe":
                     float dx;
-                    if (!float.TryParse(a2, NumberStyles.Float, CultureInfo.InvariantCulture, out dx) || !UI.StandInConsole.Swipe(a1, dx))
+                    if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out dx) || !UI.StandInConsole.Swipe(target, dx))
                     {
-                        Console.Out.WriteLine("no active object '" + a1 + "' to swipe by " + a2);
+                        Console.Out.WriteLine("no active object '" + target + "' to swipe by " + rest);
                     }
                     break;
                 case "type":
-                    if (!UI.StandInConsole.Type(a1, a2))
+                    if (!UI.StandInConsole.Type(target, rest))
                     {
-                        Console.Out.WriteLine("no active input field '" + a1 + "'");
+                        Console.Out.WriteLine("no active input field '" + target + "'");
                     }
                     break;
                 case "select":
                     int index;
-                    if (!int.TryParse(a2, NumberStyles.Integer, CultureInfo.InvariantCulture, out index) || !UI.StandInConsole.Select(a1, index))
+                    if (!int.TryParse(rest, NumberStyles.Integer, CultureInfo.InvariantCulture, out index) || !UI.StandInConsole.Select(target, index))
                     {
-                        Console.Out.WriteLine("no active dropdown '" + a1 + "' with option " + a2);
+                        Console.Out.WriteLine("no active dropdown '" + target + "' with option " + rest);
                     }
                     break;
                 case "tap":
@@ -263,8 +263,8 @@ namespace UnityEngine
                     return false;
                 case "send":
                     string method;
-                    string arg = Rest(a2, out method);
-                    Send(a1, method, a2.Contains(" ") ? arg : null);
+                    string arg = Rest(rest, out method);
+                    Send(target, method, rest.Contains(" ") ? arg : null);
                     break;
                 case "pause":
                 case "resume":

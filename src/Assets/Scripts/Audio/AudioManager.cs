@@ -36,14 +36,14 @@ namespace QuavoTo
 		{
             mixer = Resources.Load(DEFAULT_MIXER) as AudioMixer;
 
-            Enum.GetNames(typeof(AudioGroup.GroupType)).ForEach(mName => {
+            Enum.GetNames(typeof(AudioGroup.GroupType)).ForEach(groupName => {
 
                 GameObject go = new GameObject();
-                go.name = mName;
+                go.name = groupName;
                 go.transform.parent = transform;
 
                 AudioGroup group = go.AddComponent<AudioGroup>();
-                groups.Add(group.setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), mName)));
+                groups.Add(group.setType((AudioGroup.GroupType)Enum.Parse(typeof(AudioGroup.GroupType), groupName)));
 
             });
 

@@ -63,8 +63,8 @@ namespace QuavoTo
 				
                 if (fadeTime > 0)
 				{
-					iTween.ValueTo(SingletonMonoBehaviour<AudioManager>.Instance.gameObject, channel.source.volume, 0, (V) => {
-						channel.source.volume = (float)V;
+					iTween.ValueTo(SingletonMonoBehaviour<AudioManager>.Instance.gameObject, channel.source.volume, 0, (volume) => {
+						channel.source.volume = volume;
 					}, fadeTime, () => {
 						channel.source.Stop();
 						Destroy(channel.source, 0.1f);

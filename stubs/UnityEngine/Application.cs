@@ -195,7 +195,7 @@ namespace UnityEngine
         private static Dictionary<string, object> s_Prefs;
         private static readonly object s_Lock = new object();
 
-        private static string File_ { get { return Path.Combine(StandIn.DataFolder, "playerprefs.json"); } }
+        private static string PrefsFile { get { return Path.Combine(StandIn.DataFolder, "playerprefs.json"); } }
 
         private static Dictionary<string, object> Prefs
         {
@@ -204,11 +204,11 @@ namespace UnityEngine
                 if (s_Prefs == null)
                 {
                     s_Prefs = new Dictionary<string, object>();
-                    if (File.Exists(File_))
+                    if (File.Exists(PrefsFile))
                     {
                         try
                         {
-                            foreach (KeyValuePair<string, JToken> p in JObject.Parse(File.ReadAllText(File_)))
+                            foreach (KeyValuePair<string, JToken> p in JObject.Parse(File.ReadAllText(PrefsFile)))
                             {
                                 s_Prefs[p.Key] = p.Value.Type == JTokenType.Integer ? (object)p.Value.Value<int>()
                                     : p.Value.Type == JTokenType.Float ? (object)p.Value.Value<float>() : p.Value.ToString();
@@ -216,7 +216,7 @@ namespace UnityEngine
                         }
                         catch (Exception e)
                         {
-                            Debug.LogWarning("PlayerPrefs: could not read " + File_ + ": " + e.Message);
+                            Debug.LogWarning("PlayerPrefs: could not read " + PrefsFile + ": " + e.Message);
                         }
                     }
                 }
@@ -257,7 +257,7 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 Directory.CreateDirectory(StandIn.DataFolder);
-                File.WriteAllText(File_, JsonConvert.SerializeObject(Prefs, Formatting.Indented));
+                File.WriteAllText(PrefsFile, JsonConvert.SerializeObject(Prefs, Formatting.Indented));
             }
         }
 

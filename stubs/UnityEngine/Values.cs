@@ -12,7 +12,7 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
 
-        internal static string F(float v) { return v.ToString("F1", CultureInfo.InvariantCulture); }
+        internal static string OneDecimal(float v) { return v.ToString("F1", CultureInfo.InvariantCulture); }
 
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int f) { return Math.Abs(f); }

@@ -41,7 +41,7 @@ namespace UnityEngine
         public bool Equals(Vector2 o) { return x == o.x && y == o.y; }
         public override bool Equals(object o) { return o is Vector2 && Equals((Vector2)o); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
-        public override string ToString() { return "(" + Mathf.F(x) + ", " + Mathf.F(y) + ")"; }
+        public override string ToString() { return "(" + Mathf.OneDecimal(x) + ", " + Mathf.OneDecimal(y) + ")"; }
     }
 
     [Serializable]
@@ -93,7 +93,7 @@ namespace UnityEngine
         public bool Equals(Vector3 o) { return x == o.x && y == o.y && z == o.z; }
         public override bool Equals(object o) { return o is Vector3 && Equals((Vector3)o); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-        public override string ToString() { return "(" + Mathf.F(x) + ", " + Mathf.F(y) + ", " + Mathf.F(z) + ")"; }
+        public override string ToString() { return "(" + Mathf.OneDecimal(x) + ", " + Mathf.OneDecimal(y) + ", " + Mathf.OneDecimal(z) + ")"; }
     }
 
     [Serializable]
@@ -131,7 +131,7 @@ namespace UnityEngine
         public bool Equals(Vector4 o) { return x == o.x && y == o.y && z == o.z && w == o.w; }
         public override bool Equals(object o) { return o is Vector4 && Equals((Vector4)o); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-        public override string ToString() { return "(" + Mathf.F(x) + ", " + Mathf.F(y) + ", " + Mathf.F(z) + ", " + Mathf.F(w) + ")"; }
+        public override string ToString() { return "(" + Mathf.OneDecimal(x) + ", " + Mathf.OneDecimal(y) + ", " + Mathf.OneDecimal(z) + ", " + Mathf.OneDecimal(w) + ")"; }
     }
 
     [Serializable]
@@ -259,6 +259,6 @@ namespace UnityEngine
         public bool Equals(Quaternion o) { return x == o.x && y == o.y && z == o.z && w == o.w; }
         public override bool Equals(object o) { return o is Quaternion && Equals((Quaternion)o); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-        public override string ToString() { return "(" + Mathf.F(x) + ", " + Mathf.F(y) + ", " + Mathf.F(z) + ", " + Mathf.F(w) + ")"; }
+        public override string ToString() { return "(" + Mathf.OneDecimal(x) + ", " + Mathf.OneDecimal(y) + ", " + Mathf.OneDecimal(z) + ", " + Mathf.OneDecimal(w) + ")"; }
     }
 }

@@ -179,7 +179,7 @@ namespace QuavoTo
 			header["X-osType"] = DeviceUtil.GetOSType();
             header["X-referrer"] = DeviceUtil.GetReferrer();
 			header["X-versionCheck"] = "1";
-            header["X-packagename"] = DeviceUtil.GetPakcageName();
+            header["X-packagename"] = DeviceUtil.GetPackageName();
 			var req = new EpisodeStartRequest();
 			req.DramaId = dramaId;
 			req.EpisodeId = episodeId;
@@ -725,7 +725,7 @@ namespace QuavoTo
             headers["X-deviceName"] = DeviceUtil.GetDeviceName();
             headers["X-referrer"] = DeviceUtil.GetReferrer();
             headers["X-appType"] = DeviceUtil.GetAppType();
-            headers["X-packagename"] = DeviceUtil.GetPakcageName();
+            headers["X-packagename"] = DeviceUtil.GetPackageName();
             var request = new LoginRequest();
             SendRequest(
                 request.packed,
@@ -1086,7 +1086,7 @@ namespace QuavoTo
             var headers = new Dictionary<string, string>();
           			headers["X-versionCheck"] = "1";
           			headers["X-appType"] = DeviceUtil.GetAppType();
-                    headers["X-packagename"] = DeviceUtil.GetPakcageName();
+                    headers["X-packagename"] = DeviceUtil.GetPackageName();
           			var req = new LanguageListRequest();
           			var packed = req.packed;
             SendRequest(

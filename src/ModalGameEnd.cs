@@ -47,18 +47,18 @@ namespace QuavoTo
             var episodeId = GameManager.Instance.LoadedSaveData.EpisodeId;
             var chapterId = GameManager.Instance.LoadedSaveData.ChapterId;
             var saveSlot = GameManager.Instance.LoadedSaveData.SaveSlot;
-            var backupSaveDataEixst = GameManager.Instance.ExistsBackupData(dramaId, episodeId, chapterId, saveSlot);
+            var backupSaveDataExist = GameManager.Instance.ExistsBackupData(dramaId, episodeId, chapterId, saveSlot);
 
             //ボタンのイベントリスナー設定
             if (BtnRestartChapter)
             {
-                BtnRestartChapter.interactable = backupSaveDataEixst;
+                BtnRestartChapter.interactable = backupSaveDataExist;
                 BtnRestartChapter.onClick.AddListener(RestartChapter);
             }
             if (BtnDramaLink)
             {
-                BtnDramaLink.interactable = backupSaveDataEixst;
-                BtnDramaLink.onClick.AddListener(JumpDramaLik);
+                BtnDramaLink.interactable = backupSaveDataExist;
+                BtnDramaLink.onClick.AddListener(JumpDramaLink);
             }
             if (BtnRestartAll)
             {
@@ -108,7 +108,7 @@ namespace QuavoTo
         void RestartEpisode()
         {
             GlobalSceneManager.ShowMessageModal(MasterDataManager.Instance.I18N("EPISODE_DATA_RESET"), "", delegate () {
-                DramaMasterData dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                DramaMasterData dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
                 int episodeId = dmd.EpisodeList.First().EpisodeId;
                 EpisodeMasterData emd = MasterDataManager.Instance.GetEpisodeMasterData(episodeId);
                 Debug.LogFormat("emd.EpisodeId:{0}", emd);
@@ -126,7 +126,7 @@ namespace QuavoTo
                             {
                                 loading.Hide();
                             }
-                            dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                            dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
                             GameManager.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, 1);
                         },
                             delegate ()
@@ -145,7 +145,7 @@ namespace QuavoTo
         /// <summary>
         /// ドラマへのリンクを開く
         /// </summary>
-        void JumpDramaLik()
+        void JumpDramaLink()
         {
             DeviceUtil.OpenRecommendUrl();
             if (!isPushed)

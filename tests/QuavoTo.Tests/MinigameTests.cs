@@ -47,7 +47,7 @@ public class MinigameTests
         var machine = Begin(100);
         int before = UserDataManager.Instance.UserStatus.Point;
         Game.Click("btnPlay");
-        Game.Until(() => Reels(machine).Any(r => r.runing), "the reels to spin");
+        Game.Until(() => Reels(machine).Any(r => r.running), "the reels to spin");
         Game.Tap();
         Assert.Equal(new[] { true, false, false }, Reels(machine).Select(r => r.pushed));
         Game.Until(() => machine.vfxWin.gameObject.activeSelf, "the win effect");
@@ -70,8 +70,8 @@ public class MinigameTests
         var machine = Begin(0);
         int before = UserDataManager.Instance.UserStatus.Point;
         Game.Click("btnPlay");
-        Game.Until(() => Reels(machine).Any(r => r.runing), "the reels to spin");
-        Game.Until(() => machine.readyToPlay && !Reels(machine).Any(r => r.runing), "the reels to stop");
+        Game.Until(() => Reels(machine).Any(r => r.running), "the reels to spin");
+        Game.Until(() => machine.readyToPlay && !Reels(machine).Any(r => r.running), "the reels to stop");
         Assert.NotEqual(1, Shown(machine).Distinct().Count());
         Assert.False(machine.vfxWin.gameObject.activeSelf);
         Assert.False(Game.Shows("Watch a video"));
@@ -85,12 +85,12 @@ public class MinigameTests
         for (int i = 0; i < 3; i++)
         {
             Game.Click("btnPlay");
-            Game.Until(() => Reels(machine).Any(r => r.runing), "the reels to spin");
-            Game.Until(() => machine.readyToPlay && !Reels(machine).Any(r => r.runing), "the reels to stop");
+            Game.Until(() => Reels(machine).Any(r => r.running), "the reels to spin");
+            Game.Until(() => machine.readyToPlay && !Reels(machine).Any(r => r.running), "the reels to stop");
         }
         Game.Click("btnPlay");
         Game.Until(() => Game.Shows("No more tries today. Come back tomorrow!"), "no tries left");
-        Assert.False(Reels(machine).Any(r => r.runing));
+        Assert.False(Reels(machine).Any(r => r.running));
         Game.Click("ok");
         Assert.True(machine.readyToPlay);
 

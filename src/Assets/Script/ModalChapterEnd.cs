@@ -40,19 +40,19 @@ namespace QuavoTo
             if (BtnRestartChapter)
             {
                 BtnRestartChapter.interactable = hasbk;
-                BtnRestartChapter.onClick.AddListener(RestartChaptr);
+                BtnRestartChapter.onClick.AddListener(RestartChapter);
                 BtnRestartChapter.gameObject.SetActive(chapterId == 1);
             }
 
             if (BtnRestartWithTicket)
             {
                 BtnRestartWithTicket.interactable = hasbk;
-                BtnRestartWithTicket.onClick.AddListener(RestartChaptr);
+                BtnRestartWithTicket.onClick.AddListener(RestartChapter);
                 BtnRestartWithTicket.gameObject.SetActive(chapterId > 1);
             }
 
             if (BtnDramaLink)
-                BtnDramaLink.onClick.AddListener(JumpDramaLik);
+                BtnDramaLink.onClick.AddListener(JumpDramaLink);
 
             if (BtnContinueOn)
                 BtnContinueOn.onClick.AddListener(OnContinue);
@@ -72,7 +72,7 @@ namespace QuavoTo
             BtnDramaLink = this.transform.Child<Button>(BTN_DRAMA_LINK);
         }
 
-        public void RestartChaptr()
+        public void RestartChapter()
         {
             int dramaId = SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.DramaId;
             int episodeId = SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.EpisodeId;
@@ -154,7 +154,7 @@ namespace QuavoTo
             }
         }
 
-        void JumpDramaLik ()
+        void JumpDramaLink ()
         {
             DeviceUtil.OpenRecommendUrl();
             if (!isPushed)

@@ -212,7 +212,7 @@ namespace QuavoTo
 
         public void StartLastEpisode()
         {
-            string packageName = DeviceUtil.GetPakcageName();
+            string packageName = DeviceUtil.GetPackageName();
 
             DramaMasterData dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(packageName);
             SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);

@@ -100,7 +100,7 @@ namespace QuavoTo
         }
 
         // The server does not want analytics: stop collecting and drop the queue.
-        public static void Diactivate()
+        public static void Deactivate()
         {
             var manager = Manager;
             if (manager == null)

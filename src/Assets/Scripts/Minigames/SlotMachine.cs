@@ -35,7 +35,7 @@ namespace QuavoTo.Minigames
         private Dictionary<string, List<Texture>> iconGroups = new Dictionary<string, List<Texture>>();
 
         private List<SlotMachineSlider> sliders;
-        private bool anyRuning => sliders.Any(s => s.runing);
+        private bool anyRunning => sliders.Any(s => s.running);
 
         public TextMeshProUGUI lblTapToPlay,
         txtGainedPoints;
@@ -137,14 +137,14 @@ namespace QuavoTo.Minigames
 
             StartAnimation(rdmIcons[0], rdmIcons[1], rdmIcons[2]);
 
-            await new WaitUntil(() => !anyRuning);
+            await new WaitUntil(() => !anyRunning);
         }
 
         private async Task SuccessResult(int val)
         {
             StartAnimation(val, val, val);
 
-            await new WaitUntil(() => !anyRuning);
+            await new WaitUntil(() => !anyRunning);
         }
 
         public void OnSlotFinish()
@@ -299,7 +299,7 @@ namespace QuavoTo.Minigames
         {
             await new WaitForEndOfFrame();
 
-            if (!anyRuning && readyToPlay)
+            if (!anyRunning && readyToPlay)
             {
                 readyToPlay = false;
                 gainedPoints = curPoints = 0;
@@ -479,9 +479,9 @@ namespace QuavoTo.Minigames
 
         void Update()
         {
-            if (Input.anyKeyDown && anyRuning)
+            if (Input.anyKeyDown && anyRunning)
             {
-                var slider = sliders.FirstOrDefault(s => s.runing && !s.pushed);
+                var slider = sliders.FirstOrDefault(s => s.running && !s.pushed);
                 if (slider)
                 {
                     slider.pushed = true;

@@ -7,7 +7,7 @@ namespace QuavoTo.Minigames
     /// <summary>
     /// One reel of the slot machine: a strip of icons (SlotMachine adds them shuffled, then its first three again so
     /// the three-row window wraps), scrolled in icon units. GoToTex spins the reel and stops it with the named icon in
-    /// the middle row; runing is true meanwhile. A tap sets pushed, which cuts the full-speed spin short.
+    /// the middle row; running is true meanwhile. A tap sets pushed, which cuts the full-speed spin short.
     /// </summary>
     public class SlotMachineSlider : MonoBehaviour
     {
@@ -18,7 +18,7 @@ namespace QuavoTo.Minigames
         int m_count;
         float m_pos;
 
-        public bool runing { get; private set; }
+        public bool running { get; private set; }
         public bool pushed { get; set; }
 
         public void ClearIcons()
@@ -27,7 +27,7 @@ namespace QuavoTo.Minigames
             m_icons.Clear();
             m_count = 0;
             m_pos = 0f;
-            runing = false;
+            running = false;
         }
 
         public void AddIcon(Texture2D tex)
@@ -55,7 +55,7 @@ namespace QuavoTo.Minigames
             int target = index < 0 ? UnityEngine.Random.Range(0, m_count) : (index - 1 + m_count) % m_count;
             StopAllCoroutines();
             pushed = false;
-            runing = true;
+            running = true;
             StartCoroutine(Spin(target));
         }
 
@@ -79,7 +79,7 @@ namespace QuavoTo.Minigames
                 yield return null;
             }
             m_pos = target;
-            runing = false;
+            running = false;
         }
     }
 }

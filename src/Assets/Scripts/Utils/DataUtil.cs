@@ -53,7 +53,7 @@ namespace QuavoTo
     {
         // A nickname is valid when, trimmed, it is not empty, holds at most maxLength characters (as the user sees
         // them: a surrogate pair or an emoji with modifiers counts once) and no control characters (line breaks, tabs).
-        public static bool NickNameValidae(string name, int maxLength)
+        public static bool NickNameValidate(string name, int maxLength)
         {
             if (name == null)
             {

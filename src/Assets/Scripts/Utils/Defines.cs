@@ -3,7 +3,7 @@ namespace QuavoTo
     public static class DefineCommon
     {
         // Values of DramaMasterData.Sex (the drama's target audience).
-        public static class DetaCategorize
+        public static class DataCategorize
         {
             public const int FEMALE = 2;
         }

@@ -44,7 +44,7 @@ namespace QuavoTo
 		{
 			var fbPageId = "0000000000000001";
 			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			if (dramaData?.Sex == DefineCommon.DataCategorize.FEMALE)
 			{
 				fbPageId = "0000000000000002";
 			}
@@ -73,7 +73,7 @@ namespace QuavoTo
 		public static void OpenTwitterUrl()
 		{
 			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			if (dramaData?.Sex == DefineCommon.DataCategorize.FEMALE)
 			{
 				Application.OpenURL("https://twitter.com/sample_studio_girls");
 			}
@@ -85,7 +85,7 @@ namespace QuavoTo
 		public static void OpenInstagramUrl()
 		{
 			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			if (dramaData?.Sex == DefineCommon.DataCategorize.FEMALE)
 			{
 				Application.OpenURL("https://www.instagram.com/sample_studio_girls/");
 			}
@@ -97,7 +97,7 @@ namespace QuavoTo
         public static void OpenFacebookUrl()
         {
             var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-            if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
+            if (dramaData?.Sex == DefineCommon.DataCategorize.FEMALE)
             {
                 Application.OpenURL("https://www.facebook.com/sample_studio_girls/");
             }
@@ -110,7 +110,7 @@ namespace QuavoTo
         public static void OpenVkUrl()
 		{
 			var dramaData = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-			if (dramaData?.Sex == DefineCommon.DetaCategorize.FEMALE)
+			if (dramaData?.Sex == DefineCommon.DataCategorize.FEMALE)
 			{
 				Application.OpenURL("https://vk.com/public000000000");
 			}
@@ -124,21 +124,21 @@ namespace QuavoTo
 		{
 			var sex = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData?.Sex;
 
-			if (sex == DefineCommon.DetaCategorize.FEMALE)
+			if (sex == DefineCommon.DataCategorize.FEMALE)
 			{
 				Application.OpenURL(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("APP_LIST_MALE_URL")
-									+ $"&appname={GetPakcageName()}&userid={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier}&lang={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId}");
+									+ $"&appname={GetPackageName()}&userid={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier}&lang={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId}");
 			}
 			else
 			{
 				Application.OpenURL(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("APP_LIST_FEMALE_URL")
-									+ $"&appname={GetPakcageName()}&userid={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier}&lang={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId}");
+									+ $"&appname={GetPackageName()}&userid={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.identifier}&lang={SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId}");
 			}
 		}
 
 		public static void OpenStoreUrl()
 		{
-			Application.OpenURL("https://play.google.com/store/apps/details?id=" + GetPakcageName());
+			Application.OpenURL("https://play.google.com/store/apps/details?id=" + GetPackageName());
 		}
 
 		private static Rect GetSafeArea()
@@ -214,7 +214,7 @@ namespace QuavoTo
 		/// パッケージ名を取得する
 		/// </summary>
 		/// <returns></returns>
-		public static string GetPakcageName()
+		public static string GetPackageName()
 		{
 			return StandaloneConfigAsset.ApplicationIdentifier;
 		}

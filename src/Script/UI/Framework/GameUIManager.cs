@@ -330,7 +330,7 @@ namespace QuavoTo
 
         /// <summary>
         /// Asks for the player's nickname until a valid one is saved or the input is cancelled: a bad one
-        /// (StringUtil.NickNameValidae) gets the game's message and the question again.
+        /// (StringUtil.NickNameValidate) gets the game's message and the question again.
         /// </summary>
         public static IEnumerator OpenInputNickName(bool cancellable = true)
         {
@@ -361,7 +361,7 @@ namespace QuavoTo
                 {
                     yield break;
                 }
-                if (StringUtil.NickNameValidae(entered, maxSize))
+                if (StringUtil.NickNameValidate(entered, maxSize))
                 {
                     SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(entered);
                     yield break;

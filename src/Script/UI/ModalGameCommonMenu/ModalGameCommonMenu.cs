@@ -144,7 +144,7 @@ namespace QuavoTo {
                         () =>
                         {
                             //restart episode
-                            var dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                            var dmd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
                             var emd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetEpisodeMasterData(SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.EpisodeId);
 
                             Debug.LogFormat("emd.EpisodeId:{0}", emd);
@@ -435,7 +435,7 @@ namespace QuavoTo {
             ModalInput.Show(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("SETTING_NAME"), "",SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaSaveData.NickName,(newName)=>{
 
                 var maxNameSize = SingletonMonoBehaviour<MasterDataManager>.Instance.GetIntConstant("max_name_size", 10);
-                if(StringUtil.NickNameValidae(newName, maxNameSize))
+                if(StringUtil.NickNameValidate(newName, maxNameSize))
                 {
                     SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(newName);
                 }

@@ -63,7 +63,7 @@ namespace QuavoTo
       {
         bool shown = m_CoolDownObj.activeSelf;
         m_CoolDownObj.SetActive(true);
-        int remainTime = (int)SingletonMonoBehaviour<UserDataManager>.Instance.GetTimeTillRefillTicekt();
+        int remainTime = (int)SingletonMonoBehaviour<UserDataManager>.Instance.GetTimeTillRefillTicket();
         if (remainTime >= 0)
         {
           Action _anim = () =>

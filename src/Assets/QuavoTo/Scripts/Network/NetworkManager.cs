@@ -84,7 +84,7 @@ namespace QuavoTo
 				// Device GUID
 				param.AddField ("password", DeviceUtil.GetOrCreateGUID ());
 				// パッケージ名
-				param.AddField ("package_name", DeviceUtil.GetPakcageName ());
+				param.AddField ("package_name", DeviceUtil.GetPackageName ());
 				// アプリ識別子
 				param.AddField ("app_type_id", DeviceUtil.GetAppType ());
 				// scope
@@ -192,7 +192,7 @@ namespace QuavoTo
 							if (status == 1) {
 								// analytics disallowed
 								if(www.responseHeaders.ContainsKey("X-analytics") && string.Equals(www.responseHeaders["X-analytics"], "0")){
-									AnalyticsHelper.Diactivate();
+									AnalyticsHelper.Deactivate();
 								}
 								// All green
 								using (var responseMemory = new MemoryStream (www.bytes)) {

@@ -371,7 +371,7 @@ namespace QuavoTo
                 {
                     ScreenFade(MAIN_MENU_SCREEN, false, () =>
                     {
-                        DramaMasterData DramaData = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                        DramaMasterData DramaData = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
 
                         //Request the game to start
                         GameManager.Instance.RequestGameStart(DramaData.DramaId, DramaData.EpisodeList.First().EpisodeId, 1);
@@ -395,7 +395,7 @@ namespace QuavoTo
             SingletonMonoBehaviour<UIManager>.Instance.ShowMessageModal(
                 MasterDataManager.Instance.I18N("EPISODE_DATA_RESET"), "", () =>
                 {
-                    DramaMasterData DramaData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+                    DramaMasterData DramaData = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
                     EpisodeMasterData EpisodeData = MasterDataManager.Instance.GetEpisodeMasterData(episodeId);
 
                     Debug.LogFormat("emd.EpisodeId:{0}", EpisodeData);
@@ -439,7 +439,7 @@ namespace QuavoTo
         /// </summary>
         void NewGame ()
         {
-            DramaMasterData DramaData = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName());
+            DramaMasterData DramaData = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
             ResetEpisode(DramaData.EpisodeList.First().EpisodeId);
         }
 
@@ -455,7 +455,7 @@ namespace QuavoTo
 
         void OpenDramaPage()
         {
-            UIManager.OpenDramaPage(MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPakcageName()).DramaId);
+            UIManager.OpenDramaPage(MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPackageName()).DramaId);
         }
 
         void OpenSearch()

@@ -20,7 +20,7 @@ namespace QuavoTo
                 // 全作品リクエスト取得
                 dic = new MessagePackObjectDictionary();
                 dic.Add(new MessagePackObject("id"), new MessagePackObject("020001"));
-                dic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
+                dic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPackageName()));
                 requestList.Add(new MessagePackObject(dic));
 
                 // ドラマリスト取得
@@ -68,7 +68,7 @@ namespace QuavoTo
 
                 dic = new MessagePackObjectDictionary();
                 dic.Add(new MessagePackObject("id"), new MessagePackObject("010005"));
-                dic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
+                dic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPackageName()));
                 requestList.Add(new MessagePackObject(dic));
 
                 dic = new MessagePackObjectDictionary();

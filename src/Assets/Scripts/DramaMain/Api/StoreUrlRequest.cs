@@ -15,7 +15,7 @@ namespace QuavoTo
                 IList<MessagePackObject> requestList = new List<MessagePackObject>();
                 MessagePackObjectDictionary storeUrlDic = new MessagePackObjectDictionary();
                 storeUrlDic.Add(new MessagePackObject("id"), new MessagePackObject("010003"));
-                storeUrlDic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPakcageName()));
+                storeUrlDic.Add(new MessagePackObject("package_name"), new MessagePackObject(DeviceUtil.GetPackageName()));
                 requestList.Add(new MessagePackObject(storeUrlDic));
                 return requestList;
             }

@@ -58,7 +58,7 @@ namespace QuavoTo
         {
             if(SingletonMonoBehaviour<UserDataManager>.Instance.IsRefillingTicket())
             {
-                OpenOrSetCounter((int)SingletonMonoBehaviour<UserDataManager>.Instance.GetTimeTillRefillTicekt());
+                OpenOrSetCounter((int)SingletonMonoBehaviour<UserDataManager>.Instance.GetTimeTillRefillTicket());
             }
             else
             {

@@ -542,9 +542,9 @@ namespace QuavoTo {
             string title = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("TICKET_REFILL_TITLE");
             string message = SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("TICKET_REFILL_MESSAGE");
 
-            SingletonMonoBehaviour<NotificationManager>.Instance.Notify(title, message, GetTimeTillRefillTicekt(), 10001);
+            SingletonMonoBehaviour<NotificationManager>.Instance.Notify(title, message, GetTimeTillRefillTicket(), 10001);
 
-            while (GetTimeTillRefillTicekt() > 0) {
+            while (GetTimeTillRefillTicket() > 0) {
                 yield return new WaitForSecondsRealtime(0.5f);
             }
 
@@ -562,7 +562,7 @@ namespace QuavoTo {
             return UserStatus.NextTicketTimeStamp > 0;
         }
 
-        public long GetTimeTillRefillTicekt() {
+        public long GetTimeTillRefillTicket() {
             double currTime = TimeUtil.SecondsSinceEpoch;
 
             return UserStatus.NextTicketTimeStamp - (long)currTime;

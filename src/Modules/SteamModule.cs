@@ -1,5 +1,4 @@
 using QuavoTo.V1;
-using QuavoTo.MenuItems;
 using UnityEngine;
 using UnityEngine.Assertions;
 using System.Collections.Generic;

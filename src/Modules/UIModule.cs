@@ -1,5 +1,4 @@
 using QuavoTo.V1;
-using QuavoTo.MenuItems;
 using System;
 using System.Globalization;
 using UnityEngine;

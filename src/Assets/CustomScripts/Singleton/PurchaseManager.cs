@@ -1,4 +1,3 @@
-using Personal.Core;
 using UnityEngine.Purchasing;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using GraphNovel.Common;
-using GraphNovel.Models;
 using UnityEngine;
 using UnityEngine.UI;
 

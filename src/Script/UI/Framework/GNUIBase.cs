@@ -6,9 +6,6 @@ using QuavoTo;
 using UnityEngine;
 using UnityEngine.UI;
 
-// `using GNUI;` appears in several UI files; the framework's types themselves live in the global namespace.
-namespace GNUI { }
-
 /// <summary>
 /// Base of every piece of UI the game loads from a view: screens, windows, headers, footers, modals and items.
 /// GNUIManager.InitialiseUI calls Initialize, Open, Init and, a frame later, ExecuteAfterOneFrame.

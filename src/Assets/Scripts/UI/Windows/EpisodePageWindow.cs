@@ -1,4 +1,3 @@
-using GNUI;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 

@@ -70,7 +70,7 @@ namespace QuavoTo
         }
 
         public void ToggleByAutoMode(bool skippingNow) {
-			Toggle automode = this.GetElement<Toggle>(TOG_FAST_FWD);
+			Toggle automode = this.GetElement<Toggle>(TOG_AUTO_MODE);
 
             if (skippingNow){
                 if (automode)
@@ -112,7 +112,7 @@ namespace QuavoTo
         }
         
         
-        private const string TOG_FAST_FWD = "TogOnAutoMode";
+        private const string TOG_AUTO_MODE = "TogOnAutoMode";
         
         public void OnMenu(){
             GameUIManager.ShowModal(ModalName.MODAL_GAME_COMMON_MENU);

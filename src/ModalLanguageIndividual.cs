@@ -32,11 +32,10 @@ namespace QuavoTo
 
 
             gameObject.GetComponentsInChildren<Button>().ForEach(delegate (Button button) {
-                Button _button = button;
                 button.onClick.AddListener(delegate () {
-                    iTween.PunchScale(_button.gameObject, new Vector3(0.8f, 0.5f, 0.0f), 0.4f);
-                    if (StringExtension.Left(_button.name, 3) == "Btn")
-                        Invoke(_button.name.Substring(3), 0f);
+                    iTween.PunchScale(button.gameObject, new Vector3(0.8f, 0.5f, 0.0f), 0.4f);
+                    if (button.name.Left(3) == "Btn")
+                        Invoke(button.name.Substring(3), 0f);
                 });
             });
         }

@@ -33,9 +33,8 @@ namespace QuavoTo
             Slider[] sliders = gameObject.GetComponentsInChildren<Slider>();
             sliders.ForEach((slider) =>
             {
-                Slider _slider = slider;
                 slider.onValueChanged.AddListener((float a) => { 
-                    onSliderChange(_slider);
+                    onSliderChange(slider);
                 });
             });
 
@@ -43,10 +42,9 @@ namespace QuavoTo
             Button[] buttons = gameObject.GetComponentsInChildren<Button>();
             buttons.ForEach((button) =>
             {
-                Button _button = button;
                 button.onClick.AddListener(() =>
                 {
-                    onBtnClick(_button);
+                    onBtnClick(button);
                 });
             });
 

@@ -63,9 +63,9 @@ namespace QuavoTo
 
         public void OnOpenShop()
         {
-            var wmap = new Dictionary<string, object>();
-            wmap.Add("tab", "ruby");
-            GlobalSceneManager.ShowShop(wmap);
+            var param = new Dictionary<string, object>();
+            param.Add("tab", "ruby");
+            GlobalSceneManager.ShowShop(param);
         }
     }
 }

@@ -135,9 +135,9 @@ namespace QuavoTo
 
         public void OnOpenShop()
         {
-            var wmap = new Dictionary<string, object>();
-            wmap.Add("tab", "ticket");
-            GlobalSceneManager.ShowShop(wmap);
+            var param = new Dictionary<string, object>();
+            param.Add("tab", "ticket");
+            GlobalSceneManager.ShowShop(param);
         }
     }
 }

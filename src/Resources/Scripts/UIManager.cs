@@ -211,17 +211,17 @@ namespace QuavoTo
             }
 
             // change screen
-            foreach (var window in Instance.m_screens)
+            foreach (var screen in Instance.m_screens)
             {
-                if (window.Key == name)
+                if (screen.Key == name)
                 {
-                    GNUIManager.InitialiseUI(window.Value, param, callback);
+                    GNUIManager.InitialiseUI(screen.Value, param, callback);
                 }
                 else
                 {
-                    if (window.Value.gameObject.activeSelf)
+                    if (screen.Value.gameObject.activeSelf)
                     {
-                        window.Value.Hide();
+                        screen.Value.Hide();
                     }
                 }
             }

@@ -78,7 +78,7 @@ namespace QuavoTo
                 var episodeData = (EpisodeMasterData)Data["EpisodeMasterData"];
                 if (GameManager.Instance.ExistsSaveData(dramaData.DramaId, episodeData.EpisodeId))
                 {
-                    var userSaveData = GameManager.Instance.LoadSaveData(dramaData.DramaId, episodeData.EpisodeId, 1);
+                    var userSaveData = GameManager.Instance.LoadSaveData(dramaData.DramaId, episodeData.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (userSaveData != null)
                     {
                         var loading = GlobalSceneManager.ShowLoading();

@@ -115,7 +115,7 @@ namespace QuavoTo
 
                 if (GameManager.Instance.ExistsSaveData(dmd.DramaId, emd.EpisodeId))
                 {
-                    var userSaveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var userSaveData = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (userSaveData != null)
                     {
                         var loading = GlobalSceneManager.ShowLoading();
@@ -127,7 +127,7 @@ namespace QuavoTo
                                 loading.Hide();
                             }
                             dmd = MasterDataManager.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
-                            GameManager.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, 1);
+                            GameManager.Instance.RequestGameStart(dmd.DramaId, dmd.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                         },
                             delegate ()
                             {

@@ -120,7 +120,7 @@ namespace QuavoTo
                     {
 
                         int chapterId = 1;
-                        var sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                        var sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                         if (sd != null)
                         {
                             chapterId = sd.ChapterId;
@@ -128,12 +128,12 @@ namespace QuavoTo
                         chapterId++;
 
                         var loading = GlobalSceneManager.ShowLoading(true);
-                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, sd?.SaveSlot ?? 1,
+                        SingletonMonoBehaviour<ApiManager>.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapterId, sd?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT,
                         () =>
                         {
                             if (loading != null)
                                 loading.Hide();
-                            sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, sd?.SaveSlot ?? 1);
+                            sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, sd?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT);
                             if (sd != null)
                             {
                                 SingletonMonoBehaviour<GameManager>.Instance.StartGame(dmd, sd, null, null);

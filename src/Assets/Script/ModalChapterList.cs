@@ -63,7 +63,7 @@ namespace QuavoTo
             else
             {
                 var dm = SingletonMonoBehaviour<GameManager>.Instance.LoadedDramaData;
-                SingletonMonoBehaviour<GameManager>.Instance.StartOnLocalServer(dm.title, "en", episodeId, chap.ChapterId, 1, 1);
+                SingletonMonoBehaviour<GameManager>.Instance.StartOnLocalServer(dm.title, "en", episodeId, chap.ChapterId, 1, GameManager.DEFAULT_SAVE_SLOT);
             }
         }
         private void LoadItems()

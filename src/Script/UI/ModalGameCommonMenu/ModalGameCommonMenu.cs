@@ -148,9 +148,9 @@ namespace QuavoTo {
                             var emd = SingletonMonoBehaviour<MasterDataManager>.Instance.GetEpisodeMasterData(SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.EpisodeId);
 
                             Debug.LogFormat("emd.EpisodeId:{0}", emd);
-                            if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dmd.DramaId, emd.EpisodeId, 1))
+                            if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT))
                             {
-                                var sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                                var sd = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                                 if (sd != null)
                                 {
                                     var loading = GlobalSceneManager.ShowLoading();
@@ -160,7 +160,7 @@ namespace QuavoTo {
                                         () =>
                                         {
                                             if (loading != null) loading.Hide();
-                                            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, emd.EpisodeId, 1);
+                                            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                                         },
                                         () =>
                                         {

@@ -48,9 +48,9 @@ namespace QuavoTo
       {
         // サーバに記録されたユーザの読了通知を取り消し
         var prologueMetaData = (DramaMasterData)Data["DramaMasterData"];
-        if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, 1))
+        if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, GameManager.DEFAULT_SAVE_SLOT))
         {
-          var data = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, 1);
+          var data = SingletonMonoBehaviour<GameManager>.Instance.LoadSaveData(prologueMetaData.DramaId, prologueMetaData.PrologueEpisodeId, GameManager.DEFAULT_SAVE_SLOT);
           if (data != null)
           {
             var loading = GlobalSceneManager.ShowLoading(true);
@@ -100,7 +100,7 @@ namespace QuavoTo
     {
       // ドラマ（プロローグか第何話か）
       DramaMasterData dramaMasterData = (DramaMasterData)Data["DramaMasterData"];
-      if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dramaMasterData.DramaId, dramaMasterData.PrologueEpisodeId, 1))
+      if (SingletonMonoBehaviour<GameManager>.Instance.ExistsSaveData(dramaMasterData.DramaId, dramaMasterData.PrologueEpisodeId, GameManager.DEFAULT_SAVE_SLOT))
       {
         var title = dramaMasterData.EpisodeList.Count > 1 ? SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("PROLOGUE_RESET") : SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("EPISODE_RESET");
         AddSettingItem(title, "Items/SettingItems/ResetItem", () =>

@@ -374,7 +374,7 @@ namespace QuavoTo
                         DramaMasterData DramaData = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(DeviceUtil.GetPackageName());
 
                         //Request the game to start
-                        GameManager.Instance.RequestGameStart(DramaData.DramaId, DramaData.EpisodeList.First().EpisodeId, 1);
+                        GameManager.Instance.RequestGameStart(DramaData.DramaId, DramaData.EpisodeList.First().EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     });
                 };
 
@@ -400,10 +400,10 @@ namespace QuavoTo
 
                     Debug.LogFormat("emd.EpisodeId:{0}", EpisodeData);
 
-                    var hasCurrentScenes = GameManager.Instance.ExistsSaveData(DramaData.DramaId, EpisodeData.EpisodeId, 1);
+                    var hasCurrentScenes = GameManager.Instance.ExistsSaveData(DramaData.DramaId, EpisodeData.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (hasCurrentScenes)
                     {
-                        var userData = GameManager.Instance.LoadSaveData(DramaData.DramaId, EpisodeData.EpisodeId, 1);
+                        var userData = GameManager.Instance.LoadSaveData(DramaData.DramaId, EpisodeData.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                         if (userData != null)
                         {
                             GNUIBase loading = GlobalSceneManager.ShowLoading(true);

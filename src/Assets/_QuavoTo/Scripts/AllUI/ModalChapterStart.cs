@@ -75,7 +75,7 @@ namespace QuavoTo
                     {
                         var chapter = 1;
 
-                        var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                        var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                         if (us != null)
                         {
                             chapter = us.ChapterId;
@@ -125,7 +125,7 @@ namespace QuavoTo
                 {
                     var chapter = 1;
 
-                    var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                    var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                     if (us != null)
                     {
                         chapter = us.ChapterId;
@@ -134,13 +134,13 @@ namespace QuavoTo
 
                     var loading = GlobalSceneManager.ShowLoading(true);
 
-                    ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? 1,
+                    ApiManager.Instance.RequestUserStoryOpen(emd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT,
                         ()=>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
 
-                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? 1);
+                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT);
                             if (us != null)
                             {
                                 GameManager.Instance.StartGame(dmd, us);
@@ -165,7 +165,7 @@ namespace QuavoTo
             {
                 var chapter = 1;
 
-                var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, 1);
+                var us = GameManager.Instance.LoadSaveData(dmd.DramaId, emd.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                 if (us != null)
                 {
                     chapter = us.ChapterId;
@@ -177,13 +177,13 @@ namespace QuavoTo
                     {
                         var loading = GlobalSceneManager.ShowLoading(true);
 
-                        ApiManager.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? 1,
+                        ApiManager.Instance.RequestUserStoryRestart(dmd.DramaId, emd.EpisodeId, chapter, us?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT,
                         () =>
                         {
                             if (loading != null) loading.Hide();
                             Hide();
 
-                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? 1);
+                            us = GameManager.Instance.LoadSaveData(emd.DramaId, emd.EpisodeId, us?.SaveSlot ?? GameManager.DEFAULT_SAVE_SLOT);
                             if (us != null)
                             {
                                 GameManager.Instance.StartGame(dmd, us);

@@ -18,7 +18,7 @@ namespace QuavoTo
             if (Data.ContainsKey("EpisodeMasterData"))
             {
                 var episode = (EpisodeMasterData)Data["EpisodeMasterData"];
-                var save = GameManager.Instance.LoadSaveData(episode.DramaId, episode.EpisodeId, 1);
+                var save = GameManager.Instance.LoadSaveData(episode.DramaId, episode.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
                 m_Title.text = episode.title + " : " + (save != null ? "Chapter " + save.ChapterId : "New");
             }
             else
@@ -30,7 +30,7 @@ namespace QuavoTo
         public void OnPlay()
         {
             var episode = (EpisodeMasterData)Data["EpisodeMasterData"];
-            GameManager.Instance.RequestGameStart(episode.DramaId, episode.EpisodeId, 1);
+            GameManager.Instance.RequestGameStart(episode.DramaId, episode.EpisodeId, GameManager.DEFAULT_SAVE_SLOT);
         }
     }
 }

@@ -302,10 +302,10 @@ namespace QuavoTo
 				if(meta != null)
 				{
 					headerWriter.Write((ushort)meta.Count);
-					foreach(KeyValuePair<string,string> i in meta)
+					foreach(KeyValuePair<string,string> pair in meta)
 					{
-						WriteString(headerWriter, i.Key);
-						WriteString(headerWriter, i.Value);
+						WriteString(headerWriter, pair.Key);
+						WriteString(headerWriter, pair.Value);
 					}
 				}
 				else
@@ -345,9 +345,9 @@ namespace QuavoTo
 
 		static string ReadString(BinaryReader br)
 		{
-			ushort s = br.ReadUInt16();
-			byte[] d = br.ReadBytes(s);
-			return Encoding.UTF8.GetString(d);
+			ushort length = br.ReadUInt16();
+			byte[] bytes = br.ReadBytes(length);
+			return Encoding.UTF8.GetString(bytes);
 		}
 
 		static uint[] CRC32Table;

@@ -215,17 +215,17 @@ namespace QuavoTo
                     var index = group.BannerList.FindIndex((x) => { return x["drama_id"] == dramaId; });
                     if (index >= 0)
                     {
-                        Dictionary<string, int> temp = group.BannerList[index];
+                        Dictionary<string, int> banner = group.BannerList[index];
                         group.BannerList.RemoveAt(index);
-                        group.BannerList.Insert(0, temp);
+                        group.BannerList.Insert(0, banner);
                     }
                     else
                     {
-                        Dictionary<string, int> temp = new Dictionary<string, int>();
-                        temp["drama_id"] = dramaId;
-                        temp["episode_id"] = 0;
-                        temp["thumbnail_type_id"] = 4;   //ドラマTOP
-                        group.BannerList.Insert(0, temp);
+                        Dictionary<string, int> banner = new Dictionary<string, int>();
+                        banner["drama_id"] = dramaId;
+                        banner["episode_id"] = 0;
+                        banner["thumbnail_type_id"] = 4;   //ドラマTOP
+                        group.BannerList.Insert(0, banner);
                     }
                 }
             }

@@ -1154,14 +1154,14 @@ namespace QuavoTo
             );
         }
 
-        public void RequestLocalProductList(int TypeID, int UserID, int DramaID, int EpisodeID, int ChapterID, Action cbSuccess = null, Action cbFailed = null)
+        public void RequestLocalProductList(int typeId, int userId, int dramaId, int episodeId, int chapterId, Action cbSuccess = null, Action cbFailed = null)
         {
             var req = new LocalProductsRequest();
-            req.TypeID = TypeID;
-            req.UserID = UserID;
-            req.DramaID = DramaID;
-            req.EpisodeID = EpisodeID;
-            req.ChapterID = ChapterID;
+            req.TypeID = typeId;
+            req.UserID = userId;
+            req.DramaID = dramaId;
+            req.EpisodeID = episodeId;
+            req.ChapterID = chapterId;
             var packed = req.packed;
             SendRequest(
                 packed, 

@@ -397,11 +397,11 @@ namespace QuavoTo
 
         public bool LoadI18nMaster(int languageId)
         {
-            var stringBook = ToI18nMasterPath(languageId);
+            var path = ToI18nMasterPath(languageId);
             I18nMaster master = new I18nMaster();
-            if(FileIOManager.Instance.Exists(stringBook))
+            if(FileIOManager.Instance.Exists(path))
             {
-                if (FileIOManager.Instance.ReadBinary(stringBook, master.Read))
+                if (FileIOManager.Instance.ReadBinary(path, master.Read))
                 {
                     I18nList[languageId] = master;
                     return true;

@@ -325,10 +325,10 @@ namespace QuavoTo {
                         inviteData.Referrer = new Dictionary<string, string>();
 
                         if (_val.IsDictionary) {
-                            foreach (var kvp2 in _val.AsDictionary()) {
+                            foreach (var referrerKvp in _val.AsDictionary()) {
                                 inviteData.Referrer.Add(
-                                    kvp2.Key.AsString(),
-                                    kvp2.Value.AsString()
+                                    referrerKvp.Key.AsString(),
+                                    referrerKvp.Value.AsString()
                                 );
                             }
                         }

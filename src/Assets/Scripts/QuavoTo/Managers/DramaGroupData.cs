@@ -26,9 +26,9 @@ namespace QuavoTo {
                     foreach (var item in _val.AsList()) {
                         Dictionary<string, int> banner = new Dictionary<string, int>();
 
-                        banner["drama_id"] = item.AsDictionary()["dr"].AsInt32();;
-                        banner["episode_id"] = item.AsDictionary()["ep"].AsInt32();;
-                        banner["thumbnail_type_id"] = item.AsDictionary()["thumb"].AsInt32();;
+                        banner["drama_id"] = item.AsDictionary()["dr"].AsInt32();
+                        banner["episode_id"] = item.AsDictionary()["ep"].AsInt32();
+                        banner["thumbnail_type_id"] = item.AsDictionary()["thumb"].AsInt32();
 
                         dramaGroup.BannerList.Add(banner);
                     }

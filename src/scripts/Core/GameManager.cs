@@ -236,7 +236,7 @@ namespace QuavoTo
             d.DramaId = 0;
             d.title = ipaddress;
             d.PackageName = quavoToManifest.PackageName;
-            d.EpisodeList = quavoToManifest.Episodes.Select(E => new EpisodeMasterData { EpisodeId = E.EpisodeId }).ToList();
+            d.EpisodeList = quavoToManifest.Episodes.Select(ep => new EpisodeMasterData { EpisodeId = ep.EpisodeId }).ToList();
             UserSaveData s = LoadSaveDataCreateIfMissing(d.DramaId, episode, slot);
             s.StoryId = episode;
             s.ChapterId = chapter;
@@ -289,7 +289,7 @@ namespace QuavoTo
             DramaMasterData d = new DramaMasterData();
             d.DramaId = 0;
             d.PackageName = quavoToManifest.PackageName;
-            d.EpisodeList = quavoToManifest.Episodes.Select(E => new EpisodeMasterData { EpisodeId = E.EpisodeId }).ToList();
+            d.EpisodeList = quavoToManifest.Episodes.Select(ep => new EpisodeMasterData { EpisodeId = ep.EpisodeId }).ToList();
 
             UserSaveData s = LoadSaveDataCreateIfMissing(d.DramaId, episode, slot);
             s.StoryId = episode;
@@ -347,7 +347,7 @@ namespace QuavoTo
         {
             var body = response.AsDictionary();
 
-            body.FirstOrDefault(D => D.Key == "050005").Value.AsList().ToList().ForEach(save =>
+            body.FirstOrDefault(pair => pair.Key == "050005").Value.AsList().ToList().ForEach(save =>
             {
                 UserSaveData data = UserSaveData.Unpack(save);
                 UserSaveData s = LoadSaveDataCreateIfMissing(data.DramaId, data.EpisodeId, data.SaveSlot);
@@ -386,9 +386,9 @@ namespace QuavoTo
                 }
             });
 
-            if (body.Any(D => D.Key == "050014"))
+            if (body.Any(pair => pair.Key == "050014"))
             {
-                body.FirstOrDefault(D => D.Key == "050014").Value.AsList().ToList().ForEach(save =>
+                body.FirstOrDefault(pair => pair.Key == "050014").Value.AsList().ToList().ForEach(save =>
                 {
                     var dramaData = UserDramaSaveData.Unpack(save);
                     LoadedDramaSaveData = SingletonMonoBehaviour<GameManager>.Instance.LoadDramaSaveDataCreateIfMissing(dramaData.DramaId);

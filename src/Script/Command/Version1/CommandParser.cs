@@ -278,7 +278,7 @@ namespace QuavoTo.V1
                 {
                     Clear = true
                 };
-                conditionStart.conditions.ForEach(C => C.conditionEnd = conditionEnd);
+                conditionStart.conditions.ForEach(condition => condition.conditionEnd = conditionEnd);
                 conditionStart.conditionEnd = conditionEnd;
                 commands.Add(conditionEnd);
                 return;
@@ -349,7 +349,7 @@ namespace QuavoTo.V1
                 {
                     Clear = true
                 };
-                choiceStart.choices.ForEach(C => C.choiceEnd = choiceEnd);
+                choiceStart.choices.ForEach(choice => choice.choiceEnd = choiceEnd);
                 choiceStart.choiceEnd = choiceEnd;
                 commands.Add(choiceEnd);
                 return;

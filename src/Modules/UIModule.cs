@@ -58,11 +58,11 @@ namespace QuavoTo{
 				state.Permanent<PermanentState>().uiHidden = args.Count > 0 ? ParseBool(args[0], false) : true;
 				break;
 			case "popup": {
-					var a = NamedArgs(args, 0, "title", "content");
-					var m = new ImmediateState.PopupEvent();
-					a.TryGetValue("title", out m.title);
-					a.TryGetValue("content", out m.content);
-					state.Immediate<ImmediateState>().popup = m;
+					var named = NamedArgs(args, 0, "title", "content");
+					var popup = new ImmediateState.PopupEvent();
+					named.TryGetValue("title", out popup.title);
+					named.TryGetValue("content", out popup.content);
+					state.Immediate<ImmediateState>().popup = popup;
 					SceneStateManager.RequestApply();
 				}
 				break;
@@ -86,13 +86,13 @@ namespace QuavoTo{
 				state.Immediate<ImmediateState>().fade = FadeScreenUI.FADE_TYPE.OUT;
 				break;
 			case "quake": {
-					var a = new ImmediateState.QuakeEvent();
+					var quake = new ImmediateState.QuakeEvent();
 					if (args.Count > 2) {
-						a.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
-						a.type = (args[1].Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
-						a.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
+						quake.duration = Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
+						quake.type = (args[1].Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL);
+						quake.strength = Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
 					}
-					state.Immediate<ImmediateState>().quake = a;
+					state.Immediate<ImmediateState>().quake = quake;
 				}
 				break;
 			default: return false;
@@ -145,22 +145,22 @@ namespace QuavoTo{
 			var s = state_.Permanent<PermanentState>();
 			var a = applied_.Permanent<PermanentState>();
 			if (!String.Equals(s.text, a.text)) {
-				var b = GameManager.ReplacePlayerName(s.text);
-				GameUIManager.Instance.ChangeText(b != null ? b : "", true);
+				var text = GameManager.ReplacePlayerName(s.text);
+				GameUIManager.Instance.ChangeText(text != null ? text : "", true);
 				a.text = s.text;
 			}
 			if (!String.Equals(s.speakerName, a.speakerName)) {
-				var ss = s.speakerName;
-				var b = (string)null;
+				var speaker = s.speakerName;
+				string nickname = null;
 				if (m_legacyNicknames == null) {
 					LoadLegacyNicknames();
 				}
 				if (!string.IsNullOrEmpty(s.speakerName))
 				{
-					m_legacyNicknames.TryGetValue(s.speakerName, out b);
-					ss = GameManager.ReplacePlayerName(b != null ? b : ss);
+					m_legacyNicknames.TryGetValue(s.speakerName, out nickname);
+					speaker = GameManager.ReplacePlayerName(nickname != null ? nickname : speaker);
 				}
-				GameUIManager.Instance.ChangeSpeakerText(ss);
+				GameUIManager.Instance.ChangeSpeakerText(speaker);
 				a.speakerName = s.speakerName;
 			}
 			if (s.textHidden != a.textHidden){
@@ -173,7 +173,6 @@ namespace QuavoTo{
 			}
 			var immediate = state_.Immediate<ImmediateState>();
 			if (immediate.popup != null){
-				var content = immediate.popup.content;
 				m_busyMsgBox = true;
 				GameUIManager.Instance.ShowMessageModal(immediate.popup.content, immediate.popup.title, () => { m_busyMsgBox = false; }, null, true);
 			}

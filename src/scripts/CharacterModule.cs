@@ -465,9 +465,9 @@ namespace QuavoTo
 						}
 					}
 				},
-				(_, after) =>
+				(back, front) =>
 				{
-					CanvasManager.Reorder(_, after);
+					CanvasManager.Reorder(back, front);
 				},
 				(name) =>
 				{

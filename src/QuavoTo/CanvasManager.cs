@@ -247,12 +247,12 @@ namespace QuavoTo
 
 		public static PosScale GetObjectPosScale(string objectName)
 		{
-			int id = objectName.IndexOf('.');
+			int dot = objectName.IndexOf('.');
 			string childId = null;
-			if (id > 0)
+			if (dot > 0)
 			{
-				childId = objectName.Substring(id + 1);
-				objectName = objectName.Substring(0, id);
+				childId = objectName.Substring(dot + 1);
+				objectName = objectName.Substring(0, dot);
 			}
 
 			Object o = GetObject(objectName);

@@ -220,8 +220,7 @@ namespace QuavoTo{
 					reordered = true;
 				}
 			}
-			var c = current.Count;
-			for (var i = c; i < applied.Count;){
+			for (var i = current.Count; i < applied.Count;){
 				onRemove(applied[i].Key);
 				applied.RemoveAt(i);
 			}

@@ -134,9 +134,9 @@ namespace QuavoTo
                     return null;
                 }
                 var modelNameLocalized = ReadString(reader, textEncoding);
+                var modelNameUniversal = ReadString(reader, textEncoding);
                 var commentLocalized = ReadString(reader, textEncoding);
                 var commentUniversal = ReadString(reader, textEncoding);
-                var commentUniversal2 = ReadString(reader, textEncoding);
                 var vertexCount = reader.ReadInt32();
                 if (vertexCount == 0)
                 {

@@ -264,7 +264,7 @@ namespace QuavoTo
                 {
                     for(int i = 0; i < numIKStates; ++i)
                     {
-                        float frameNumber = reader.ReadUInt32() * (1.0f / 30.0f);
+                        float frameTime = reader.ReadUInt32() * (1.0f / 30.0f);
                         reader.ReadBoolean(); //Show
                         int numIks = reader.ReadInt32();
                         for (int j = 0; j < numIks; ++j)
@@ -274,15 +274,15 @@ namespace QuavoTo
                             if (!anim.m_ikCurves.TryGetValue(ikName, out AnimationCurve curve))
                             {
                                 anim.m_ikCurves.Add(ikName, curve = new AnimationCurve());
-                                if (!enabled && frameNumber > (1.0f/60.0f)) // not the first frame and not enabled
+                                if (!enabled && frameTime > (1.0f/60.0f)) // not the first frame and not enabled
                                     curve.AddKey(0, 0);
                             }
                             if(curve.keys.Length != 0 && (curve.keys[curve.keys.Length - 1].value < 0.5f) != enabled)
                             {
                                 // do to one curve one value so that no smooth blending occurs
-                                curve.AddKey(frameNumber - 1.0f/30.0f/10.0f, enabled ? 1 : 0);
+                                curve.AddKey(frameTime - 1.0f/30.0f/10.0f, enabled ? 1 : 0);
                             }
-                            curve.AddKey(frameNumber, enabled ? 0 : 1);
+                            curve.AddKey(frameTime, enabled ? 0 : 1);
                         }
                     }
                 }

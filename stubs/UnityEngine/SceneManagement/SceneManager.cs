@@ -120,7 +120,6 @@ namespace UnityEngine.SceneManagement
             {
                 return false;
             }
-            Scene old = GetActiveScene();
             s_Active = d;
             return true;
         }

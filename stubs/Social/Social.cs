@@ -30,15 +30,14 @@ namespace UnityEngine.SocialPlatforms
 
         public void Authenticate(Action<bool> callback)
         {
-            Action done = () =>
+            StandIn.Later(() =>
             {
                 authenticated = true;
                 if (callback != null)
                 {
                     callback(true);
                 }
-            };
-            StandIn.Later(done);
+            });
         }
     }
 

@@ -124,7 +124,6 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        // Tests: every object destroyed, scene table and queues cleared, Time, Input, Screen, PlayerPrefs cache reset.
         // Runs action on the player loop in the next frame, as a service's answer arrives; at once off the main thread.
         internal static void Later(Action action)
         {
@@ -139,6 +138,7 @@ namespace UnityEngine
             }
         }
 
+        // Tests: every object destroyed, scene table and queues cleared, Time, Input, Screen, PlayerPrefs cache reset.
         public static void Reset()
         {
             Player.Reset();

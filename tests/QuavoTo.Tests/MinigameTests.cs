@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>The slot machine of MiniGamesScene against the game-server stand-in, whose rules decide wins and losses.</summary>
 public class MinigameTests
 {
-    // Points per prize 1..3 and the ad multiplier bonus, as in the server data's rules (minigame_points, minigame_ad).
+    // Points per prize 1..3, as in the server data's rules (minigame_points).
     static readonly int[] PrizePoints = { 10, 30, 100 };
 
     // A fresh game on a game-server stand-in whose data lets the slot machine win winPercent % of the plays,
